@@ -1,0 +1,18 @@
+using System;
+
+namespace JalriTo.Attributes;
+
+[AttributeUsage(AttributeTargets.Property)]
+public class DefaultValueNameAttribute : Attribute
+{
+    /// <summary>
+    /// Holds a key name, such as "Now" or a property name, not the default value itself.
+    /// </summary>
+    public DefaultValueNameAttribute(string name)
+    {
+        Name = name;
+    }
+
+
+    public string Name { get; set; }
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace JalriTo;
+
+/// <summary>
+/// Запрет = 0 and Предупреждение = 1. Reordering the members swaps which stored number blocks and
+/// which only warns.
+/// </summary>
+public enum CheckDocSeverity
+{
+    [Display(Name = "Запрет")]
+    Запрет,
+
+    [Display(Name = "Предупреждение")]
+    Предупреждение
+}

@@ -1,0 +1,17 @@
+namespace JalriTo;
+
+/// <summary>
+/// Тип правила привязки колонки при массовом создании заявок из Excel.
+/// </summary>
+public enum ClaimExcelMappingType
+{
+    /// <summary>
+    /// Обычная колонка таблицы Clm_Claims.
+    /// </summary>
+    Таблица = 0,
+
+    /// <summary>
+    /// Поле заявителя (КУТС).
+    /// </summary>
+    КУТС = 1
+}

@@ -1,0 +1,14 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace JalriTo.Fgis;
+
+/// <summary>
+/// ПротоколИспытаний = 0 and ПротоколТехническойЭкспертизы = 1.
+/// </summary>
+public enum FgisProtocolType
+{
+    [Display(Name = "Протокол испытаний")]
+    ПротоколИспытаний,
+    [Display(Name = "Протокол технической экспертизы")]
+    ПротоколТехническойЭкспертизы
+}

@@ -1,0 +1,20 @@
+using JalriTo.Attributes;
+
+namespace JalriTo.Laboratory;
+
+/// <summary>
+/// The Tag strings follow the sign_* form. Прочие is pinned at 99.
+/// </summary>
+public enum StaffPlanType
+{
+    [Tag("sign_boss")]
+    Руководитель,
+    [Tag("sign_expert")]
+    Эксперт,
+    [Tag("sign_trainee")]
+    Стажер,
+    [Tag("sign_agent")]
+    Представитель,
+    [Tag("sign_other")]
+    Прочие = 99
+}

@@ -1,0 +1,11 @@
+namespace JalriTo.Parameters;
+
+/// <summary>
+/// Сообщение = 0, Предупреждение = 1, Ошибка = 2.
+/// </summary>
+public enum ParameterResultMessageType
+{
+    Сообщение,
+    Предупреждение,
+    Ошибка
+}

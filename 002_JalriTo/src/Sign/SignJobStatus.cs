@@ -1,0 +1,25 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace JalriTo.Sign;
+
+/// <summary>
+/// The values run 0..6: ВОчереди = 0, Подписано = 2, Ошибка = 3, Отменено = 4, Дозаверяется = 5,
+/// Заменено = 6.
+/// </summary>
+public enum SignJobStatus
+{
+    [Display(Name = "В очереди")]
+    ВОчереди,
+    [Display(Name = "Подписывается")]
+    Подписывается,
+    [Display(Name = "Подписано")]
+    Подписано,
+    [Display(Name = "Ошибка")]
+    Ошибка,
+    [Display(Name = "Отменено")]
+    Отменено,
+    [Display(Name = "Дозаверяется")]
+    Дозаверяется,
+    [Display(Name = "Заменено")]
+    Заменено
+}

@@ -1,0 +1,29 @@
+using System.Data;
+using JalriTo.Laboratory;
+using Velsabex.Services.Interfaces;
+using Velsabex.Utils;
+
+namespace Velsabex.Services;
+
+public class GaugeChecksService : BaseCrudService<GaugesCheckModel>, IGaugeChecksService
+{
+    /// <summary>
+    /// A check can be recorded only for equipment whose HasChecks flag is set; a null payload skips
+    /// this test and goes on to the base insert.
+    /// </summary>
+    public override async Task<int> InsertAsync(GaugesCheckModel? payload, IDbTransaction? transaction = null)
+    {
+        if (payload is not null)
+        {
+            // Reads the gauge outside the given transaction, so a gauge inserted in the same
+            // uncommitted transaction may not be visible.
+            var gauge = await UiExts.GetCrudService<GaugeModel>().GetAsync(payload.GaugeId);
+            if (!gauge.HasChecks)
+            {
+                throw new Exception("Оборудование не требует поверки");
+            }
+        }
+
+        return await base.InsertAsync(payload, transaction);
+    }
+}
