@@ -27,10 +27,10 @@ public static class SeatsRows
         // scheme of up to 50 characters can still fail the later checks.
         if (scheme.Length > MaxLength) return null;   // например сырой текст
 
-        // TrimEntries allows spaces around each number, so " 2 / 2 " parses the same as "2/2". An
+        // int.TryParse allows spaces around each number, so " 2 / 2 " parses the same as "2/2". An
         // empty part, as in "2//0" or a trailing "2/", fails TryParse, and the whole scheme
         // becomes null.
-        var parts = scheme.Split('/', StringSplitOptions.TrimEntries);
+        var parts = scheme.Split('/');
         // A scheme with more than five parts is rejected outright, not cut short. "1/1/1/1/1/1"
         // gives null.
         if (parts.Length > Rows) return null;
