@@ -51,6 +51,13 @@ namespace JalriTo
 		}
 
 		/// <summary>
+		/// The file's name as lookups show it (their display member is Name).
+		/// </summary>
+		[NotMapped]
+		[Browsable(false)]
+		public string? Name => Filename;
+
+		/// <summary>
 		/// Тип содержимого файла
 		/// </summary>
 		[Display(Name = "Тип файла")]

@@ -7,7 +7,7 @@ namespace JalriTo
     [Display(Name = "Досмотры")]
 	[Attributes.MenuPath("RefMenu")]
 	[Attributes.UseView]
-	[Attributes.Policy(nameof(LaboratoryId), nameof(LaboratoryPolicy))]
+	[Attributes.Policy(nameof(LaboratoryId), "LaboratoryPolicy")]
     public class InspectionModel : BaseModel
     {
         /// <summary>

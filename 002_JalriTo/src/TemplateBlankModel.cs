@@ -17,7 +17,7 @@ namespace JalriTo;
 
 [MenuPath("RefMenu|Шаблоны",999, false, null, MenuFormType.List, Caption="Бланки")]
 [UseView]
-[Policy(nameof(TemplateBlankModel.LaboratoryId),nameof(LaboratoryPolicy))]
+[Policy(nameof(TemplateBlankModel.LaboratoryId),"LaboratoryPolicy")]
 public class TemplateBlankModel:BaseModel
 {
     /// <summary>

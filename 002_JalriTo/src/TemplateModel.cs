@@ -18,7 +18,7 @@ namespace JalriTo;
 
 [MenuPath("RefMenu|Шаблоны",999, false, null, MenuFormType.List, Caption = "Протоколы")]
 [UseView]
-[Policy(nameof(TemplateModel.LaboratoryId),nameof(LaboratoryPolicy))]
+[Policy(nameof(TemplateModel.LaboratoryId),"LaboratoryPolicy")]
 public class TemplateModel : BaseModel
 {
 

@@ -8,9 +8,9 @@ public class DefaultValueNameAttribute : Attribute
     /// <summary>
     /// Holds a key name, such as "Now" or a property name, not the default value itself.
     /// </summary>
-    public DefaultValueNameAttribute(string name)
+    public DefaultValueNameAttribute(string value)
     {
-        Name = name;
+        Name = value;
     }
 
 

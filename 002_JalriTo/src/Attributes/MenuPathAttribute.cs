@@ -22,11 +22,26 @@ public class MenuPathAttribute : Attribute
     public string Caption { get; set; }
     public MenuFormType FormType { get; set; }
     public string CustomFormTypeName { get; set; }
+    public bool CheckProtectedAccess { get; set; }
+
+    /// <summary>
+    /// Another name for FormType.
+    /// </summary>
+    public MenuFormType MenuForm { get => FormType; set => FormType = value; }
 
     /// <summary>
     /// Типы пользователей, заданные для пункта меню
     /// </summary>
     public HashSet<UserType> UserTypes { get; }
+
+    public MenuPathAttribute(string path, int pos) : this(path, pos, false) { }
+
+    public MenuPathAttribute(string path, int order, bool beginGroup, string formTitle) : this(path, order, beginGroup, caption: formTitle) { }
+
+    public MenuPathAttribute(string path, int menuOrder, bool checkProtectedAccess, MenuFormType menuFormType) : this(path, menuOrder, formType: menuFormType)
+    {
+        CheckProtectedAccess = checkProtectedAccess;
+    }
 
     /// <summary>
     /// The default order of 999 puts items that give no order after those that do.

@@ -13,7 +13,7 @@ namespace JalriTo.Laboratory
     [Table("gauges_lanes")]
     [UseView]
     [MenuPath("RefMenu|Оборудование", 3, false, null, MenuFormType.List)]
-    [Policy(nameof(LaboratoryLaneId),nameof(LaboratoryLanePolicy))]
+    [Policy(nameof(LaboratoryLaneId),"LaboratoryLanePolicy")]
     public class GaugeLaneModel : BaseModel
     {
         /// <summary>

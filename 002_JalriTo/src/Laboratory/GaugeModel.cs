@@ -14,7 +14,7 @@ namespace JalriTo.Laboratory
     [Table("gauges")]
     [UseView]
     [MenuPath("RefMenu|Оборудование", 1, false, null, MenuFormType.List)]
-    [Policy(nameof(Id),nameof(GaugeLanePolicy))]
+    [Policy(nameof(Id),"GaugeLanePolicy")]
     public class GaugeModel : BaseModel
     {
         /// <summary>

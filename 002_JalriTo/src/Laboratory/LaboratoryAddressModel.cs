@@ -13,7 +13,7 @@ namespace JalriTo.Laboratory
     [Table("laboratories_address")]
     [UseView]
     [MenuPath("RefMenu|Лаборатории", 2, false, null, MenuFormType.List)]
-    [Policy(nameof(LaboratoryId),nameof(LaboratoryPolicy))]
+    [Policy(nameof(LaboratoryId),"LaboratoryPolicy")]
     public class LaboratoryAddressModel : BaseModel
     {
         /// <summary>

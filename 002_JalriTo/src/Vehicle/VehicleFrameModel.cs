@@ -1,6 +1,5 @@
 using JalriTo.Attributes;
 using JalriTo.Documents;
-using JalriTo.Enums;
 using JalriTo.Interfaces;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
