@@ -32,7 +32,7 @@ public static class AttachedFilesCatalog
         }
         // Empty parts are dropped and parts are trimmed, so "A||AttachedFiles| X " reads as three
         // parts.
-        string[] parts = path.Split('|', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        string[] parts = path.Split('|').Select(p => p.Trim()).Where(p => p.Length > 0).ToArray();
         int segment = Array.IndexOf(parts, Segment);
         // Needs a model name before the marker and exactly one part after it. IndexOf takes the
         // first marker, so a repeated marker fails.
