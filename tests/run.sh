@@ -1,0 +1,21 @@
+#!/usr/bin/env bash
+# Builds the solution and runs the tests under Mono (xunit.runner.console, under Xvfb for the
+# forms); the last line it prints is "N passed, N failed".
+set -euo pipefail
+cd "$(dirname "$0")/.."
+export MONO_IOMAP=all
+dotnet build Velsabex.sln -nologo -v q -clp:ErrorsOnly
+packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+results=$(mktemp -d)/results.xml
+status=0
+xvfb-run -a mono "$runner" tests/bin/Debug/net48/Velsabex.Tests.dll -noappdomain -parallel none -xml "$results" || status=$?
+[ -f "$results" ] || { echo "0 passed, 1 failed"; exit 1; }
+python3 - "$results" <<'PY'
+import sys, xml.etree.ElementTree as ET
+a = ET.parse(sys.argv[1]).getroot().findall('assembly')
+passed = sum(int(x.get('passed', 0)) for x in a)
+failed = sum(int(x.get('failed', 0)) + int(x.get('errors', 0)) for x in a)
+print(f"{passed} passed, {failed} failed")
+PY
+exit $status
