@@ -1,0 +1,9 @@
+namespace JalriTo;
+
+/// <summary>
+/// Names the attachment part of a parameter path "Model|Prop|AttachedFiles|FileType".
+/// </summary>
+public static class FillModel
+{
+    public const string AttachedFiles = AttachedFilesCatalog.Segment;
+}
