@@ -73,6 +73,7 @@ public class CadesSignedData
         var cms = new SignedCms(new ContentInfo(ContentBytes()), detached);
         var cmsSigner = new CmsSigner(certificate)
         {
+            DigestAlgorithm = new Oid("2.16.840.1.101.3.4.2.1"), // SHA-256
             IncludeOption = signer.Options == CAPICOM_CERTIFICATE_INCLUDE_OPTION.CAPICOM_CERTIFICATE_INCLUDE_WHOLE_CHAIN
                 ? X509IncludeOption.WholeChain
                 : X509IncludeOption.ExcludeRoot
@@ -90,7 +91,7 @@ public class CadesSignedData
         var message = Convert.FromBase64String(signedMessage);
         var cms = detached ? new SignedCms(new ContentInfo(ContentBytes()), true) : new SignedCms();
         cms.Decode(message);
-        cms.CheckSignature(true);
+        cms.CheckSignature(false);
         if (cadesType == CADESCOM_CADES_TYPE.CADESCOM_CADES_X_LONG_TYPE_1 && cms.SignerInfos.Cast<SignerInfo>().Any(s => TimeStamp(s) == null))
             throw new COMException("В подписи нет штампа времени CAdES-X Long Type 1", unchecked((int)0x80091004));
         _message = message;

@@ -29,11 +29,10 @@ namespace NameCaseLib
                 var isName = i == 0 || char.IsUpper(words[i][0]);
                 if (!isName && !agrees)
                     continue;
-                var declined = !isName || i == 0
-                    ? string.Join("-", word.Split('-').Select(p => Surname(p, man, !isName)))
-                    : i == 1 ? FirstName(word, man) : i == 2 ? Patronymic(word, man) : word;
+                words[i] = !isName || i == 0
+                    ? string.Join("-", words[i].Split('-').Select(p => KeepCase(p, Surname(p.ToLowerInvariant(), man, !isName))))
+                    : KeepCase(words[i], i == 1 ? FirstName(word, man) : i == 2 ? Patronymic(word, man) : word);
                 agrees = IsAdjective(word);
-                words[i] = KeepCase(words[i], declined);
             }
             return string.Join(" ", words);
         }
