@@ -30,7 +30,7 @@ namespace FgisLibV2
         /// The laboratory's session and the protocol to create; null when the laboratory has no
         /// token (the callback skipped it, now or earlier).
         /// </summary>
-        public async Task<(FgisSession Session, ProtocolBiModel Protocol)?> MakeProtocolAsync(ProtocolBiModel protocol)
+        public async Task<Tuple<FgisSession, ProtocolBiModel>?> MakeProtocolAsync(ProtocolBiModel protocol)
         {
             var regNumber = protocol.LaboratoryRegNumber;
             if (_skipped.Contains(regNumber))
@@ -47,7 +47,7 @@ namespace FgisLibV2
                 }
                 _sessions[regNumber] = session = new FgisSession(regNumber, args.Token!, new FgisApi(new ProtocolsApi(Host, regNumber, log)));
             }
-            return (session, protocol);
+            return Tuple.Create(session, protocol);
         }
     }
 
