@@ -2,6 +2,7 @@ using System.Text.Json;
 using JalriTo;
 using JalriTo.Attributes;
 using JalriTo.Documents;
+using DriveType = JalriTo.Documents.DriveType;
 using JalriTo.Gosts;
 using JalriTo.Mobile;
 using JalriTo.Parameters;
@@ -184,5 +185,35 @@ public class ModelLibraryTests
         Assert.Equal("225/45ZR17", checklist.RearTireSize());
         checklist.FrontTireHeight = null;
         Assert.Equal("", checklist.FrontTireSize());
+    }
+
+    [Fact]
+    public void Models_RaisePropertyChangedWithThePropertyName()
+    {
+        List<string?> Changes(BaseModel model, Action change)
+        {
+            var names = new List<string?>();
+            model.PropertyChanged += (_, e) => names.Add(e.PropertyName);
+            change();
+            return names;
+        }
+
+        var file = new FileModel();
+        Assert.Equal(["Filename"], Changes(file, () => file.Filename = "a.pdf"));
+        var condition = new DocConditionModel();
+        Assert.Equal(["LaboratoryAddressId"], Changes(condition, () => condition.LaboratoryAddressId = 4));
+        var brand = new VehicleBrandModel();
+        Assert.Equal(["Name"], Changes(brand, () => brand.Name = "Лада"));
+        Assert.Empty(Changes(brand, () => brand.Name = "Лада"));
+        var parameter = new ParameterModel();
+        Assert.Equal(["Name"], Changes(parameter, () => parameter.Name = "VIN"));
+        var checklist = new DocChecklistModel();
+        Assert.Equal(["FrontTires", "FrontTireWidth"], Changes(checklist, () => checklist.FrontTireWidth = 205));
+
+        var item = new ProcessItemModel();
+        var woven = new List<string?>();
+        item.PropertyChanged += (_, e) => woven.Add(e.PropertyName);
+        item.ErrorMessage = "Нет связи";
+        Assert.Equal(["ErrorMessage"], woven);
     }
 }
