@@ -1,0 +1,7 @@
+using JalriTo.Laboratory;
+
+namespace Velsabex.Services.Interfaces;
+
+public interface IGaugesService : IBaseCrudService<GaugeModel>
+{
+}

@@ -1,0 +1,7 @@
+using JalriTo.Parameters;
+
+namespace Velsabex.Services.Interfaces;
+
+public interface IParametersService : IBaseCrudService<ParameterModel>
+{
+}
