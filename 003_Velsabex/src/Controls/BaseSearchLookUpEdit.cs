@@ -1,4 +1,3 @@
-using Velsabex.Controller;
 using Velsabex.Services.Interfaces;
 using Velsabex.Utils;
 using JalriTo;

@@ -1,4 +1,3 @@
-using Velsabex.Model;
 using Velsabex.Services.Interfaces;
 using Velsabex.Utils;
 using DevExpress.Utils;

@@ -1,6 +1,5 @@
 using JalriTo;
 using JalriTo.Blanks;
-using JalriTo.Utils;
 using Velsabex.Forms.Utils;
 using Velsabex.Services.Interfaces;
 using Velsabex.Utils;

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq.Expressions;
-using Velsabex.Data.Annotations;
 using Velsabex.Services.Interfaces;
 using Velsabex.Utils;
 using JalriTo.Fgis;

@@ -1,15 +1,5 @@
 using JalriTo;
-using JalriTo.BLL;
-using JalriTo.Dto;
 using JalriTo.Parameters;
-using JalriTo.Plugin.Books;
-using JalriTo.Plugin.Import;
-using JalriTo.Plugin.Import.AttachedFiles;
-using JalriTo.Plugin.Import.Brand;
-using JalriTo.Plugin.Import.EstimateData;
-using JalriTo.Plugin.Import.Gosts;
-using JalriTo.Plugin.Import.Protocol;
-using Velsabex.Data;
 using Velsabex.Services.Interfaces;
 using Velsabex.Utils;
 using Dapper;

@@ -1,6 +1,5 @@
 using System.Data;
 using Velsabex.Services.Db;
-using Velsabex.Services.FullText;
 using Velsabex.Services.Interfaces;
 using Velsabex.Utils;
 using JalriTo.Documents;

@@ -7,8 +7,6 @@ using JalriTo.Laboratory;
 using JalriTo.Parameters;
 using JalriTo.Sign;
 using Velsabex.Utils;
-using CadesManaged.Sign;
-using Services;
 
 namespace Velsabex.Services;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Formats.Asn1;
 using System.Linq;
 
-using Resources=VelsabexViewer.Properties.Resources;
  
 
 namespace Velsabex.Utils;

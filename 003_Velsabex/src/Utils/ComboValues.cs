@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
-using Resources=VelsabexViewer.Properties.Resources;
 using JalriTo;
  
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 
-using Resources=VelsabexViewer.Properties.Resources;
  
 
 namespace Velsabex.Utils;

@@ -5,7 +5,6 @@ using CAdESCOM;
 using CAPICOM;
 using DevExpress.Pdf;
 
-using Resources=VelsabexViewer.Properties.Resources;
  
 
 namespace Velsabex.Utils;

@@ -26,8 +26,7 @@ public static partial class MultilineText {
     }
 
     // Схлопывает перевод строки вместе с отступом вокруг него.
-    [GeneratedRegex(@"[ \t]*(?:(?:\r\n|\r|\n)[ \t]*)+")]
-    private static partial Regex LineBreak();
+    private static Regex LineBreak() => new(@"[ \t]*(?:(?:\r\n|\r|\n)[ \t]*)+");
 }
 
 // Ссылки на пункты/приложения стандарта одной строкой (d_nd_clauses).
@@ -37,17 +36,13 @@ public static partial class NormDocClauses {
     public const string TagPrimary = "d_nd_clauses_pz";
     public static readonly string[] ReservedTags = [Tag, TagPrimary];
 
-    [GeneratedRegex(@"^п\.\s*(?:(?<letter>[А-ЯA-Z])\.?\s*)?(?<number>\d+(?:\.\d+)*)\.?\s*(?<annex>прил\.\s*[А-ЯA-Z])?$")]
-    private static partial Regex LetteredRegex();
+    private static Regex LetteredRegex() => new(@"^п\.\s*(?:(?<letter>[А-ЯA-Z])\.?\s*)?(?<number>\d+(?:\.\d+)*)\.?\s*(?<annex>прил\.\s*[А-ЯA-Z])?$");
 
-    [GeneratedRegex(@"^прил\.\s*(?<letters>[А-ЯA-Z](?:\s*,\s*[А-ЯA-Z])*)$")]
-    private static partial Regex AnnexRegex();
+    private static Regex AnnexRegex() => new(@"^прил\.\s*(?<letters>[А-ЯA-Z](?:\s*,\s*[А-ЯA-Z])*)$");
 
-    [GeneratedRegex(@"^п\.\s*(?<numbers>.+)$")]
-    private static partial Regex PlainRegex();
+    private static Regex PlainRegex() => new(@"^п\.\s*(?<numbers>.+)$");
 
-    [GeneratedRegex(@"\s+")]
-    private static partial Regex SpacesRegex();
+    private static Regex SpacesRegex() => new(@"\s+");
 
     // rows — пары (ГОСТ, строка) в порядке документов. Результат — ссылки по стандартам через запятую
     // («п. 4.2, п. 5.3 ГОСТ …»); стандарт без разобранных пунктов выводится как есть.

@@ -1,10 +1,8 @@
 using Velsabex.Controls;
-using Velsabex.Forms.Interfaces;
 using Velsabex.Properties;
 using Velsabex.Reports;
 using Velsabex.Services;
 using Velsabex.Services.Interfaces;
-using Velsabex.Services.Sign;
 using Velsabex.Utils;
 using JalriTo;
 using JalriTo.Documents;

@@ -16,7 +16,6 @@ using Velsabex.Utils;
 using JalriTo;
 using JalriTo.Documents;
 using JalriTo.Laboratory;
-using JalriTo.LogicErrors;
 using JalriTo.Sign;
 using JalriTo.Vehicle;
 using DevExpress.XtraBars;

@@ -8,7 +8,6 @@ using Velsabex.Services;
 using Velsabex.Services.Interfaces;
 using Velsabex.Utils;
 using JalriTo;
-using JalriTo.Classifiers;
 using JalriTo.Fgis;
 using JalriTo.Fgis.Mapping;
 using DevExpress.XtraEditors;

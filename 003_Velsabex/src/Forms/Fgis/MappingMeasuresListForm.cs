@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Linq;
 using System.Windows.Forms;
 using Velsabex.Controls;
-using Velsabex.Forms.Classifiers;
 using Velsabex.Properties;
 using Velsabex.Services;
 using Velsabex.Utils;

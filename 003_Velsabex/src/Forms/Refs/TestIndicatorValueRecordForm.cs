@@ -10,18 +10,11 @@ using DevExpress.XtraLayout;
 using DevExpress.XtraLayout.Customization;
 using DevExpress.XtraLayout.Utils;
 using DevExpress.XtraTab;
-using Velsabex.DataEditors;
-using Velsabex.Forms.Constants;
 using Velsabex.LookUps;
 using Velsabex.Services;
 using JalriTo;
-using JalriTo.Constants;
 using JalriTo.Gosts;
-using JalriTo.Info;
 using JalriTo.Parameters;
-using JalriTo.References;
-using JalriTo.Settings;
-using JalriTo.Users;
 using System.Collections.Generic;
 using System.Windows.Forms;
 

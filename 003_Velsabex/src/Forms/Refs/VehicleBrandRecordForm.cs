@@ -1,5 +1,4 @@
 using Velsabex.Controls;
-using Velsabex.DataEditors;
 using Velsabex.ParametersControls;
 using Velsabex.Services;
 using Velsabex.Services.Interfaces;

@@ -1,0 +1,7 @@
+// Namespaces the program's files rely on without naming them.
+global using System.ComponentModel;
+global using System.ComponentModel.DataAnnotations;
+global using System.Drawing;
+global using System.Runtime.CompilerServices;
+global using System.Windows.Forms;
+global using StringSplitOptions = Velsabex.Utils.SplitOptions;
