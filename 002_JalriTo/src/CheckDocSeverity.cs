@@ -12,5 +12,11 @@ public enum CheckDocSeverity
     Запрет,
 
     [Display(Name = "Предупреждение")]
-    Предупреждение
+    Предупреждение,
+
+    [Display(Name = "Запрет")]
+    Error = Запрет,
+
+    [Display(Name = "Предупреждение")]
+    Warning = Предупреждение
 }

@@ -11,5 +11,11 @@ public enum CheckDocType
     ЧекЛист,
 
     [Display(Name = "Документ заявителя")]
-    ДокументЗаявителя
+    ДокументЗаявителя,
+
+    [Display(Name = "Чек-лист")]
+    Checklist = ЧекЛист,
+
+    [Display(Name = "Документ заявителя")]
+    Claim = ДокументЗаявителя
 }

@@ -13,5 +13,15 @@ public enum ClaimExcelMappingType
     /// <summary>
     /// Поле заявителя (КУТС).
     /// </summary>
-    КУТС = 1
+    КУТС = 1,
+
+    /// <summary>
+    /// Таблица: заголовки в первой строке.
+    /// </summary>
+    Horizontal = Таблица,
+
+    /// <summary>
+    /// Карточка КУТС: значения по ячейкам.
+    /// </summary>
+    Vertical = КУТС
 }

@@ -260,5 +260,90 @@ public enum FileType
     /// Прочее = 99 lies between the 91..96 and 100..116 blocks, so neither block may grow into 99.
     /// </summary>
     [Tag("Other")]
-    Прочее = 99
+    Прочее = 99,
+
+    // Names the program uses for these values, and its new values 202..208
+    [Display(Name = "Экспертное заключение")]
+    ExpertiseConclusion = 206,
+
+    // Names the program uses for these values, and its new values 202..208 (order chosen so that Mono's ToString gives the Russian names where it can)
+    BrokerFacsimile = Факсимиле,
+    [Display(Name = "Фото для отчёта")]
+    PhotoExamplesForReport = 202,
+    [Display(Name = "Инвойс")]
+    InspectionInvoice = Инвойс,
+    [Display(Name = "Акт приема передачи")]
+    FilesDoneByFtp = ШаблонАктПриемаПередачи,
+    [Display(Name = "Протокол экспертизы")]
+    ExpertiseProtocol = ПротоколЭкспертизы,
+    [Display(Name = "Скан ПТС")]
+    TransportPassportScan = 207,
+    [Display(Name = "Файл результат шумомера")]
+    Decibelmeter = РезультатШумомер,
+    [Display(Name = "Шаблон документа")]
+    Sign = ШаблонДокумента,
+    [Display(Name = "Пакет заявки на ТС")]
+    VehicleApplicationPackage = 208,
+    [Display(Name = "Поступление бланков")]
+    ШаблонДокВходящегоБланкаПисьмо = ШаблонПоступлениеБланков,
+    FileJpg = Фотография,
+    [Display(Name = "Документ Word 97-2003")]
+    LegacyWord = 205,
+    [Display(Name = "Выбытие бланков")]
+    DocBlanksDisposedTemplate = ШаблонВыбытиеБланков,
+    [Display(Name = "Подготовленное дело")]
+    PreparedDocumentPackage = ПодготовленноеДело,
+    [Display(Name = "Файл Excel")]
+    ExcelFormat = 203,
+    [Display(Name = "Приложение 1 к первичной записи")]
+    FilesRepeatReturned = ШаблонПриложение1КПервичнойЗаписи,
+    [Display(Name = "Поступление бланков")]
+    BlankTemplate = ШаблонПоступлениеБланков,
+    [Display(Name = "Первичная запись")]
+    RecordSigned = ШаблонПервичнаяЗапись,
+    [Display(Name = "Решение")]
+    FilesSent = ШаблонРешение,
+    [Display(Name = "Подпись протокола испытаний (.sig)")]
+    SignedDocumentSignature = ПодписьПИ,
+    [Display(Name = "Подпись первичной записи (.sig)")]
+    ПодписьСуммарногоПротокола = ПодписьПЗ,
+    [Display(Name = "Подготовленное дело")]
+    Case = ПодготовленноеДело,
+    [Display(Name = "Подпись протокола испытаний (.sig)")]
+    ПодписьПрошитогоФайла = ПодписьПИ,
+    [Display(Name = "Документ к подписи (PDF)")]
+    PDF = ДокументКПодписи,
+    [Display(Name = "Шаблон документа")]
+    Template = ШаблонДокумента,
+    [Display(Name = "Подписанная первичная запись")]
+    СуммарныйПротокол = ПодписаннаяПЗ,
+    [Display(Name = "Подписанное дело")]
+    SignedDocumentPackage = ПодписанноеДело,
+    [Display(Name = "Подписанное дело")]
+    Arhive = ПодписанноеДело,
+    [Display(Name = "СБКТС")]
+    FilesClaimSigned = ШаблонСБКТС,
+    [Display(Name = "Подписанное дело")]
+    ИтоговоеСостояниеЗаявки = ПодписанноеДело,
+    [Tag("Other")]
+    Other = Прочее,
+    [Display(Name = "Заявка")]
+    FilesCreated = ШаблонЗаявка,
+    [Display(Name = "Подпись первичной записи (.sig)")]
+    SignedDocumentSupplementSignature = ПодписьПЗ,
+    [Display(Name = "Шаблон документа")]
+    sign = ШаблонДокумента,
+    [Display(Name = "Подписанный протокол испытаний")]
+    ПрошитОбщийФайл = ПодписанныйПИ,
+    [Display(Name = "Протокол испытаний")]
+    TestProtocol = ПротоколИспытания,
+    Подпись = Факсимиле,
+    [Display(Name = "Приложение к заявке")]
+    FilesGot = ШаблонПриложениеКЗаявке,
+    [Display(Name = "Документ Word")]
+    Word = 204,
+    [Display(Name = "Титульный лист")]
+    FilesFormed = ШаблонТитульныйЛист,
+    [Display(Name = "Протокол испытаний")]
+    ProtocolSigned = ШаблонПИ
 }

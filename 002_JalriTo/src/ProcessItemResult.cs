@@ -19,5 +19,25 @@ public enum ProcessItemResult
     Выгрузка = 7,
     Отправка = 8,
     Ожидание = 9,
-    Отмена = 99
+    Отмена = 99,
+
+    // Order chosen so that Mono's ToString gives the Russian name where it can
+    Отменен = Отмена,
+    Skip = 10,
+    Ok = Успешно,
+    Success = Успешно,
+    Skipped = Skip,
+    Warning = Предупреждение,
+    Wait = Ожидание,
+    Error = Ошибка,
+    FullApprove = Отправка,
+    ГотовлюФайл = Формирование,
+    Done = Успешно,
+    ApproveDocumentSet = Выгрузка,
+    ЗапускNetOffice = Конвертация,
+    Processing = Обработка,
+    Process = Обработка,
+    СоздатьФайл = Подписание,
+    Успех = Успешно,
+    Interruption = Отмена
 }

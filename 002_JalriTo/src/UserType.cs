@@ -14,5 +14,18 @@ public enum UserType
     Руководитель,
     ФГИС,
     ТолькоЧтение = 8,
-    Администратор = 9
+    Администратор = 9,
+
+    Administrator = Администратор,
+    ADMINISTRATOR = Администратор,
+    SuperAdmin = Администратор,
+    Chief = Руководитель,
+    LaboratoryHead = Руководитель,
+    Gis = ФГИС,
+    CaptureHeaders = Менеджер,
+    CkechListsHeaders = Эксперт,
+    ConditionsHeaders = Метролог,
+    Station = 5,
+    SignStationHeaders = Station,
+    HR = 6
 }

@@ -8,4 +8,8 @@ public enum MenuFormType
     List,
     Record,
     Custom,
+
+    ListForm = List,
+    RecordForm = Record,
+    CustomForm = Custom,
 }

@@ -6,5 +6,7 @@ namespace JalriTo.Documents;
 public enum BlankType
 {
     Основные,
-    Дополнительные
+    Дополнительные,
+
+    Blanks = Основные
 }

@@ -10,5 +10,10 @@ public enum GaugesCheckDateFormat
     [Display(Name = "от ДД.ММ.ГГГГ до ДД.ММ.ГГГГ")]
     ОтДДММГГГГДоДДММГГГГ,
     [Display(Name = "до ДД.ММ.ГГГГ")]
-    ДоДДММГГГГ
+    ДоДДММГГГГ,
+
+    [Display(Name = "от ДД.ММ.ГГГГ до ДД.ММ.ГГГГ")]
+    DoubleDate = ОтДДММГГГГДоДДММГГГГ,
+    [Display(Name = "до ДД.ММ.ГГГГ")]
+    SingleDate = ДоДДММГГГГ
 }

@@ -16,5 +16,20 @@ public enum StaffPlanType
     [Tag("sign_agent")]
     Представитель,
     [Tag("sign_other")]
-    Прочие = 99
+    Прочие = 99,
+
+    // Order chosen so that Mono's ToString gives the Russian name where it can
+    Ekspert = Эксперт,
+    Начинающий = Стажер,
+    Expert = Эксперт,
+    Rukovoditel = Руководитель,
+    Stazher = Стажер,
+    Trn = Стажер,
+    Predstavitel = Представитель,
+    Trainee = Стажер,
+    Bos = Руководитель,
+    Член_Комиссии = Эксперт,
+    Boss = Руководитель,
+    Ins = Эксперт,
+    Заявитель = Представитель
 }

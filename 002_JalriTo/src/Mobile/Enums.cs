@@ -23,7 +23,23 @@ namespace JalriTo.Mobile
         [Display(Name = "Электро")]
         Электр,
         [MobileDisplay("ГБО")]
-        ГБО
+        ГБО,
+
+        [MobileDisplay("Бензин")]
+        GasolineEight = Бензин,
+        [MobileDisplay("Бензин+Гибрид")]
+        [Display(Name = "Бензин+Гибрид")]
+        GasolineTurbo = БензинГибрид,
+        [MobileDisplay("Дизель")]
+        Diesel = Дизель,
+        [MobileDisplay("Дизель+Гибрид")]
+        [Display(Name = "Дизель+Гибрид")]
+        DieselTurbo = ДизельГибрид,
+        [MobileDisplay("Электр.")]
+        [Display(Name = "Электро")]
+        Electric = Электр,
+        [MobileDisplay("ГБО")]
+        Hydrogen = ГБО
     }
 
     /// <summary>

@@ -23,5 +23,24 @@ public enum OutputFormat
     [Display(Name = "Число +N")]
     ЧислоПлюс,
     [Display(Name = "Дата d mon yyyy г.")]
-    ДатаDMonYYYYg
+    ДатаDMonYYYYg,
+
+    [Display(Name = "По умолчанию")]
+    Raw = ПоУмолчанию,
+    [Display(Name = "По умолчанию")]
+    Normal = ПоУмолчанию,
+    [Display(Name = "Дата dd.MM.yyyy")]
+    Full = ДатаDDMMYYYY,
+    [Display(Name = "Дата dd mon yyyy г.")]
+    NormalizeRuLong = ДатаDDMonYYYYg,
+    [Display(Name = "Дата dd.MM.yy")]
+    DateOutChecklist = ДатаDDMMYY,
+    [Display(Name = "Дата dd mon yyyy")]
+    NormalizeRu = ДатаDDMonYYYY,
+    [Display(Name = "Число +N")]
+    NormalizeSign = ЧислоПлюс,
+    [Display(Name = "Число +N")]
+    Positive = ЧислоПлюс,
+    [Display(Name = "Дата d mon yyyy г.")]
+    NormalizeRuLongFirstZero = ДатаDMonYYYYg
 }

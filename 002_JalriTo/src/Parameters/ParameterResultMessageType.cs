@@ -7,5 +7,11 @@ public enum ParameterResultMessageType
 {
     Сообщение,
     Предупреждение,
-    Ошибка
+    Ошибка,
+
+    Information = Сообщение,
+    Notice = Сообщение,
+    Warning = Предупреждение,
+    Error = Ошибка,
+    E = Ошибка
 }

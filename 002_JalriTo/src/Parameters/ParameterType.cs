@@ -15,5 +15,37 @@ public enum ParameterType
     [Display(Name = "4 числа")]
     Число4,
     Дата,
-    Булево
+    Булево,
+
+    // Order chosen so that Mono's ToString gives the Russian name where it can
+    Money = Выбор,
+    Decimal = Число,
+    Bool = Булево,
+    [Display(Name = "4 числа")]
+    Digital = Число4,
+    Number = Число,
+    [Display(Name = "4 числа")]
+    MultilineText = Число4,
+    Varchar = Строка,
+    Sql = 8,
+    Combobox = Выбор,
+    [Display(Name = "2 числа")]
+    Digits2 = Число2,
+    [Display(Name = "2 числа")]
+    ListOfString = Число2,
+    String = Строка,
+    [Display(Name = "2 числа")]
+    Integer = Число2,
+    ScriptCsharp = 9,
+    Boolean = Булево,
+    Unchnaged = Выбор,
+    [Display(Name = "4 числа")]
+    Digits4 = Число4,
+    [Display(Name = "4 числа")]
+    Table = Число4,
+    DateTime = Дата,
+    Combo = Выбор,
+    Map = 7,
+    Date = Дата,
+    Text = Строка
 }

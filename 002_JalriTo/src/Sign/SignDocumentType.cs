@@ -23,5 +23,29 @@ public enum SignDocumentType
     [Display(Name = "Первичная запись")]
     ПервичнаяЗапись = 35,
     [Display(Name = "Фото")]
-    Фото = 1000
+    Фото = 1000,
+
+    // Order chosen so that Mono's ToString gives the Russian name where it can
+    [Display(Name = "Акт приема-передачи")]
+    Explication = АктПриемаПередачи,
+    [Display(Name = "Первичная запись")]
+    Minutes = ПервичнаяЗапись,
+    [Display(Name = "Решение")]
+    SignedQuestion = Решение,
+    [Display(Name = "Заявка")]
+    Review = Заявка,
+    [Display(Name = "Приложение к заявке")]
+    ReviewAppendix = ПриложениеКЗаявке,
+    [Display(Name = "Первичная запись")]
+    СуммарныйПротокол = ПервичнаяЗапись,
+    [Display(Name = "Фото")]
+    Photo = Фото,
+    [Display(Name = "Протокол испытаний")]
+    DelayReasonProtocol = ПротоколИспытаний,
+    [Display(Name = "Протокол испытаний")]
+    ResultForm = ПротоколИспытаний,
+    [Display(Name = "СБКТС")]
+    ReviewRegulatory = СБКТС,
+    [Display(Name = "Протокол испытаний")]
+    ПрошитыйФайл = ПротоколИспытаний
 }

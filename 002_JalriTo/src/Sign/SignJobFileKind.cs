@@ -10,5 +10,8 @@ public enum SignJobFileKind
     [Display(Name = "Документ")]
     Документ,
     [Display(Name = "Фото")]
-    Фото
+    Фото,
+
+    [Display(Name = "Документ")]
+    ЧастьДела = Документ
 }

@@ -21,5 +21,25 @@ public enum SignJobStatus
     [Display(Name = "Дозаверяется")]
     Дозаверяется,
     [Display(Name = "Заменено")]
-    Заменено
+    Заменено,
+
+    // Order chosen so that Mono's ToString gives the Russian name where it can
+    [Display(Name = "Подписано")]
+    Signed = Подписано,
+    [Display(Name = "В очереди")]
+    Queued = ВОчереди,
+    [Display(Name = "Подписано")]
+    Подписана = Подписано,
+    [Display(Name = "Дозаверяется")]
+    УсиливаетсяПодпись = Дозаверяется,
+    [Display(Name = "Подписано")]
+    Completed = Подписано,
+    [Display(Name = "Отменено")]
+    Cancelled = Отменено,
+    [Display(Name = "Дозаверяется")]
+    Enhancing = Дозаверяется,
+    [Display(Name = "Подписывается")]
+    Signing = Подписывается,
+    [Display(Name = "Подписывается")]
+    Processing = Подписывается
 }

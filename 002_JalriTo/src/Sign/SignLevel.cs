@@ -15,5 +15,12 @@ public enum SignLevel
     [Display(Name = "Простая (CAdES-BES)")]
     Простая = 0,
     [Display(Name = "Усиленная со штампом времени (CAdES-X Long Type 1)")]
-    Усиленная = 1
+    Усиленная = 1,
+
+    [Display(Name = "Простая (CAdES-BES)")]
+    Simple = Простая,
+    [Display(Name = "Усиленная со штампом времени (CAdES-X Long Type 1)")]
+    Strong = Усиленная,
+    [Display(Name = "Усиленная со штампом времени (CAdES-X Long Type 1)")]
+    УсиленнаяПодпись = Усиленная
 }

@@ -12,5 +12,8 @@ public enum SignStepStatus
     [Display(Name = "Подписан")]
     Подписан,
     [Display(Name = "Ошибка")]
-    Ошибка
+    Ошибка,
+
+    [Display(Name = "Ждёт")]
+    Ожидание = Ждёт
 }

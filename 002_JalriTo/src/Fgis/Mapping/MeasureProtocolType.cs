@@ -7,5 +7,12 @@ public enum MeasureProtocolType
 {
     Все,
     ПИ,
-    ПТЭ
+    ПТЭ,
+
+    // Order chosen so that Mono's ToString gives the Russian name where it can
+    УниверсальИндикатор = Все,
+    Both = Все,
+    TestProtocol = ПТЭ,
+    Test = ПТЭ,
+    ProtocolOfMeasurement = ПИ
 }
