@@ -9,6 +9,7 @@ namespace SqlServerStub;
 static class Program
 {
     public static string PgConnection = "";
+    public static readonly bool Trace = Environment.GetEnvironmentVariable("SQLSERVER_TRACE") == "1";
 
     static void Main(string[] args)
     {

@@ -115,6 +115,7 @@ sealed partial class Session(TcpClient client)
             for (int i = 0; i < b.Length; i++) b[i] = (byte)(((b[i] ^ 0xA5) << 4 | (b[i] ^ 0xA5) >> 4) & 0xFF);
             return Encoding.Unicode.GetString(b);
         }
+        if (Program.Trace) Console.Error.WriteLine($"LOGIN7 TDS version 0x{version:X8}, packet size {packetSize}, flags3 0x{r.Buffer[27]:X2}");
         login = Field(40);
         var password = Field(44, true);
         db = Field(68);
@@ -396,10 +397,15 @@ sealed partial class Session(TcpClient client)
         var args = new List<Value>();
         var rw = NewRewriter(ctx, args);
         var sql = shape.Replace("{0}", "(" + rw.Emit(expr) + ")");
-        using var c = Command(sql, args);
-        using var rd = c.ExecuteReader();
-        rd.Read();
-        return new Value(rd.IsDBNull(0) ? null : rd.GetValue(0), TypeOf(rd.GetDataTypeName(0)));
+        Value res = null!;
+        Guard(() =>
+        {
+            using var c = Command(sql, args);
+            using var rd = c.ExecuteReader();
+            rd.Read();
+            res = new Value(rd.IsDBNull(0) ? null : rd.GetValue(0), TypeOf(rd.GetDataTypeName(0)));
+        });
+        return res;
     }
 
     static NpgsqlDbType TypeOf(string pgType) => Types.Db(pgType switch
@@ -503,14 +509,17 @@ sealed partial class Session(TcpClient client)
         q.AddRange(n.Skip(i));
         var args = new List<Value>();
         var sql = NewRewriter(ctx, args).Emit(q);
-        using var c = Command(sql, args);
-        using var rd = c.ExecuteReader();
-        rowCount = 0;
-        while (rd.Read())
+        Guard(() =>
         {
-            rowCount++;
-            for (int k = 0; k < targets.Count; k++) Assign(targets[k], new Value(rd.IsDBNull(k) ? null : rd.GetValue(k), targets[k].Type));
-        }
+            using var c = Command(sql, args);
+            using var rd = c.ExecuteReader();
+            rowCount = 0;
+            while (rd.Read())
+            {
+                rowCount++;
+                for (int k = 0; k < targets.Count; k++) Assign(targets[k], new Value(rd.IsDBNull(k) ? null : rd.GetValue(k), targets[k].Type));
+            }
+        });
     }
 
     /// <summary>Runs a query or DML statement and writes its results.</summary>
@@ -519,14 +528,14 @@ sealed partial class Session(TcpClient client)
         var args = new List<Value>();
         var rw = NewRewriter(ctx, args);
         var sql = rw.Emit(n);
-        if (Environment.GetEnvironmentVariable("SQLSERVER_TRACE") == "1") Console.Error.WriteLine("PG: " + sql);
+        if (Program.Trace) Console.Error.WriteLine("PG: " + sql);
         bool sp = savepoint && tranCount > 0;
         if (sp) Pg("SAVEPOINT tsql_stmt");
         try
         {
-            using var c = Command(sql, args);
-            using var rd = c.ExecuteReader();
-            WriteResults(rd, rw, n[0].Up);
+            using (var c = Command(sql, args))
+            using (var rd = c.ExecuteReader())
+                WriteResults(rd, rw, n[0].Up);
             if (sp) Pg("RELEASE SAVEPOINT tsql_stmt");
         }
         catch (PostgresException e)
