@@ -123,7 +123,7 @@ sealed partial class Session(TcpClient client)
         var cs = new NpgsqlConnectionStringBuilder(Program.PgConnection)
         {
             Username = login, Password = password, Database = db, SearchPath = "dbo,tsql,public", Enlist = false,
-            NoResetOnClose = false, IncludeErrorDetail = true,
+            Pooling = false, IncludeErrorDetail = true,
         };
         try
         {
@@ -163,6 +163,7 @@ sealed partial class Session(TcpClient client)
                     using var c2 = new NpgsqlCommand(new StreamReader(s).ReadToEnd(), pg);
                     c2.ExecuteNonQuery();
                     pg.ReloadTypes();
+                    Names[db] = new ConcurrentDictionary<string, string>();
                 }
             names = Names.GetOrAdd(db, _ => new ConcurrentDictionary<string, string>());
             using var c3 = new NpgsqlCommand("select lname, name from tsql.names", pg);
