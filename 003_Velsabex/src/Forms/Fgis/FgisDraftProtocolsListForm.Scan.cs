@@ -11,8 +11,8 @@ public partial class FgisDraftProtocolsListForm
 {
     /// <summary>
     /// The PDF of the protocol sent with the draft: from the claim's signed case when it has one,
-    /// else the separately signed protocol, else the scan named by the protocol number in the
-    /// laboratory's scan folder. Without any of them the draft goes without a scan and a note says so.
+    /// else the separately signed protocol, else the scan with the protocol number in its name in
+    /// the laboratory's scan folder. Without any of them the draft goes without a scan and a note says so.
     /// </summary>
     private async Task<FileBiModel?> GetProtocolScanAsync(FgisDocClaimModel claim, List<string> notes)
     {
@@ -34,18 +34,21 @@ public partial class FgisDraftProtocolsListForm
         }
 
         var number = FgisDraftProtocolData.ProtocolNumber(claim.No, claim.ProtocolType, claim.NumberMask);
-        var name = string.Concat(number.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c)) + ".pdf";
-        var scan = string.IsNullOrWhiteSpace(claim.PathToScanProtocols) || !Directory.Exists(claim.PathToScanProtocols)
-            ? null
-            : Directory.EnumerateFiles(claim.PathToScanProtocols, "*.pdf")
-                .FirstOrDefault(f => string.Equals(Path.GetFileName(f), name, StringComparison.OrdinalIgnoreCase));
-        if (scan == null)
+        var folder = claim.PathToScanProtocols;
+        var scans = string.IsNullOrWhiteSpace(folder) || !Directory.Exists(folder)
+            ? []
+            : GetProtocolFilenames(Directory.GetFiles(folder, "*.pdf").ToList(), number, claim.ProtocolType != FgisProtocolType.ПИ);
+        if (scans.Count == 0)
         {
-            notes.Add($"Скана протокола нет: у заявки нет подписанного дела, а в папке сканов лаборатории " +
-                      $"«{claim.PathToScanProtocols}» нет файла «{name}» — черновик без скана");
+            notes.Add($"Скана протокола {number} нет: у заявки нет подписанного дела, а в папке сканов лаборатории " +
+                      $"«{folder}» нет такого файла — черновик без скана");
             return null;
         }
 
+        // Скан, положенный последним, заменяет прежние.
+        var scan = scans.OrderByDescending(File.GetLastWriteTime).First();
+        if (scans.Count > 1)
+            notes.Add($"Сканов протокола {number} несколько — взят последний: {Path.GetFileName(scan)}");
         return new FileBiModel { FileName = Path.GetFileName(scan), Data = File.ReadAllBytes(scan) };
     }
 
