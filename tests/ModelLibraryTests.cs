@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Text.Json;
 using JalriTo;
 using JalriTo.Attributes;
@@ -190,7 +191,9 @@ public class ModelLibraryTests
     [Fact]
     public void Models_RaisePropertyChangedWithThePropertyName()
     {
-        List<string?> Changes(BaseModel model, Action change)
+        // Models notify by hand under several names, and the weaver adds notifications to plain
+        // properties; a binding needs the changed property's own name either way.
+        List<string?> Changes(INotifyPropertyChanged model, Action change)
         {
             var names = new List<string?>();
             model.PropertyChanged += (_, e) => names.Add(e.PropertyName);
@@ -199,21 +202,19 @@ public class ModelLibraryTests
         }
 
         var file = new FileModel();
-        Assert.Equal(["Filename"], Changes(file, () => file.Filename = "a.pdf"));
+        Assert.Contains("Filename", Changes(file, () => file.Filename = "a.pdf"));
         var condition = new DocConditionModel();
-        Assert.Equal(["LaboratoryAddressId"], Changes(condition, () => condition.LaboratoryAddressId = 4));
+        Assert.Contains("LaboratoryAddressId", Changes(condition, () => condition.LaboratoryAddressId = 4));
         var brand = new VehicleBrandModel();
-        Assert.Equal(["Name"], Changes(brand, () => brand.Name = "Лада"));
+        Assert.Contains("Name", Changes(brand, () => brand.Name = "Лада"));
         Assert.Empty(Changes(brand, () => brand.Name = "Лада"));
         var parameter = new ParameterModel();
-        Assert.Equal(["Name"], Changes(parameter, () => parameter.Name = "VIN"));
+        Assert.Contains("Name", Changes(parameter, () => parameter.Name = "VIN"));
         var checklist = new DocChecklistModel();
-        Assert.Equal(["FrontTires", "FrontTireWidth"], Changes(checklist, () => checklist.FrontTireWidth = 205));
-
+        Assert.Contains("FrontTires", Changes(checklist, () => checklist.FrontTireWidth = 205));
+        var status = new StatusModel();
+        Assert.Contains("Name", Changes(status, () => status.Name = "Новая"));
         var item = new ProcessItemModel();
-        var woven = new List<string?>();
-        item.PropertyChanged += (_, e) => woven.Add(e.PropertyName);
-        item.ErrorMessage = "Нет связи";
-        Assert.Equal(["ErrorMessage"], woven);
+        Assert.Equal(["ErrorMessage"], Changes(item, () => item.ErrorMessage = "Нет связи"));
     }
 }

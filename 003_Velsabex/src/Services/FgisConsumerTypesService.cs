@@ -16,7 +16,7 @@ public class FgisConsumerTypesService : BaseCrudService<FgisConsumerTypeModel>, 
         // One entry per ClaimType value, with Code being the numeric value as text, so stored
         // codes match by Id.
         _claimTypes = Enum.GetValues(typeof(ClaimType))
-            .Cast<ClaimType>()
+            .Cast<ClaimType>().Distinct()
             .Select(e =>
             {
                 return new CodeNameModel()

@@ -24,7 +24,7 @@ public class MappingMeasuresService : BaseCrudService<MappingMeasureModel>, IMap
         // The claim-type list is built once from the enum, giving each member its numeric id and
         // its display name.
         _claimTypes = Enum.GetValues(typeof(ClaimType))
-            .Cast<ClaimType>()
+            .Cast<ClaimType>().Distinct()
             .Select(e => new CodeNameModel
             {
                 Id = Convert.ToInt32(e),

@@ -19,7 +19,7 @@ public class StaffPlanService : BaseCrudService<StaffPlanModel>, IStaffPlanServi
     {
         // The list of claim types is built once per service from the enum, with the numeric value
         // as both id and code.
-        _claimTypes = Enum.GetValues(typeof(ClaimType)).Cast<ClaimType>().Select(e => new CodeNameModel
+        _claimTypes = Enum.GetValues(typeof(ClaimType)).Cast<ClaimType>().Distinct().Select(e => new CodeNameModel
         {
             Id = Convert.ToInt32(e),
             Code = Convert.ToInt32(e).ToString(),

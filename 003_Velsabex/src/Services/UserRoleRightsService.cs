@@ -166,7 +166,7 @@ public class UserRoleRightsService : BaseCrudService<UserRoleRightModel>, IUserR
     {
         var ret = new List<UserRoleRightModel>();
         // Administrator is left out so the generated rows pass the insert check.
-        var un = Enum.GetValues(typeof(UserType)).Cast<UserType>().Where(u => u != UserType.Administrator).ToList();
+        var un = Enum.GetValues(typeof(UserType)).Cast<UserType>().Distinct().Where(u => u != UserType.Administrator).ToList();
         foreach (var obj in GetObjectsTypes())
         {
             var objName = GetObjectTypeName(obj);

@@ -145,7 +145,7 @@ public class UsersMenuVisibleService : BaseCrudService<UsersMenuVisibleModel>, I
         var ret = new List<UsersMenuVisibleModel>();
 
         // со всеми пунктами призначим всем пользователям, кроме типа - администратор
-        var un = Enum.GetValues(typeof(UserType)).Cast<UserType>().Where(u => u != UserType.Administrator).ToList();
+        var un = Enum.GetValues(typeof(UserType)).Cast<UserType>().Distinct().Where(u => u != UserType.Administrator).ToList();
         foreach (var menuPathType in GetMenuTypes())
         {
             var menuPathName = GetMenuName(menuPathType);

@@ -32,7 +32,7 @@ namespace Velsabex.Controls.CheckedComboBox
             try
             {
                 var data = Enum.GetValues(typeof(ClaimType))
-                    .Cast<ClaimType>()
+                    .Cast<ClaimType>().Distinct()
                     .Select(e => new Models.CodeNameModel { Id = Convert.ToInt32(e), Code = Convert.ToInt32(e).ToString(), Name = e.GetDisplayName() })
                     .ToList();
 

@@ -32,7 +32,7 @@ namespace Velsabex.Controls.CheckedComboBox
             try
             {
                 var data = Enum.GetValues(typeof(JalriTo.Mobile.EngineType))
-                    .Cast<JalriTo.Mobile.EngineType>()
+                    .Cast<JalriTo.Mobile.EngineType>().Distinct()
                     .Select(e => new CodeNameModel { Id = Convert.ToInt32(e), Code = Convert.ToInt32(e).ToString(), Name = e.GetDisplayName() })
                     .ToList();
 
