@@ -331,10 +331,10 @@ sealed partial class Session
         }
         int i = on + 1;
         bool schema = false;
-        if (n[i].IsName && i + 2 < n.Count && n[i + 1].IsOp(":") && n[i + 2].IsOp(":"))
+        if (n[i].IsName && i + 1 < n.Count && n[i + 1].IsOp("::"))
         {
             schema = n[i].Is("SCHEMA");
-            i += 3;
+            i += 2;
         }
         var parts = TSql.Name(n, ref i);
         if (tablePerms.Count == 0) return;

@@ -243,6 +243,7 @@ sealed partial class Session(TcpClient client)
 
     void Pg(string sql)
     {
+        if (Program.Trace) Console.Error.WriteLine("PG: " + sql);
         using var c = new NpgsqlCommand(sql, pg);
         c.ExecuteNonQuery();
     }

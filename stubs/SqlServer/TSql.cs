@@ -340,7 +340,7 @@ sealed class Rewriter
     /// <summary>Structural rewrites of one level (clauses), before tokens are written.</summary>
     List<Node> Prepare(List<Node> src)
     {
-        var n = new List<Node>(src);
+        var n = ForJson(src) ?? new List<Node>(src);
         Dml(n);
         string? limit = null;
         for (int i = 0; i < n.Count; i++)
@@ -401,6 +401,36 @@ sealed class Rewriter
         }
         if (limit != null) { n.Add(W("LIMIT")); n.Add(W(limit)); }
         return n;
+    }
+
+    /// <summary>SELECT cols FROM ... [ORDER BY ...] FOR JSON PATH[, WITHOUT_ARRAY_WRAPPER][, INCLUDE_NULL_VALUES] as json_agg.</summary>
+    List<Node>? ForJson(List<Node> src)
+    {
+        int forAt = src.FindIndex(x => x.Is("FOR"));
+        if (forAt < 0 || forAt + 1 >= src.Count || !src[forAt + 1].Is("JSON") || !src[0].Is("SELECT")) return null;
+        var opts = src.Skip(forAt + 2).Select(x => x.Up).ToList();
+        var body = src.Take(forAt).ToList();
+        int from = body.FindIndex(x => x.Is("FROM"));
+        if (from < 0) from = body.Count;
+        int order = body.FindIndex(from, x => x.Is("ORDER"));
+        var pairs = new List<string>();
+        foreach (var item in Split(body.GetRange(1, from - 1)))
+        {
+            int asAt = item.FindLastIndex(x => x.Is("AS"));
+            string key;
+            List<Node> expr;
+            if (asAt > 0) { key = item[asAt + 1].Text; expr = item.Take(asAt).ToList(); }
+            else if (item.Count > 2 && item[0].IsName && item[1].IsOp("=")) { key = item[0].Text; expr = item.Skip(2).ToList(); }
+            else { key = item.Last(x => x.IsName).Text; expr = item; }
+            pairs.Add($"{TSql.Lit(key)}, tsql.jv({Emit(expr)})");
+        }
+        var obj = $"json_build_object({string.Join(", ", pairs)})";
+        if (!opts.Contains("INCLUDE_NULL_VALUES")) obj = $"json_strip_nulls({obj})";
+        var orderBy = order >= 0 ? " ORDER BY " + Emit(body.Skip(order + 2).ToList()) : "";
+        var agg = opts.Contains("WITHOUT_ARRAY_WRAPPER") ? $"(array_agg({obj}{orderBy}))[1]::text" : $"json_agg({obj}{orderBy})::text";
+        var res = new List<Node> { W("SELECT " + agg) };
+        res.AddRange(body.GetRange(from, (order >= 0 ? order : body.Count) - from));
+        return res;
     }
 
     /// <summary>INSERT without INTO, DELETE without FROM, UPDATE alias ... FROM table alias, qualified SET targets, MERGE's BY TARGET.</summary>

@@ -64,6 +64,9 @@ CREATE FUNCTION tsql.openjson(text) RETURNS TABLE ("key" citext, "value" citext,
   FROM (SELECT (o - 1)::text k, e FROM jsonb_array_elements(CASE WHEN jsonb_typeof($1::jsonb) = 'array' THEN $1::jsonb ELSE '[]' END) WITH ORDINALITY a(e, o)
         UNION ALL
         SELECT k, e FROM jsonb_each(CASE WHEN jsonb_typeof($1::jsonb) = 'object' THEN $1::jsonb ELSE '{}' END) b(k, e)) x $$;
+-- A value as FOR JSON writes it (bit, here smallint, as true/false).
+CREATE FUNCTION tsql.jv(anyelement) RETURNS json LANGUAGE plpgsql IMMUTABLE AS $$
+  BEGIN IF pg_typeof($1) = 'smallint'::regtype THEN RETURN to_json($1::text::int <> 0); END IF; RETURN to_json($1); END $$;
 CREATE FUNCTION tsql.try_cast(text, anyelement) RETURNS anyelement LANGUAGE plpgsql IMMUTABLE AS $$
   DECLARE r $2%TYPE;
   BEGIN EXECUTE format('SELECT %L::%s', $1, pg_typeof($2)) INTO r; RETURN r; EXCEPTION WHEN others THEN RETURN NULL; END $$;
