@@ -465,7 +465,6 @@ namespace DevExpress.XtraBars
                 strip.AutoSize = true;
                 strip.Stretch = true;
                 strip.CanOverflow = true;
-                if (bar.OptionsBar.MultiLine || bar == MainMenu) strip.LayoutStyle = ToolStripLayoutStyle.Flow;
                 strip.ShowItemToolTips = true;
                 if (bar.LinksPersistInfo.Any(l => l.Item is BarLargeButtonItem && l.Item.ImageOptions.LargeImage == null && l.Item.ImageOptions.Image?.Width >= 24))
                     strip.ImageScalingSize = new Size(32, 32);
@@ -476,17 +475,10 @@ namespace DevExpress.XtraBars
             {
                 var dock = DockFor(group.Key);
                 if (dock == null) continue;
-                var y = 0;
-                foreach (var bar in group.OrderBy(b => b.DockRow).ThenBy(b => b.DockCol))
-                {
-                    var strip = bar.Strip!;
-                    dock.Controls.Add(strip);
-                    strip.Location = new Point(0, y);
-                    strip.Width = dock.Width;
-                    strip.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
-                    y += strip.Height;
-                }
-                if (group.Key is BarDockStyle.Top or BarDockStyle.Bottom) dock.Height = y;
+                var bars = group.OrderBy(b => b.DockRow).ThenBy(b => b.DockCol).ToList();
+                // Docked strips stack from the last added, so they are added bottom row first.
+                foreach (var bar in Enumerable.Reverse(bars)) { bar.Strip!.Dock = DockStyle.Top; dock.Controls.Add(bar.Strip); }
+                if (group.Key is BarDockStyle.Top or BarDockStyle.Bottom) dock.Height = bars.Sum(b => b.Strip!.GetPreferredSize(new Size(Math.Max(form.ClientSize.Width, 200), 0)).Height);
             }
             foreach (var dock in DockControls.Where(d => d.Dock is DockStyle.Left or DockStyle.Right)) dock.Width = 0;
             form.ResumeLayout(true);

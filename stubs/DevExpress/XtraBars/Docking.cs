@@ -342,11 +342,11 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
         {
             client = MdiParent!.Controls.OfType<MdiClient>().First();
             MdiParent.Controls.Add(header);
-            MdiParent.Controls.SetChildIndex(header, MdiParent.Controls.GetChildIndex(client) + 1);
+            header.BringToFront();
             client.Resize += (_, _) => Arrange();
             MdiParent.MdiChildActivate += (_, _) =>
             {
-                if (MdiParent.ActiveMdiChild is { } f && Documents.FirstOrDefault(d => d.Control == f) is Document d && d.Parent?.SelectedDocument != d) Select(d);
+                if (!selecting && MdiParent.ActiveMdiChild is { Visible: true } f && Documents.FirstOrDefault(d => d.Control == f) is Document d && d.Parent?.SelectedDocument != d) Select(d);
             };
         }
 
@@ -359,7 +359,6 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
             {
                 f.FormBorderStyle = FormBorderStyle.None;
                 f.ControlBox = false;
-                f.Shown += (_, _) => Select(d);
             }
             var group = DocumentGroups.List.LastOrDefault(g => g.Items.List.Contains(ActiveDocument as Document ?? d)) ?? DocumentGroups.List.FirstOrDefault() ?? NewGroup();
             AddToGroup(d, group);
@@ -428,19 +427,25 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
         protected override void OnDocumentActivated(BaseDocument doc)
         {
             base.OnDocumentActivated(doc);
-            if (doc is Document d && d.Parent?.SelectedDocument != d) Select(d);
+            if (!selecting && doc is Document { Control.Visible: true } d && d.Parent?.SelectedDocument != d) Select(d);
         }
 
         void Select(Document d)
         {
             var g = d.Parent;
-            if (g == null) return;
-            g.SelectedDocument = d;
-            ActiveDocument = d;
-            FillStrip(g);
-            Arrange();
-            if (d.Control is Form f && MdiParent?.ActiveMdiChild != f) f.Activate();
+            if (g == null || selecting) return;
+            selecting = true;
+            try
+            {
+                g.SelectedDocument = d;
+                ActiveDocument = d;
+                FillStrip(g);
+                Arrange();
+                if (d.Control is Form f && MdiParent?.ActiveMdiChild != f) f.Activate();
+            }
+            finally { selecting = false; }
         }
+        bool selecting;
 
         /// <summary>Each group's selected form fills the group's column of the MDI area; the other forms are hidden.</summary>
         void Arrange()

@@ -306,7 +306,7 @@ namespace DevExpress.XtraEditors
             if (popupForm == null || popupForm.IsDisposed) popupForm = CreatePopupForm();
             popupForm.ResultValue = EditValue;
             var size = Properties.PopupFormSize.IsEmpty ? popupForm.DefaultPopupSize : Properties.PopupFormSize;
-            popupForm.Size = new Size(Math.Max(size.Width, Width), size.Height);
+            popupForm.Size = new Size(popupForm.MatchEditorWidth ? Math.Max(size.Width, Width) : size.Width, size.Height);
             var screen = PointToScreen(new Point(0, Height));
             var area = Screen.FromControl(this).WorkingArea;
             if (screen.Y + popupForm.Height > area.Bottom) screen.Y = PointToScreen(Point.Empty).Y - popupForm.Height;
@@ -406,9 +406,8 @@ namespace DevExpress.XtraEditors.Popup
         public PopupBaseForm(PopupBaseEdit ownerEdit)
         {
             OwnerEdit = ownerEdit;
-            FormBorderStyle = FormBorderStyle.SizableToolWindow;
-            ControlBox = false;
-            Text = "";
+            FormBorderStyle = FormBorderStyle.None;
+            Padding = new Padding(1);
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.Manual;
             KeyPreview = true;
@@ -418,6 +417,14 @@ namespace DevExpress.XtraEditors.Popup
         /// <summary>The value the popup would give to the editor on a normal close.</summary>
         public virtual object? ResultValue { get; set; }
         public virtual Size DefaultPopupSize => new(250, 200);
+        /// <summary>Whether the popup is at least as wide as its editor.</summary>
+        public virtual bool MatchEditorWidth => true;
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            ControlPaint.DrawBorder(e.Graphics, ClientRectangle, SystemColors.ControlDark, ButtonBorderStyle.Solid);
+        }
 
         /// <summary>Called before the window shows: fill it from <see cref="ResultValue"/>.</summary>
         public virtual void BeforeShow() { }

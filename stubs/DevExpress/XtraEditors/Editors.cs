@@ -76,11 +76,10 @@ namespace DevExpress.XtraEditors
 
         sealed class CalendarPopupForm : PopupBaseForm
         {
-            readonly MonthCalendar calendar = new() { MaxSelectionCount = 1, Dock = DockStyle.Fill };
+            readonly MonthGrid calendar = new() { Location = new Point(1, 1) };
             object? value;
             public CalendarPopupForm(DateEdit owner) : base(owner)
             {
-                FormBorderStyle = FormBorderStyle.FixedToolWindow;
                 var today = new Button { Text = "Сегодня", Dock = DockStyle.Left, Width = 90 };
                 var clear = new Button { Text = "Очистить", Dock = DockStyle.Right, Width = 90 };
                 today.Click += (_, _) => { value = DateTime.Today; Accept(); };
@@ -89,14 +88,55 @@ namespace DevExpress.XtraEditors
                 var bottom = new Panel { Dock = DockStyle.Bottom, Height = 26 };
                 bottom.Controls.Add(today); bottom.Controls.Add(clear);
                 Controls.Add(calendar); Controls.Add(bottom);
-                calendar.DateSelected += (_, e) => { value = KeepTime(e.Start); Accept(); };
+                calendar.DatePicked += (_, _) => { value = KeepTime(calendar.Date); Accept(); };
             }
             DateTime KeepTime(DateTime date) => value is DateTime old ? date.Date + old.TimeOfDay : date.Date;
-            public override Size DefaultPopupSize => new(calendar.PreferredSize.Width + 16, calendar.PreferredSize.Height + 60);
+            public override Size DefaultPopupSize => new(calendar.Width + 2, calendar.Height + 30);
+            public override bool MatchEditorWidth => false;
             public override object? ResultValue
             {
                 get => value;
-                set { this.value = value; if (value is DateTime d && d >= calendar.MinDate && d <= calendar.MaxDate) calendar.SetDate(d); }
+                set { this.value = value; calendar.Date = value is DateTime d ? d.Date : DateTime.Today; }
+            }
+        }
+
+        /// <summary>A painted month: a title with month arrows, weekday names and the days; a click picks a day.</summary>
+        sealed class MonthGrid : Control
+        {
+            DateTime date = DateTime.Today, month = new(DateTime.Today.Year, DateTime.Today.Month, 1);
+            const int Cell = 28, Title = 24;
+            public MonthGrid() { Size = new Size(Cell * 7, Title + Cell * 7); DoubleBuffered = true; BackColor = SystemColors.Window; }
+            public event EventHandler? DatePicked;
+            public DateTime Date { get => date; set { date = value.Date; month = new DateTime(date.Year, date.Month, 1); Invalidate(); } }
+            DateTime First => month.AddDays(-(((int)month.DayOfWeek + 6) % 7));
+
+            protected override void OnPaint(PaintEventArgs e)
+            {
+                var g = e.Graphics;
+                var culture = System.Globalization.CultureInfo.CurrentCulture;
+                TextRenderer.DrawText(g, "‹", Font, new Rectangle(0, 0, Cell, Title), ForeColor);
+                TextRenderer.DrawText(g, "›", Font, new Rectangle(Width - Cell, 0, Cell, Title), ForeColor);
+                TextRenderer.DrawText(g, month.ToString("MMMM yyyy", culture), new Font(Font, FontStyle.Bold), new Rectangle(Cell, 0, Width - 2 * Cell, Title), ForeColor);
+                for (var c = 0; c < 7; c++)
+                    TextRenderer.DrawText(g, culture.DateTimeFormat.AbbreviatedDayNames[(c + 1) % 7], Font, new Rectangle(c * Cell, Title, Cell, Cell), SystemColors.GrayText);
+                for (var n = 0; n < 42; n++)
+                {
+                    var day = First.AddDays(n);
+                    var r = new Rectangle(n % 7 * Cell, Title + Cell + n / 7 * Cell, Cell, Cell);
+                    if (day == date) g.FillRectangle(SystemBrushes.Highlight, r);
+                    else if (day == DateTime.Today) g.DrawRectangle(Pens.Red, r.X, r.Y, r.Width - 1, r.Height - 1);
+                    TextRenderer.DrawText(g, day.Day.ToString(), Font, r, day == date ? SystemColors.HighlightText : day.Month == month.Month ? ForeColor : SystemColors.GrayText);
+                }
+            }
+
+            protected override void OnMouseClick(MouseEventArgs e)
+            {
+                base.OnMouseClick(e);
+                if (e.Y < Title) { month = month.AddMonths(e.X < Cell ? -1 : e.X >= Width - Cell ? 1 : 0); Invalidate(); return; }
+                if (e.Y < Title + Cell) return;
+                date = First.AddDays((e.Y - Title - Cell) / Cell * 7 + e.X / Cell);
+                Invalidate();
+                DatePicked?.Invoke(this, EventArgs.Empty);
             }
         }
     }

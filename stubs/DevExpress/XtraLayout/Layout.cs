@@ -170,7 +170,7 @@ namespace DevExpress.XtraLayout
     public partial class ColumnDefinition
     {
         public ColumnDefinition() { }
-        public ColumnDefinition(LayoutControlGroup group, double width, SizeType sizeType) { Width = width; SizeType = sizeType; }
+        public ColumnDefinition(LayoutGroup group, double width, SizeType sizeType) { Width = width; SizeType = sizeType; }
         public double Width { get; set; } = 50;
         public SizeType SizeType { get; set; } = SizeType.Percent;
     }
@@ -178,7 +178,7 @@ namespace DevExpress.XtraLayout
     public partial class RowDefinition
     {
         public RowDefinition() { }
-        public RowDefinition(LayoutControlGroup group, double height, SizeType sizeType) { Height = height; SizeType = sizeType; }
+        public RowDefinition(LayoutGroup group, double height, SizeType sizeType) { Height = height; SizeType = sizeType; }
         public double Height { get; set; } = 24;
         public SizeType SizeType { get; set; } = SizeType.AutoSize;
     }
@@ -273,6 +273,7 @@ namespace DevExpress.XtraLayout
         public LayoutControlItem AddItem(string text) { var i = AddItem(); i.Text = text; return i; }
         public LayoutControlItem AddItem(string text, Control control) { var i = AddItem(text); i.Control = control; return i; }
         public BaseLayoutItem AddItem(BaseLayoutItem item) => Add(item);
+        public LayoutControlItem AddItem(LayoutControlItem item) => (LayoutControlItem)Add(item);
         public BaseLayoutItem AddItem(BaseLayoutItem item, BaseLayoutItem baseItem, InsertType insertType) { Add(item); Place(item, baseItem, insertType); return item; }
         public LayoutControlGroup AddGroup(string? text = null) { var g = new LayoutControlGroup { Text = text ?? "" }; Add(g); return g; }
         public TabbedControlGroup AddTabbedGroup() { var g = new TabbedControlGroup(); Add(g); return g; }
@@ -402,6 +403,7 @@ namespace DevExpress.XtraLayout
         public LayoutControlItem AddItem() => Root.AddItem();
         public LayoutControlItem AddItem(string text, Control control) { if (control.Parent != this) Controls.Add(control); return Root.AddItem(text, control); }
         public BaseLayoutItem AddItem(BaseLayoutItem item) { if (item is LayoutControlItem { Control: { } c } && c.Parent == null) Controls.Add(c); return Root.Add(item); }
+        public LayoutControlItem AddItem(LayoutControlItem item) => (LayoutControlItem)AddItem((BaseLayoutItem)item);
         public LayoutControlGroup AddGroup(string? text = null) => Root.AddGroup(text);
         public LayoutControlItem? GetItemByControl(Control control) => Items.OfType<LayoutControlItem>().FirstOrDefault(i => i.Control == control);
 
@@ -451,11 +453,21 @@ namespace DevExpress.XtraLayout
             _ => false
         };
 
+        /// <summary>The caption width shared by the items of an alignment scope (root, tab page or framed group, through borderless groups).</summary>
         int TextWidth(LayoutGroup g)
         {
+            while (g.Parent is LayoutGroup p && g.Parent is not TabbedGroup && !g.GroupBordersVisible) g = p;
             var w = 0;
-            foreach (var i in g.Items.OfType<LayoutControlItem>().Where(i => i.Visible && i.TextVisible && i.TextLocation is Locations.Default or Locations.Left))
-                w = Math.Max(w, i.TextAlignMode == TextAlignModeItem.CustomSize ? i.TextSize.Width : TextRenderer.MeasureText(i.Text, Font).Width);
+            void Scan(LayoutGroup group)
+            {
+                foreach (var i in group.Items.Where(i => i.Visible))
+                {
+                    if (i is LayoutControlItem ci && ci.TextVisible && ci.TextLocation is Locations.Default or Locations.Left && ci.TextAlignMode != TextAlignModeItem.CustomSize)
+                        w = Math.Max(w, TextRenderer.MeasureText(ci.Text, Font).Width);
+                    else if (i is LayoutGroup { GroupBordersVisible: false } inner and not TabbedGroup) Scan(inner);
+                }
+            }
+            Scan(g);
             return w;
         }
 
