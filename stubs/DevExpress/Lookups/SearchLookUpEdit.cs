@@ -12,6 +12,8 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Editors;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
+using DevExpress.XtraLayout;
+using DevExpress.XtraLayout.Utils;
 
 namespace DevExpress.XtraEditors.Repository
 {
@@ -194,26 +196,34 @@ namespace DevExpress.XtraEditors
 
 namespace DevExpress.XtraGrid.Editors
 {
-    /// <summary>The content of a grid lookup's drop-down: a search box over the grid of rows, and an add button.</summary>
+    /// <summary>The content of a grid lookup's drop-down: a search row (a layout with the item "lciButtonFind"), the grid of rows, an add button.</summary>
     public class SearchEditLookUpPopup : UserControl
     {
         readonly GridLookUpEditBase edit;
         readonly TextBox find = new() { Dock = DockStyle.Fill };
         readonly GridControl grid = new() { Dock = DockStyle.Fill };
-        readonly Panel bottom = new() { Dock = DockStyle.Bottom, Height = 32, Padding = new Padding(4) };
+        readonly Panel bottom = new() { Dock = DockStyle.Bottom, Height = 32, Padding = new System.Windows.Forms.Padding(4) };
         readonly System.Windows.Forms.Timer timer = new() { Interval = 300 };
         GridView? view;
 
         internal SearchEditLookUpPopup(GridLookUpEditBase edit)
         {
             this.edit = edit;
-            var top = new Panel { Dock = DockStyle.Top, Height = 30, Padding = new Padding(4) };
-            var findBtn = new Button { Text = "Найти", Dock = DockStyle.Right, Width = 70 };
-            var clearBtn = new Button { Text = "Очистить", Dock = DockStyle.Right, Width = 80 };
+            var findBtn = new Button { Text = "Найти" };
+            var clearBtn = new Button { Text = "Очистить" };
             var add = new Button { Text = "Добавить", Dock = DockStyle.Left, Width = 100 };
-            top.Controls.Add(find);
-            top.Controls.Add(findBtn);
-            top.Controls.Add(clearBtn);
+            var top = new LayoutControl { Dock = DockStyle.Top, Height = 34 };
+            top.BeginUpdate();
+            top.Root.DefaultLayoutType = LayoutType.Horizontal;
+            foreach (var (c, name, width) in new[] { ((Control)find, "lciFindText", 0), (findBtn, "lciButtonFind", 75), (clearBtn, "lciButtonClear", 85) })
+            {
+                var item = top.AddItem("", c);
+                item.Name = name;
+                item.TextVisible = false;
+                item.Size = new Size(width > 0 ? width : 300, 26);
+                if (width > 0) item.MaxSize = item.MinSize = new Size(width, 0);
+            }
+            top.EndUpdate();
             bottom.Controls.Add(add);
             Controls.Add(grid);
             Controls.Add(top);
@@ -243,6 +253,7 @@ namespace DevExpress.XtraGrid.Editors
             view.GridControl = grid;
             view.RowClick += OnRowClick;
             view.KeyDown += OnKeyDown;
+            view.Grid.KeyPress += OnChar;
             bottom.Visible = edit.Properties.ShowAddNewButton;
             find.Text = text ?? "";
             view.ApplyFindFilter(find.Text);
@@ -255,6 +266,7 @@ namespace DevExpress.XtraGrid.Editors
             if (view == null) return;
             view.RowClick -= OnRowClick;
             view.KeyDown -= OnKeyDown;
+            view.Grid.KeyPress -= OnChar;
             view = null;
         }
 
@@ -267,6 +279,7 @@ namespace DevExpress.XtraGrid.Editors
         }
 
         void OnRowClick(object? sender, int rowHandle) => edit.Accept();
+        void OnChar(object? sender, KeyPressEventArgs e) { if (!char.IsControl(e.KeyChar)) { e.Handled = true; AppendFind(e.KeyChar); } }
         void OnKeyDown(object? sender, KeyEventArgs e) { if (e.KeyCode == Keys.Enter) { e.Handled = true; edit.Accept(); } }
 
         protected override void Dispose(bool disposing) { if (disposing) { Release(); timer.Dispose(); } base.Dispose(disposing); }

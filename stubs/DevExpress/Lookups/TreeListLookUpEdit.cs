@@ -71,6 +71,8 @@ namespace DevExpress.XtraEditors
             tree.ApplyFindFilter(text);
         }
 
+        internal void PopupKeyPress(KeyPressEventArgs e) => ProcessAutoSearchChar(e);
+
         sealed class TreePopupForm : PopupBaseForm
         {
             readonly TreeListLookUpEdit edit;
@@ -87,6 +89,8 @@ namespace DevExpress.XtraEditors
                 tree.NodeClick += OnPick;
                 tree.KeyDown -= OnKey;
                 tree.KeyDown += OnKey;
+                tree.KeyPress -= OnChar;
+                tree.KeyPress += OnChar;
                 if (edit.EditValue != null && tree.FindNodeByFieldValue(edit.Properties.ValueMember ?? "", edit.EditValue) is { } node)
                 {
                     tree.MakeNodeVisible(node);
@@ -103,6 +107,7 @@ namespace DevExpress.XtraEditors
             }
 
             void OnPick(object? sender, EventArgs e) => Accept();
+            void OnChar(object? sender, KeyPressEventArgs e) { if (!char.IsControl(e.KeyChar) && e.KeyChar is not ('*' or '+' or '-')) edit.PopupKeyPress(e); }
             void OnKey(object? sender, KeyEventArgs e) { if (e.KeyCode == Keys.Enter) { e.Handled = true; Accept(); } }
         }
     }

@@ -18,14 +18,12 @@ namespace DevExpress.XtraGrid
     {
         public const int InvalidRowHandle = int.MinValue;
         object? dataSource;
-        string dataMember = "";
         BaseView? mainView;
         ToolTipController? toolTipController;
 
         public GridControl() => Size = new Size(400, 200);
 
         public object? DataSource { get => dataSource; set { dataSource = value; mainView?.OnDataSourceChanged(); } }
-        public string DataMember { get => dataMember; set { dataMember = value ?? ""; mainView?.OnDataSourceChanged(); } }
 
         public BaseView? MainView
         {

@@ -123,6 +123,21 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
 
         protected override bool ProcessDataGridViewKey(KeyEventArgs e) => e.KeyCode == Keys.Enter || base.ProcessDataGridViewKey(e);
+
+        // Mono's DisplayIndex setter shifts the other columns wrongly; there the indexes are set directly.
+        static readonly System.Reflection.PropertyInfo? MonoDisplayIndex = typeof(DataGridViewColumn).GetProperty("DisplayIndexInternal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        static readonly System.Reflection.MethodInfo? MonoRegenerate = typeof(DataGridViewColumnCollection).GetMethod("RegenerateSortedList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+        /// <summary>Puts the columns in this display order.</summary>
+        internal void SetColumnOrder(IList<DataGridViewColumn> order)
+        {
+            if (MonoDisplayIndex == null || MonoRegenerate == null) { for (var i = 0; i < order.Count; i++) order[i].DisplayIndex = i; return; }
+            if (order.Select((c, i) => c.DisplayIndex == i).All(x => x)) return;
+            for (var i = 0; i < order.Count; i++) MonoDisplayIndex.SetValue(order[i], i);
+            MonoRegenerate.Invoke(Columns, null);
+            PerformLayout();
+            Invalidate();
+        }
     }
 
     internal sealed class RefComparer : IEqualityComparer<object>
@@ -145,7 +160,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         readonly Dictionary<GridColumn, DataGridViewColumn> cells = new();
         IList? list;
         IBindingList? bindingList;
-        Type? itemType;
         PropertyDescriptorCollection? props;
         readonly Dictionary<string, PropertyDescriptor?> propCache = new();
         List<int> rows = new();
@@ -198,11 +212,10 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             if (bindingList != null) bindingList.ListChanged -= OnListChanged;
             var ds = DataSource;
-            list = ds == null ? null : ListBindingHelper.GetList(ds, DataMember) as IList;
+            list = ds == null ? null : ListBindingHelper.GetList(ds) as IList;
             bindingList = list as IBindingList;
             if (bindingList != null) bindingList.ListChanged += OnListChanged;
-            itemType = ds == null ? null : ListBindingHelper.GetListItemType(ds, DataMember);
-            props = ds == null ? null : ListBindingHelper.GetListItemProperties(ds, DataMember, null);
+            props = ds == null ? null : ListBindingHelper.GetListItemProperties(ds);
             propCache.Clear();
             if (list != null && Columns.Count == 0) PopulateColumns();
             InvalidateData();
@@ -213,7 +226,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (e.ListChangedType == ListChangedType.ItemChanged && e.NewIndex >= 0 && !rowsDirty) { RefreshListRow(e.NewIndex); return; }
             if (e.ListChangedType is ListChangedType.PropertyDescriptorAdded or ListChangedType.PropertyDescriptorChanged or ListChangedType.PropertyDescriptorDeleted)
             {
-                props = ListBindingHelper.GetListItemProperties(DataSource, DataMember, null);
+                props = DataSource == null ? null : ListBindingHelper.GetListItemProperties(DataSource);
                 propCache.Clear();
             }
             InvalidateData();
@@ -230,7 +243,10 @@ namespace DevExpress.XtraGrid.Views.Grid
         PropertyDescriptor? Prop(string name)
         {
             if (propCache.TryGetValue(name, out var p)) return p;
-            return propCache[name] = props?.Find(name, false) ?? (itemType == null ? null : TypeDescriptor.GetProperties(itemType).Find(name, false));
+            var p2 = props?.Find(name, false);
+            if (p2 == null && list is { Count: > 0 } && list[0] is { } row) p2 = TypeDescriptor.GetProperties(row).Find(name, false);
+            else if (p2 == null) return null;
+            return propCache[name] = p2;
         }
 
         List<int> Rows { get { if (rowsDirty) BuildRows(); return rows; } }
@@ -520,7 +536,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             selectColumn = null;
             findBox = new TextBox { Dock = DockStyle.Fill };
             var clear = new Button { Text = "Очистить", Dock = DockStyle.Right, Width = 80 };
-            findPanel = new Panel { Dock = DockStyle.Top, Height = 28, Padding = new Padding(4), Visible = false };
+            findPanel = new Panel { Dock = DockStyle.Top, Height = 30, Padding = new Padding(4), Visible = false };
             findPanel.Controls.Add(findBox);
             findPanel.Controls.Add(clear);
             findBox.TextChanged += (_, _) => { if (!settingFind) { findTimer.Stop(); findTimer.Start(); } };
@@ -697,19 +713,21 @@ namespace DevExpress.XtraGrid.Views.Grid
                     dc.HeaderText = c.Caption;
                     dc.ReadOnly = !CanEditColumn(c);
                     dc.Visible = shown.Contains(c);
-                    dc.AutoSizeMode = auto && !c.OptionsColumn.FixedWidth ? DataGridViewAutoSizeColumnMode.Fill : DataGridViewAutoSizeColumnMode.None;
+                    var fixedWidth = c.OptionsColumn.FixedWidth || c.MaxWidth > 0;
+                    dc.AutoSizeMode = auto && !fixedWidth ? DataGridViewAutoSizeColumnMode.Fill : DataGridViewAutoSizeColumnMode.None;
                     dc.FillWeight = Math.Max(1, Math.Min(c.Width, 1000));
-                    if (!auto || c.OptionsColumn.FixedWidth) dc.Width = Math.Max(dc.MinimumWidth, c.MaxWidth > 0 ? Math.Min(c.Width, c.MaxWidth) : c.Width);
+                    if (!auto || fixedWidth) dc.Width = Math.Max(dc.MinimumWidth, c.MaxWidth > 0 ? Math.Min(c.Width, c.MaxWidth) : c.Width);
                     var wrap = c.ColumnEdit is RepositoryItemMemoEdit || c.AppearanceCell.TextOptions.WordWrap == WordWrap.Wrap;
                     dc.DefaultCellStyle.WrapMode = wrap ? DataGridViewTriState.True : DataGridViewTriState.False;
                     c.AppearanceCell.ApplyTo(dc.DefaultCellStyle);
                     dc.HeaderCell.SortGlyphDirection = c.SortOrder switch { ColumnSortOrder.Ascending => SortOrder.Ascending, ColumnSortOrder.Descending => SortOrder.Descending, _ => SortOrder.None };
                 }
-                var i = 0;
-                if (selectColumn != null) selectColumn.DisplayIndex = i++;
-                foreach (var c in shown) cells[c].DisplayIndex = i++;
-                foreach (var c in Columns.Where(c => !shown.Contains(c))) cells[c].DisplayIndex = i++;
+                var order = new List<DataGridViewColumn>();
+                if (selectColumn != null) order.Add(selectColumn);
+                order.AddRange(shown.Concat(Columns.Where(c => !shown.Contains(c))).Select(c => cells[c]));
+                grid.SetColumnOrder(order);
                 grid.AutoSizeColumnsMode = auto ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None;
+                grid.ScrollBars = auto ? ScrollBars.Vertical : ScrollBars.Both;
                 grid.AutoSizeRowsMode = OptionsView.RowAutoHeight ? DataGridViewAutoSizeRowsMode.DisplayedCellsExceptHeaders : DataGridViewAutoSizeRowsMode.None;
                 grid.RowHeadersVisible = OptionsView.ShowIndicator;
                 var multi = OptionsSelection.MultiSelect && OptionsSelection.MultiSelectMode != GridMultiSelectMode.CheckBoxRowSelect;
@@ -752,7 +770,12 @@ namespace DevExpress.XtraGrid.Views.Grid
                 return;
             }
             if (dc.Tag is GridColumn c)
-                try { SetRowCellValue(e.RowIndex, c, e.Value); } catch (Exception) { grid.InvalidateRow(e.RowIndex); }
+                try
+                {
+                    var v = !c.IsUnbound && Prop(c.FieldName) is { } p ? ConvertTo(e.Value, p.PropertyType) : e.Value;
+                    if (!Equals(v, GetRowCellValue(e.RowIndex, c))) SetRowCellValue(e.RowIndex, c, v);
+                }
+                catch (Exception) { grid.InvalidateRow(e.RowIndex); }
         }
 
         /// <summary>Styles a cell: even/odd rows, check-box selection, format rules, RowStyle, the column's appearance, RowCellStyle.</summary>

@@ -76,7 +76,6 @@ namespace DevExpress.XtraGrid.Views.Base
         internal bool HasOwnDataSource;
         internal void SetOwnDataSource(object? value) { OwnDataSource = value; HasOwnDataSource = true; OnDataSourceChanged(); }
         internal object? DataSource => HasOwnDataSource ? OwnDataSource : GridControl?.DataSource;
-        internal string DataMember => HasOwnDataSource ? "" : GridControl?.DataMember ?? "";
 
         internal virtual void OnColumnChanged(GridColumn column) { }
         internal virtual void OnSortChanged(GridColumn column) { }
@@ -118,11 +117,10 @@ namespace DevExpress.XtraGrid.Views.Base
             if (ds == null) return;
             BeginUpdate();
             if (!keepExisting) Columns.Clear();
-            var itemType = ListBindingHelper.GetListItemType(ds, DataMember);
-            foreach (PropertyDescriptor pd in ListBindingHelper.GetListItemProperties(ds, DataMember, null))
+            foreach (PropertyDescriptor pd in ListBindingHelper.GetListItemProperties(ds))
             {
                 if (Columns.ColumnByFieldName(pd.Name) != null) continue;
-                var pi = itemType?.GetProperty(pd.Name);
+                var pi = pd.ComponentType?.GetProperty(pd.Name);
                 var c = CreateColumn();
                 c.FieldName = pd.Name;
                 c.Caption = DataAnnotations.DisplayName(pi) ?? pd.DisplayName;

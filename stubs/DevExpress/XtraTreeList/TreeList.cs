@@ -173,7 +173,7 @@ namespace DevExpress.XtraTreeList
     {
         const int Indent = 16;
         readonly GridDgv grid = new();
-        readonly Panel findPanel = new() { Dock = DockStyle.Top, Height = 28, Padding = new Padding(4), Visible = false };
+        readonly Panel findPanel = new() { Dock = DockStyle.Top, Height = 30, Padding = new Padding(4), Visible = false };
         readonly TextEdit findEdit = new() { Dock = DockStyle.Fill };
         readonly System.Windows.Forms.Timer findTimer = new();
         readonly List<TreeListNode> shown = new();
@@ -213,6 +213,7 @@ namespace DevExpress.XtraTreeList
             };
             grid.CurrentCellChanged += (_, _) => { if (inner == 0 && grid.CurrentCell is { RowIndex: var r } && r < shown.Count) SetFocused(shown[r], false); };
             grid.KeyDown += (_, e) => { OnKeyDown(e); if (!e.Handled) NavigateKey(e); };
+            grid.KeyPress += (_, e) => OnKeyPress(e);
             grid.GotFocus += (_, e) => OnGotFocus(e);
             grid.HandleCreated += (_, _) => Sync();
         }
@@ -408,7 +409,6 @@ namespace DevExpress.XtraTreeList
             try
             {
                 foreach (var kv in cells.Where(kv => kv.Key.Tree != this).ToList()) { grid.Columns.Remove(kv.Value); cells.Remove(kv.Key); }
-                var i = 0;
                 foreach (var c in Columns)
                 {
                     var check = c.ColumnEdit is RepositoryItemCheckEdit;
@@ -427,9 +427,10 @@ namespace DevExpress.XtraTreeList
                     dc.AutoSizeMode = OptionsView.AutoWidth && !c.OptionsColumn.FixedWidth ? DataGridViewAutoSizeColumnMode.Fill : DataGridViewAutoSizeColumnMode.None;
                     dc.FillWeight = Math.Max(1, Math.Min(c.Width, 1000));
                     dc.Width = Math.Max(dc.MinimumWidth, c.Width);
-                    dc.DisplayIndex = i++;
                 }
+                grid.SetColumnOrder(Columns.Select(c => cells[c]).ToList());
                 grid.RowHeadersVisible = OptionsView.ShowIndicator;
+                grid.ScrollBars = OptionsView.AutoWidth ? ScrollBars.Vertical : ScrollBars.Both;
                 grid.CellBorderStyle = (OptionsView.ShowHorzLines, OptionsView.ShowVertLines) switch
                 {
                     (true, true) => DataGridViewCellBorderStyle.Single,
@@ -487,8 +488,9 @@ namespace DevExpress.XtraTreeList
             if (e.RowIndex < 0 || e.RowIndex >= shown.Count || e.Graphics == null || TreeColumn is not { } tc || cells[tc].Index != e.ColumnIndex) return;
             var n = shown[e.RowIndex];
             var selected = (e.State & DataGridViewElementStates.Selected) != 0;
-            e.PaintBackground(e.ClipBounds, selected);
             var b = e.CellBounds;
+            using (var back = new SolidBrush(selected ? e.CellStyle.SelectionBackColor : e.CellStyle.BackColor)) e.Graphics.FillRectangle(back, b);
+            using (var line = new Pen(grid.GridColor)) { e.Graphics.DrawLine(line, b.Left, b.Bottom - 1, b.Right - 1, b.Bottom - 1); e.Graphics.DrawLine(line, b.Right - 1, b.Top, b.Right - 1, b.Bottom - 1); }
             var x = b.X + 2 + n.Level * Indent;
             var cy = b.Y + b.Height / 2;
             var fore = selected ? e.CellStyle.SelectionForeColor : e.CellStyle.ForeColor;
