@@ -1132,6 +1132,16 @@ CREATE TABLE dbo.staff_positions (
     NameRod NVARCHAR(300) NULL
 );
 
+CREATE TABLE dbo.statuses (
+    Id INT IDENTITY(1,1) PRIMARY KEY,
+    CreatedBy NVARCHAR(128) NULL DEFAULT (SUSER_SNAME()),
+    Created DATETIME NULL DEFAULT (GETDATE()),
+    OptimisticLockField INT NULL,
+    Name NVARCHAR(300) NOT NULL,
+    Type INT NOT NULL,
+    IsFinal BIT NOT NULL DEFAULT (0)
+);
+
 CREATE TABLE dbo.sys_options (
     Id INT IDENTITY(1,1) PRIMARY KEY,
     CreatedBy NVARCHAR(128) NULL DEFAULT (SUSER_SNAME()),
