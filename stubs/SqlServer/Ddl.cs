@@ -437,7 +437,7 @@ sealed partial class Session
             case "42P01":
                 return new TdsError(208, $"Invalid object name '{Regex.Match(e.MessageText, "\"([^\"]+)\"").Groups[1].Value}'.", 16);
             case "42703":
-                return new TdsError(207, $"Invalid column name '{Spell(Regex.Match(e.MessageText, "column \"?([^\" ]+)\"? does not exist").Groups[1].Value.Split('.').Last())}'.", 16);
+                return new TdsError(207, $"Invalid column name '{Spell(Regex.Match(e.MessageText, "column \"?([^\" ]+)\"?").Groups[1].Value.Split('.').Last())}'.", 16);
             case "42P07": case "42710":
                 return new TdsError(2714, $"There is already an object named '{Spell(Regex.Match(e.MessageText, "\"([^\"]+)\"").Groups[1].Value)}' in the database.", 16);
             case "42601": return new TdsError(102, "Incorrect syntax: " + e.MessageText, 15);

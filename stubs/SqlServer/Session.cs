@@ -371,6 +371,13 @@ sealed partial class Session(TcpClient client)
 
     Rewriter NewRewriter(Ctx ctx, List<Value> args) => new()
     {
+        ColumnType = (table, column) =>
+        {
+            using var c = new NpgsqlCommand("SELECT format_type(atttypid, atttypmod) FROM pg_attribute WHERE attrelid = to_regclass($1) AND attname = $2", pg);
+            c.Parameters.Add(new NpgsqlParameter { Value = TSql.Q(table) });
+            c.Parameters.Add(new NpgsqlParameter { Value = column.ToLowerInvariant() });
+            return c.ExecuteScalar() as string;
+        },
         Param = name =>
         {
             if (!ctx.Vars.TryGetValue(name, out var v))

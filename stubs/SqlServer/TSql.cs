@@ -228,7 +228,8 @@ static class TSql
     {
         var res = new List<Node>();
         int caseDepth = 0;
-        bool sawSet = false, sawSource = false, cte = verb == "WITH", sawTo = false;
+        bool sawSet = false, sawSource = false, sawTo = false;
+        string main = verb;
         while (i < n.Count)
         {
             var x = n[i];
@@ -239,7 +240,7 @@ static class TSql
                 if (u == "CASE") caseDepth++;
                 else if (u == "END" && caseDepth > 0) { caseDepth--; res.Add(x); i++; continue; }
                 if (u == "TO") sawTo = true;
-                if (Starters.Contains(u) && caseDepth == 0 && verb != "MERGE" && !Continues(n, i, res, verb, ref sawSet, ref sawSource, ref cte, sawTo))
+                if (Starters.Contains(u) && caseDepth == 0 && main != "MERGE" && !Continues(n, i, res, verb, ref main, ref sawSet, ref sawSource, sawTo))
                     break;
                 if (u == "ELSE" && caseDepth > 0) { res.Add(x); i++; continue; }
             }
@@ -249,7 +250,7 @@ static class TSql
         return res;
     }
 
-    static bool Continues(List<Node> n, int i, List<Node> res, string verb, ref bool sawSet, ref bool sawSource, ref bool cte, bool sawTo)
+    static bool Continues(List<Node> n, int i, List<Node> res, string verb, ref string main, ref bool sawSet, ref bool sawSource, bool sawTo)
     {
         var u = n[i].Up;
         var prev = res.Count > 0 ? res[^1] : null;
@@ -259,15 +260,15 @@ static class TSql
         if (verb is "GRANT" or "DENY" or "REVOKE") return !sawTo;
         if (verb is "CREATE" or "ALTER" or "DROP")
             return u is "SET" or "UPDATE" or "DELETE" or "INSERT" or "SELECT" or "EXEC" or "EXECUTE" && prev != null && (prev.Is("ON") || prev.Kind == K.Op || prev.Is("CASCADE") || prev.Is("NULL") || prev.Is("DEFAULT"));
-        if (cte && u is "SELECT" or "INSERT" or "UPDATE" or "DELETE" or "MERGE") { cte = false; return true; }
+        if (main == "WITH" && u is "SELECT" or "INSERT" or "UPDATE" or "DELETE" or "MERGE") { main = u; return true; }
         if (u == "SELECT")
         {
             if (prev != null && (prev.Is("UNION") || prev.Is("ALL") || prev.Is("EXCEPT") || prev.Is("INTERSECT"))) return true;
-            if (verb == "INSERT" && !sawSource) { sawSource = true; return true; }
+            if (main == "INSERT" && !sawSource) { sawSource = true; return true; }
             return false;
         }
-        if (u == "SET" && verb == "UPDATE" && !sawSet) { sawSet = true; return true; }
-        if (u is "EXEC" or "EXECUTE" && verb == "INSERT" && !sawSource) { sawSource = true; return true; }
+        if (u == "SET" && main == "UPDATE" && !sawSet) { sawSet = true; return true; }
+        if (u is "EXEC" or "EXECUTE" && main == "INSERT" && !sawSource) { sawSource = true; return true; }
         return false;
     }
 
@@ -316,6 +317,7 @@ sealed class Rewriter
 {
     public Func<string, string> Param = n => throw new TdsError(137, $"Must declare the scalar variable \"{n}\".", 15);
     public readonly Dictionary<string, string> Spelling = new(StringComparer.OrdinalIgnoreCase);
+    public Func<string, string, string?>? ColumnType;
 
     static readonly HashSet<string> ClauseEnd = new(StringComparer.OrdinalIgnoreCase)
     { "FROM", "INTO", "WHERE", "GROUP", "HAVING", "ORDER", "UNION", "EXCEPT", "INTERSECT", "OPTION", "FOR", "OFFSET" };
@@ -434,7 +436,7 @@ sealed class Rewriter
     }
 
     /// <summary>INSERT without INTO, DELETE without FROM, UPDATE alias ... FROM table alias, qualified SET targets, MERGE's BY TARGET.</summary>
-    static void Dml(List<Node> n)
+    void Dml(List<Node> n)
     {
         static bool IsVerb(Node x) => x.Is("INSERT") || x.Is("UPDATE") || x.Is("DELETE") || x.Is("MERGE");
         int v = n.Count > 0 && IsVerb(n[0]) ? 0 : -1;
@@ -442,6 +444,26 @@ sealed class Rewriter
         if (v < 0) return;
         var verb = n[v].Up;
         if (verb == "INSERT" && v + 1 < n.Count && !n[v + 1].Is("INTO")) n.Insert(v + 1, W("INTO"));
+        if (verb == "INSERT" && ColumnType != null)
+        {
+            int k = v + 2;
+            var table = TSql.Name(n, ref k);
+            if (k + 1 < n.Count && n[k].Kind == K.Group && n[k + 1].Is("SELECT"))
+            {
+                var cols = Split(n[k].Items);
+                int item = 0;
+                for (int j = k + 2; j < n.Count && !(n[j].Kind == K.Word && ClauseEnd.Contains(n[j].Text)); j++)
+                {
+                    if (n[j].Is("DISTINCT") || n[j].Is("ALL")) continue;
+                    if (n[j].IsOp(",")) { item++; continue; }
+                    if (n[j].Is("NULL") && (n[j - 1].IsOp(",") || n[j - 1].Is("SELECT") || n[j - 1].Is("DISTINCT")) && (j + 1 == n.Count || n[j + 1].IsOp(",") || n[j + 1].Is("FROM")) && item < cols.Count)
+                    {
+                        var type = ColumnType(table.Last(), cols[item].Last().Text);
+                        if (type != null) n[j] = W("NULL::" + type);
+                    }
+                }
+            }
+        }
         if (verb == "DELETE" && v + 1 < n.Count && !n[v + 1].Is("FROM")) n.Insert(v + 1, W("FROM"));
         if (verb == "MERGE")
         {
@@ -464,6 +486,7 @@ sealed class Rewriter
                 {
                     var tableNodes = n.GetRange(f + 1, j - f);
                     n.RemoveRange(f, j - f + 1);
+                    n.RemoveAt(v + 1);
                     n.InsertRange(v + 1, tableNodes);
                 }
             }
