@@ -92,6 +92,7 @@ namespace DevExpress.XtraEditors
                 Properties.RaiseEditValueChanging(this, args);
                 if (args.Cancel) { UpdateDisplay(); return; }
                 editValue = args.NewValue;
+                lastChange = args;
                 OnEditValueChanged();
             }
         }
@@ -103,10 +104,13 @@ namespace DevExpress.XtraEditors
             try { EditValue = value; } finally { inUpdate = false; }
         }
 
+        ChangingEventArgs? lastChange;
+
+        /// <summary>Raises EditValueChanged; its argument is a ChangingEventArgs with the old and new values.</summary>
         protected virtual void OnEditValueChanged()
         {
             if (!inUpdate) UpdateDisplay();
-            EditValueChanged?.Invoke(this, EventArgs.Empty);
+            EditValueChanged?.Invoke(this, lastChange ?? new ChangingEventArgs(null, editValue));
             Properties.RaiseEditValueChanged(this);
         }
 
