@@ -36,7 +36,14 @@ sealed partial class Session
                 var rest = n.Skip(i).ToList();
                 int with = rest.FindIndex(x => x.Is("WITH") || x.Is("ON"));
                 if (with >= 0) rest = rest.Take(with).ToList();
-                Guard(() => Pg($"CREATE {(n.Take(4).Any(x => x.Is("UNIQUE")) ? "UNIQUE " : "")}INDEX {name} ON {table} {new Rewriter().Emit(rest)}"));
+                bool unique = n.Take(4).Any(x => x.Is("UNIQUE"));
+                if (unique)
+                {
+                    // SQL Server lets a unique index hold one NULL only.
+                    int where = rest.FindIndex(x => x.Is("WHERE"));
+                    rest.Insert(where < 0 ? rest.Count : where, new Node { Kind = K.Raw, Text = "NULLS NOT DISTINCT" });
+                }
+                Guard(() => Pg($"CREATE {(unique ? "UNIQUE " : "")}INDEX {name} ON {table} {new Rewriter().Emit(rest)}"));
                 break;
             }
             case "CREATE VIEW": case "ALTER VIEW":
@@ -251,6 +258,8 @@ sealed partial class Session
         if (with > 0) keep = keep.Take(with).ToList();
         foreach (var g in keep.Where(x => x.Kind == K.Group && !keep.Any(y => y.Is("CHECK"))))
             g.Items = g.Items.Where(x => !x.Is("ASC") && !x.Is("DESC")).ToList();
+        int unique = keep.FindIndex(x => x.Is("UNIQUE"));
+        if (unique >= 0) keep.Insert(unique + 1, new Node { Kind = K.Raw, Text = "NULLS NOT DISTINCT" });
         var sql = new Rewriter().Emit(keep);
         return Regex.Replace(sql, @"\bON \""primary\""$", "");
     }
@@ -426,9 +435,10 @@ sealed partial class Session
                 bool reference = e.MessageText.StartsWith("update or delete");
                 var col = Regex.Match(detail, @"Key \(([^)]*)\)").Groups[1].Value;
                 var stmt = verb ?? (reference ? "DELETE" : "INSERT");
-                return reference
-                    ? new TdsError(547, $"The {stmt} statement conflicted with the REFERENCE constraint \"{name}\". The conflict occurred in database \"{db}\", table \"{Obj(e.SchemaName, m.Success ? m.Groups[1].Value : e.TableName)}\", column '{Spell(col)}'.", 16, 0)
-                    : new TdsError(547, $"The {stmt} statement conflicted with the FOREIGN KEY constraint \"{name}\". The conflict occurred in database \"{db}\", table \"{Obj(e.SchemaName, Regex.Match(detail, "table \"([^\"]+)\"").Groups[1].Value)}\", column '{Spell(col)}'.", 16, 0);
+                // The Russian server text, whose REFERENCE "name" BaseDocCrudService reads.
+                var table = reference ? (m.Success ? m.Groups[1].Value : e.TableName) : Regex.Match(detail, "table \"([^\"]+)\"").Groups[1].Value;
+                return new TdsError(547, $"Конфликт инструкции {stmt} с ограничением {(reference ? "REFERENCE" : "FOREIGN KEY")} \"{name}\". " +
+                    $"Конфликт произошел в базе данных \"{db}\", таблица \"{Obj(e.SchemaName, table)}\", column '{Spell(col)}'.", 16, 0);
             }
             case "23514":
                 return new TdsError(547, $"The {verb ?? "INSERT"} statement conflicted with the CHECK constraint \"{Spell(e.ConstraintName ?? "")}\". The conflict occurred in database \"{db}\", table \"{Obj(e.SchemaName, e.TableName)}\".", 16, 0);
@@ -438,6 +448,8 @@ sealed partial class Session
                 return new TdsError(208, $"Invalid object name '{Regex.Match(e.MessageText, "\"([^\"]+)\"").Groups[1].Value}'.", 16);
             case "42703":
                 return new TdsError(207, $"Invalid column name '{Spell(Regex.Match(e.MessageText, "column \"?([^\" ]+)\"?").Groups[1].Value.Split('.').Last())}'.", 16);
+            case "42710" when e.MessageText.StartsWith("role"):
+                return new TdsError(15025, $"The server principal '{Regex.Match(e.MessageText, "\"([^\"]+)\"").Groups[1].Value}' already exists.", 16);
             case "42P07": case "42710":
                 return new TdsError(2714, $"There is already an object named '{Spell(Regex.Match(e.MessageText, "\"([^\"]+)\"").Groups[1].Value)}' in the database.", 16);
             case "42601": return new TdsError(102, "Incorrect syntax: " + e.MessageText, 15);
