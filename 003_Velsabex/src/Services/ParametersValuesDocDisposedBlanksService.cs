@@ -1,5 +1,4 @@
 using System.Data;
-using Velsabex.Services.Db;
 using Velsabex.Services.Interfaces;
 using Velsabex.Utils;
 using JalriTo.Documents;

@@ -220,7 +220,7 @@ namespace DevExpress.XtraGrid.Editors
                 var item = top.AddItem("", c);
                 item.Name = name;
                 item.TextVisible = false;
-                item.Size = new Size(width > 0 ? width : 300, 26);
+                item.Size = new Size(width > 0 ? width : 100, 26);
                 if (width > 0) item.MaxSize = item.MinSize = new Size(width, 0);
             }
             top.EndUpdate();
@@ -280,7 +280,11 @@ namespace DevExpress.XtraGrid.Editors
 
         void OnRowClick(object? sender, int rowHandle) => edit.Accept();
         void OnChar(object? sender, KeyPressEventArgs e) { if (!char.IsControl(e.KeyChar)) { e.Handled = true; AppendFind(e.KeyChar); } }
-        void OnKeyDown(object? sender, KeyEventArgs e) { if (e.KeyCode == Keys.Enter) { e.Handled = true; edit.Accept(); } }
+        void OnKeyDown(object? sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Enter) { e.Handled = true; edit.Accept(); }
+            else if (e.KeyCode == Keys.Tab) { e.Handled = true; edit.PopupTabKey(e); }
+        }
 
         protected override void Dispose(bool disposing) { if (disposing) { Release(); timer.Dispose(); } base.Dispose(disposing); }
     }

@@ -108,7 +108,11 @@ namespace DevExpress.XtraEditors
 
             void OnPick(object? sender, EventArgs e) => Accept();
             void OnChar(object? sender, KeyPressEventArgs e) { if (!char.IsControl(e.KeyChar) && e.KeyChar is not ('*' or '+' or '-')) edit.PopupKeyPress(e); }
-            void OnKey(object? sender, KeyEventArgs e) { if (e.KeyCode == Keys.Enter) { e.Handled = true; Accept(); } }
+            void OnKey(object? sender, KeyEventArgs e)
+            {
+                if (e.KeyCode == Keys.Enter) { e.Handled = true; Accept(); }
+                else if (e.KeyCode == Keys.Tab) { e.Handled = true; edit.PopupTabKey(e); }
+            }
         }
     }
 }

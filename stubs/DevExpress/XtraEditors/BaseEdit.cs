@@ -40,7 +40,8 @@ namespace DevExpress.XtraEditors
         string? toolTip;
         public object? StyleController { get; set; }
         public object? MenuManager { get; set; }
-        public ToolTipController? ToolTipController { get; set; }
+        ToolTipController? toolTipController;
+        public ToolTipController? ToolTipController { get => toolTipController; set { toolTipController = value; value?.Attach(this); } }
         public string? ToolTipTitle { get; set; }
         public SuperToolTip? SuperTip { get; set; }
         public virtual string? ToolTip
@@ -171,7 +172,6 @@ namespace DevExpress.XtraEditors
         protected override void OnPropertiesChanged()
         {
             textBox.ReadOnly = Properties.ReadOnly || !Properties.IsTextEditable;
-            textBox.Visible = Properties.TextEditStyle != TextEditStyles.HideTextEditor;
             if (Properties.MaxLength > 0) textBox.MaxLength = Properties.MaxLength;
             if (Properties.Appearance.TextOptions.HAlignment == HorzAlignment.Far) textBox.TextAlign = HorizontalAlignment.Right;
             else if (Properties.Appearance.TextOptions.HAlignment == HorzAlignment.Center) textBox.TextAlign = HorizontalAlignment.Center;

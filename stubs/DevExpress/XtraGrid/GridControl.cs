@@ -53,6 +53,10 @@ namespace DevExpress.XtraGrid
             set { toolTipController = value; value?.Attach(this); }
         }
 
+        /// <summary>Dropping onto the view's grid is dropping onto the control.</summary>
+        public override bool AllowDrop { get => base.AllowDrop; set { base.AllowDrop = value; if (mainView is GridView v) v.Grid.AllowDrop = value; } }
+        internal void RaiseDrag(DragEventArgs e, int kind) { if (kind == 0) OnDragEnter(e); else if (kind == 1) OnDragOver(e); else OnDragDrop(e); }
+
         /// <summary>Mouse moves over the view's grid are the control's own (tool tips ask the control).</summary>
         internal void RaiseMouse(MouseEventArgs? e) { if (e == null) OnMouseLeave(EventArgs.Empty); else OnMouseMove(e); }
 

@@ -122,7 +122,14 @@ namespace DevExpress.XtraGrid.Views.Grid
             return base.ProcessDialogKey(keyData);
         }
 
-        protected override bool ProcessDataGridViewKey(KeyEventArgs e) => e.KeyCode == Keys.Enter || base.ProcessDataGridViewKey(e);
+        /// <summary>With StandardTab, Tab leaves the grid (through the form's key preview first, so a popup can take it).</summary>
+        protected override bool IsInputKey(Keys keyData) => (keyData & Keys.KeyCode) == Keys.Tab && StandardTab || base.IsInputKey(keyData);
+
+        protected override bool ProcessDataGridViewKey(KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Tab && StandardTab) { FindForm()?.SelectNextControl(this, !e.Shift, true, true, true); return true; }
+            return e.KeyCode == Keys.Enter || base.ProcessDataGridViewKey(e);
+        }
 
         // Mono's DisplayIndex setter shifts the other columns wrongly; there the indexes are set directly.
         static readonly System.Reflection.PropertyInfo? MonoDisplayIndex = typeof(DataGridViewColumn).GetProperty("DisplayIndexInternal", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
@@ -525,6 +532,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             GridControl.Controls.Add(grid);
             GridControl.Controls.Add(findPanel);
             GridControl.Controls.Add(footer);
+            grid!.AllowDrop = GridControl.AllowDrop;
             OnDataSourceChanged();
         }
 
@@ -593,6 +601,9 @@ namespace DevExpress.XtraGrid.Views.Grid
             g.MouseDoubleClick += (_, e) => { var p = ToControl(e.Location); DoubleClick?.Invoke(this, new DXMouseEventArgs(e.Button, e.Clicks, p.X, p.Y, e.Delta)); };
             g.MouseMove += (_, e) => GridControl?.RaiseMouse(new MouseEventArgs(e.Button, e.Clicks, ToControl(e.Location).X, ToControl(e.Location).Y, e.Delta));
             g.MouseLeave += (_, _) => GridControl?.RaiseMouse(null);
+            g.DragEnter += (_, e) => GridControl?.RaiseDrag(e, 0);
+            g.DragOver += (_, e) => GridControl?.RaiseDrag(e, 1);
+            g.DragDrop += (_, e) => GridControl?.RaiseDrag(e, 2);
             UpdateColumns();
             return g;
         }
@@ -731,7 +742,9 @@ namespace DevExpress.XtraGrid.Views.Grid
                 grid.AutoSizeRowsMode = OptionsView.RowAutoHeight ? DataGridViewAutoSizeRowsMode.DisplayedCellsExceptHeaders : DataGridViewAutoSizeRowsMode.None;
                 grid.RowHeadersVisible = OptionsView.ShowIndicator;
                 var multi = OptionsSelection.MultiSelect && OptionsSelection.MultiSelectMode != GridMultiSelectMode.CheckBoxRowSelect;
-                grid.SelectionMode = OptionsBehavior.Editable && !OptionsBehavior.ReadOnly ? DataGridViewSelectionMode.CellSelect : DataGridViewSelectionMode.FullRowSelect;
+                var editable = OptionsBehavior.Editable && !OptionsBehavior.ReadOnly;
+                grid.SelectionMode = editable ? DataGridViewSelectionMode.CellSelect : DataGridViewSelectionMode.FullRowSelect;
+                grid.StandardTab = !editable;
                 grid.MultiSelect = multi;
             }
             finally { inner--; }

@@ -197,6 +197,7 @@ namespace DevExpress.XtraTreeList
             grid.MultiSelect = false;
             grid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             grid.AllowUserToOrderColumns = false;
+            grid.StandardTab = true;
             findEdit.EditValueChanged += (_, _) => { if (!settingFind) { findTimer.Stop(); findTimer.Interval = Math.Max(1, OptionsFind.FindDelay); findTimer.Start(); } };
             findEdit.KeyDown += (_, e) => { if (e.KeyCode == Keys.Down) { findTimer.Stop(); ApplyFindFilter(findEdit.Text); grid.Focus(); e.Handled = true; } };
             findTimer.Tick += (_, _) => { findTimer.Stop(); ApplyFindFilter(findEdit.Text); };
