@@ -308,7 +308,11 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
     {
         public DocumentCollection Items { get; } = new();
         public string? AccessibleName { get; set; }
-        public Document? SelectedDocument { get; internal set; }
+        Document? selected;
+        public Document? SelectedDocument { get => selected; internal set { if (selected != value) Previous = selected; selected = value; } }
+        /// <summary>The document selected before the current one; it is shown again when the current one leaves.</summary>
+        internal Document? Previous { get; private set; }
+        internal Document? Fallback => Previous != null && Items.List.Contains(Previous) ? Previous : Items.List.LastOrDefault();
         internal readonly ToolStrip Strip = new() { GripStyle = ToolStripGripStyle.Hidden, Dock = DockStyle.Fill, CanOverflow = true, RenderMode = ToolStripRenderMode.System };
     }
 
@@ -376,7 +380,7 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
         void AddToGroup(Document d, DocumentGroup g)
         {
             d.Parent?.Items.List.Remove(d);
-            if (d.Parent != null && d.Parent.SelectedDocument == d) d.Parent.SelectedDocument = d.Parent.Items.List.LastOrDefault();
+            if (d.Parent != null && d.Parent.SelectedDocument == d) d.Parent.SelectedDocument = d.Parent.Fallback;
             var old = d.Parent;
             d.Parent = g;
             g.Items.List.Add(d);
@@ -477,7 +481,7 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
             if (doc is not Document d || d.Parent == null) return;
             var g = d.Parent;
             g.Items.List.Remove(d);
-            if (g.SelectedDocument == d) g.SelectedDocument = g.Items.List.LastOrDefault();
+            if (g.SelectedDocument == d) g.SelectedDocument = g.Fallback;
             d.Parent = null;
             RemoveEmptyGroup(g);
             FillStrip(g);
