@@ -268,6 +268,7 @@ sealed partial class Session(TcpClient client)
             args.Add(v);
         }
         int ret = 0;
+        bool keepNocount = nocount; // SET options inside sp_executesql or a procedure end with it
         Request(() =>
         {
             var bare = name.Split('.').Last().Trim('[', ']');
@@ -282,6 +283,7 @@ sealed partial class Session(TcpClient client)
             else ret = CallProc(bare, args);
             w.ReturnStatus(ret);
         }, 0xFF, 0xFE);
+        nocount = keepNocount;
     }
 
     // ---------- statements ----------
@@ -639,7 +641,8 @@ sealed partial class Session(TcpClient client)
     void Nested(Action a)
     {
         if (++depth > 32) throw new TdsError(217, "Maximum stored procedure, function, trigger, or view nesting level exceeded (limit 32).");
-        try { a(); } finally { depth--; }
+        bool keepNocount = nocount;
+        try { a(); } finally { depth--; nocount = keepNocount; }
     }
 
     static readonly ConcurrentDictionary<string, Procedure> Procs = new();

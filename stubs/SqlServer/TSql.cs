@@ -549,7 +549,11 @@ sealed class Rewriter
             var next = i + 1 < n.Count ? n[i + 1] : null;
             switch (x.Kind)
             {
-                case K.Str: sb.Append(' ').Append(TSql.Lit(x.Text)); break;
+                case K.Str:
+                    // LIKE patterns: T-SQL's [_] [%] [[] classes and literal backslashes in PostgreSQL's escape syntax
+                    var str = i > 0 && n[i - 1].Is("LIKE") ? x.Text.Replace("\\", "\\\\").Replace("[_]", "\\_").Replace("[%]", "\\%").Replace("[[]", "[") : x.Text;
+                    sb.Append(' ').Append(TSql.Lit(str));
+                    break;
                 case K.Num:
                     sb.Append(' ');
                     if (x.Text.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) sb.Append("'\\x").Append(x.Text[2..]).Append("'::bytea");
