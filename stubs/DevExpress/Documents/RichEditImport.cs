@@ -111,6 +111,7 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         static void Resources(List<OpenXmlElement> blocks, SubDocument from, SubDocument to, InsertOptions options)
         {
+            Namespaces(from.Container.RootElement!, to.Container.RootElement!);
             foreach (var b in blocks) CopyRelationships(b, from.Container, to.Container);
             if (from.Model != to.Model)
             {
@@ -127,6 +128,18 @@ namespace DevExpress.XtraRichEdit.API.Native
                 var ids = new Dictionary<string, string>();
                 foreach (var bm in b.Descendants<W.BookmarkStart>()) if (bm.Id?.Value is { } id) bm.Id = ids[id] = to.Model.NextBookmarkId().ToString();
                 foreach (var bm in b.Descendants<W.BookmarkEnd>()) if (bm.Id?.Value is { } id && ids.TryGetValue(id, out var n)) bm.Id = n;
+            }
+        }
+
+        /// <summary>Declares in the target root the prefixes of the source root (markup-compatibility choices name them) and what it may ignore.</summary>
+        public static void Namespaces(OpenXmlElement from, OpenXmlElement to)
+        {
+            foreach (var ns in from.NamespaceDeclarations.ToList())
+                if (to.LookupNamespace(ns.Key) == null) to.AddNamespaceDeclaration(ns.Key, ns.Value);
+            if (from.MCAttributes?.Ignorable?.Value is { } ignorable)
+            {
+                to.MCAttributes ??= new MarkupCompatibilityAttributes();
+                to.MCAttributes.Ignorable = string.Join(" ", (to.MCAttributes.Ignorable?.Value ?? "").Split(' ').Concat(ignorable.Split(' ')).Where(x => x.Length > 0).Distinct());
             }
         }
 

@@ -105,6 +105,7 @@ namespace DevExpress.XtraRichEdit.API.Native
             OpenXmlPart part;
             if (header) { var h = Model.Main.AddNewPart<HeaderPart>(); h.Header = new W.Header(content?.ChildElements.Select(c => c.CloneNode(true)) ?? new[] { new W.Paragraph() }); part = h; }
             else { var f = Model.Main.AddNewPart<FooterPart>(); f.Footer = new W.Footer(content?.ChildElements.Select(c => c.CloneNode(true)) ?? new[] { new W.Paragraph() }); part = f; }
+            Importer.Namespaces(content ?? Model.Main.Document, part.RootElement!);
             var id = Model.Main.GetIdOfPart(part);
             var kind = Kind(type);
             foreach (var old in Props.Elements<W.HeaderFooterReferenceType>().Where(r => r.LocalName == (header ? "headerReference" : "footerReference") && r.Type?.Value == kind).ToList())
