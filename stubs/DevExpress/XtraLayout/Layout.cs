@@ -238,6 +238,12 @@ namespace DevExpress.XtraLayout
         public bool Expanded { get; set; } = true;
         public AppearanceObject AppearanceGroup { get; } = new();
         internal GroupBox? Frame;
+        internal override void Hide()
+        {
+            if (Frame != null) Frame.Visible = false;
+            foreach (var i in Items) i.Hide();
+            if (this is TabbedGroup { Tabs: { } tabs } t) { tabs.Visible = false; foreach (var p in t.TabPages) p.Hide(); }
+        }
 
         public LayoutMode LayoutMode
         {
