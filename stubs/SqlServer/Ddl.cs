@@ -117,7 +117,6 @@ sealed partial class Session
             }
             default: throw new TdsError(102, $"The stand-in does not support '{verb} {what}'.", 15);
         }
-        LoadNames();
     }
 
     static string CreateRole(string name) =>
@@ -383,8 +382,6 @@ sealed partial class Session
         });
         foreach (var f in fresh) names.TryAdd(f.ToLowerInvariant(), f);
     }
-
-    void LoadNames() { }
 
     /// <summary>T-SQL text of nodes (procedure bodies are kept as T-SQL and run by the interpreter).</summary>
     static string Text(List<Node> n)

@@ -72,6 +72,7 @@ sealed partial class Session(TcpClient client)
                     default: throw new IOException("unknown message");
                 }
                 Send();
+                if (pg != null && pg.FullState.HasFlag(System.Data.ConnectionState.Broken)) break; // the client's pool drops this connection
             }
         }
         catch (Exception e) when (e is IOException or SocketException or ObjectDisposedException) { }
@@ -538,7 +539,7 @@ sealed partial class Session(TcpClient client)
     {
         var args = new List<Value>();
         var rw = NewRewriter(ctx, args);
-        var sql = rw.Emit(n);
+        var sql = rw.Emit(n, true);
         if (Program.Trace) Console.Error.WriteLine("PG: " + sql);
         bool sp = savepoint && tranCount > 0;
         if (sp) Pg("SAVEPOINT tsql_stmt");

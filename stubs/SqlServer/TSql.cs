@@ -332,8 +332,12 @@ sealed class Rewriter
         ["SUSER_NAME"] = "suser_sname", ["SYSDATETIME"] = "getdate", ["CURRENT_TIMESTAMP"] = "getdate", ["ORIGINAL_LOGIN"] = "suser_sname",
     };
 
-    public string Emit(List<Node> nodes)
+    bool top;
+
+    /// <summary>PostgreSQL text of nodes; for a whole statement, unnamed result columns stay unnamed as in SQL Server.</summary>
+    public string Emit(List<Node> nodes, bool statement = false)
     {
+        top = statement;
         var sb = new StringBuilder();
         Emit(Prepare(nodes), sb);
         return sb.ToString().Trim();
@@ -342,6 +346,8 @@ sealed class Rewriter
     /// <summary>Structural rewrites of one level (clauses), before tokens are written.</summary>
     List<Node> Prepare(List<Node> src)
     {
+        bool isTop = top;
+        top = false;
         var n = ForJson(src) ?? new List<Node>(src);
         Dml(n);
         string? limit = null;
@@ -359,7 +365,8 @@ sealed class Rewriter
                     n.RemoveRange(j, 2);
                     if (j < n.Count && n[j].Is("PERCENT")) throw new TdsError(102, "TOP PERCENT is not supported.", 15);
                 }
-                SelectList(n, j);
+                SelectList(n, j, isTop);
+                isTop = false;
             }
             else if (x.Is("WITH") && i + 1 < n.Count && n[i + 1].Kind == K.Group && i > 0 && n[i + 1].Items.All(h => h.IsOp(",") || Hints.Contains(h.Text)))
             {
@@ -507,7 +514,7 @@ sealed class Rewriter
     static Node W(string s) => new() { Kind = K.Raw, Text = s };
 
     /// <summary>Turns select-list items "alias = expr" into "expr AS alias".</summary>
-    static void SelectList(List<Node> n, int from)
+    static void SelectList(List<Node> n, int from, bool top)
     {
         int itemStart = from;
         for (int j = from; j <= n.Count; j++)
@@ -515,6 +522,11 @@ sealed class Rewriter
             bool end = j == n.Count || (n[j].Kind == K.Word && ClauseEnd.Contains(n[j].Text)) || n[j].Kind == K.Semi;
             if (end || n[j].IsOp(","))
             {
+                if (top && j > itemStart && Unnamed(n.GetRange(itemStart, j - itemStart)))
+                {
+                    n.Insert(j, W("AS \"?column?\""));
+                    j++;
+                }
                 if (itemStart + 2 < j && n[itemStart].IsName && !TSql.Keywords.Contains(n[itemStart].Text) && n[itemStart + 1].IsOp("="))
                 {
                     var alias = n[itemStart];
@@ -528,6 +540,15 @@ sealed class Rewriter
                 itemStart = j + 1;
             }
         }
+    }
+
+    /// <summary>An expression without an alias, which SQL Server leaves without a column name.</summary>
+    static bool Unnamed(List<Node> item)
+    {
+        if (item.Any(x => x.Is("AS")) || item.Count > 1 && item[0].IsName && item[1].IsOp("=") || item.Any(x => x.IsOp("*"))) return false;
+        if (item.All(x => x.IsName || x.IsOp("."))) return false;
+        var last = item[^1];
+        return !(last.IsName && !TSql.Keywords.Contains(last.Text) && item.Count > 1 && !item[^2].IsOp("."));
     }
 
     /// <summary>Start of the operand that ends just before position i (a.b, f(...), (...)).</summary>
@@ -667,7 +688,7 @@ sealed class Rewriter
                 sb.Append($" string_agg(({E(0)})::text, {E(1)})");
                 return 1;
             case "OBJECT_ID":
-                sb.Append($" object_id({string.Join(", ", a.Select(Emit))})");
+                sb.Append($" object_id({string.Join(", ", a.Select(x => Emit(x)))})");
                 return 1;
         }
         if (Renames.TryGetValue(u, out var r)) sb.Append(' ').Append(r);
