@@ -132,13 +132,15 @@ sealed partial class Session(TcpClient client)
             pg.Open();
             Setup();
         }
-        catch (PostgresException e)
+        catch (NpgsqlException ne)
         {
             pg = null!;
-            bool disabled = e.SqlState == "28000" && e.MessageText.Contains("not permitted");
-            w.Message(true, disabled ? 18470 : e.SqlState is "3D000" ? 4060 : 18456,
+            var e = ne as PostgresException;
+            if (e == null) Console.Error.WriteLine(ne.Message);
+            bool disabled = e?.SqlState == "28000" && e.MessageText.Contains("not permitted");
+            w.Message(true, disabled ? 18470 : e?.SqlState is "3D000" ? 4060 : 18456,
                 disabled ? $"Login failed for user '{login}'. Reason: The account is disabled." :
-                e.SqlState == "3D000" ? $"Cannot open database \"{db}\" requested by the login. The login failed." : $"Login failed for user '{login}'.", 14);
+                e?.SqlState == "3D000" ? $"Cannot open database \"{db}\" requested by the login. The login failed." : $"Login failed for user '{login}'.", 14);
             w.Done(0xFD, 0x02, 0, 0);
             return false;
         }
