@@ -121,7 +121,7 @@ namespace DevExpress.XtraRichEdit.API.Native
             }
         }
 
-        /// <summary>Position of a floating shape from what it is placed against.</summary>
+        /// <summary>Position of a floating shape from what it is placed against (a shape aligned there keeps its alignment).</summary>
         public PointF Offset
         {
             get => Anchor is { } a ? new PointF(U(Pos(a.HorizontalPosition)), U(Pos(a.VerticalPosition))) : PointF.Empty;
@@ -137,7 +137,7 @@ namespace DevExpress.XtraRichEdit.API.Native
         static long Pos(OpenXmlCompositeElement? position) => long.TryParse(position?.GetFirstChild<DW.PositionOffset>()?.Text, out var v) ? v : 0;
         static void Set(OpenXmlCompositeElement? position, long value)
         {
-            if (position == null) return;
+            if (position == null || position.GetFirstChild<DW.HorizontalAlignment>() != null || position.GetFirstChild<DW.VerticalAlignment>() != null) return;
             position.RemoveAllChildren();
             position.AppendChild(new DW.PositionOffset(value.ToString()));
         }

@@ -159,6 +159,14 @@ namespace DevExpress.XtraSpreadsheet
             }
         }
 
+        /// <summary>A cell chosen before the grid was shown stays chosen (the grid picks the first cell when shown).</summary>
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            var wanted = Sheet.Selected;
+            base.OnHandleCreated(e);
+            if (wanted != null) BeginInvoke(new Action(() => Sheet.SelectedCell = wanted));
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing) { book.Dispose(); foreach (var f in fonts.Values) f.Dispose(); }

@@ -156,31 +156,31 @@ namespace DevExpress.XtraScheduler
             get => storage;
             set
             {
-                if (storage != null) storage.Appointments.Changed -= Invalidate;
+                if (storage != null) storage.Appointments.Changed -= Changed;
                 storage = value;
-                if (storage != null) storage.Appointments.Changed += Invalidate;
-                Invalidate();
+                if (storage != null) storage.Appointments.Changed += Changed;
+                Changed();
             }
         }
 
         public DateTime Start
         {
             get => start;
-            set { start = value.Date; Invalidate(); StartChanged?.Invoke(); }
+            set { start = value.Date; Changed(); }
         }
 
         internal IEnumerable<Appointment> Appointments => storage?.Appointments.Items ?? Enumerable.Empty<Appointment>();
-        new void Invalidate() => base.Invalidate();
+        void Changed() { Invalidate(); StartChanged?.Invoke(); }
 
         /// <summary>The days of the shown month, six weeks from the week of its first day, and their boxes.</summary>
-        internal List<(DateTime Day, Rectangle Box)> Days(Rectangle area)
+        internal List<(DateTime Day, Rectangle Box)> Days(Rectangle area) => MonthDays(start, new Rectangle(area.X, area.Y + TitleHeight + DaysHeight, area.Width, area.Height - TitleHeight - DaysHeight));
+
+        internal static List<(DateTime Day, Rectangle Box)> MonthDays(DateTime month, Rectangle grid)
         {
-            var first = new DateTime(start.Year, start.Month, 1);
-            var firstDay = CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
-            first = first.AddDays(-(((int)first.DayOfWeek - (int)firstDay + 7) % 7));
-            float w = area.Width / 7f, h = (area.Height - TitleHeight - DaysHeight) / 6f;
-            return Enumerable.Range(0, 42).Select(i => (first.AddDays(i),
-                Rectangle.Round(new RectangleF(area.X + i % 7 * w, area.Y + TitleHeight + DaysHeight + i / 7 * h, w, h)))).ToList();
+            var first = new DateTime(month.Year, month.Month, 1);
+            first = first.AddDays(-(((int)first.DayOfWeek - (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek + 7) % 7));
+            float w = grid.Width / 7f, h = grid.Height / 6f;
+            return Enumerable.Range(0, 42).Select(i => (first.AddDays(i), Rectangle.Round(new RectangleF(grid.X + i % 7 * w, grid.Y + i / 7 * h, w, h)))).ToList();
         }
 
         /// <summary>Each painted appointment and its box.</summary>
@@ -280,15 +280,17 @@ namespace DevExpress.XtraScheduler
         }
     }
 
-    /// <summary>A month calendar that moves its scheduler to the picked date; days with appointments are bold.</summary>
-    public class DateNavigator : MonthCalendar
+    /// <summary>A small month of the scheduler's date: a picked day moves the scheduler there; days with appointments are bold.</summary>
+    public class DateNavigator : Control
     {
         SchedulerControl? scheduler;
+        const int Title = 24;
 
         public DateNavigator()
         {
-            MaxSelectionCount = 1;
-            DateSelected += (_, e) => { if (scheduler != null) scheduler.Start = e.Start; };
+            DoubleBuffered = true;
+            BackColor = SystemColors.Window;
+            Size = new Size(210, 200);
         }
 
         public SchedulerControl? SchedulerControl
@@ -296,23 +298,47 @@ namespace DevExpress.XtraScheduler
             get => scheduler;
             set
             {
-                if (scheduler != null) scheduler.StartChanged -= Follow;
+                if (scheduler != null) scheduler.StartChanged -= Invalidate;
                 scheduler = value;
-                if (scheduler != null) { scheduler.StartChanged += Follow; scheduler.Paint += (_, _) => Bold(); Follow(); }
+                if (scheduler != null) scheduler.StartChanged += Invalidate;
+                Invalidate();
             }
         }
 
-        void Follow()
+        DateTime Start => scheduler?.Start ?? DateTime.Today;
+        Rectangle Grid => new(4, Title + 18, Width - 8, Math.Min(Height - Title - 22, 6 * 22));
+        new void Invalidate() => base.Invalidate();
+
+        protected override void OnPaint(PaintEventArgs e)
         {
-            if (scheduler != null && SelectionStart != scheduler.Start)
-                SetDate(scheduler.Start);
+            base.OnPaint(e);
+            var g = e.Graphics;
+            var culture = CultureInfo.CurrentCulture;
+            using var bold = new Font(Font, FontStyle.Bold);
+            TextRenderer.DrawText(g, "◀", Font, new Rectangle(0, 0, 24, Title), Color.DimGray);
+            TextRenderer.DrawText(g, "▶", Font, new Rectangle(Width - 24, 0, 24, Title), Color.DimGray);
+            TextRenderer.DrawText(g, culture.TextInfo.ToTitleCase(Start.ToString("MMMM yyyy", culture)), bold, new Rectangle(0, 0, Width, Title), Color.Black);
+            var days = SchedulerControl.MonthDays(Start, Grid);
+            for (int i = 0; i < 7; i++)
+                TextRenderer.DrawText(g, culture.DateTimeFormat.GetShortestDayName(days[i].Day.DayOfWeek), Font, new Rectangle(days[i].Box.X, Title, days[i].Box.Width, 18), Color.DimGray);
+            var busy = new HashSet<DateTime>(scheduler?.Appointments.Select(a => a.Start.Date) ?? Enumerable.Empty<DateTime>());
+            foreach (var (day, box) in days)
+            {
+                if (day == Start) g.FillRectangle(SystemBrushes.Highlight, box);
+                else if (day == DateTime.Today) g.DrawRectangle(Pens.OrangeRed, box.X, box.Y, box.Width - 1, box.Height - 1);
+                TextRenderer.DrawText(g, day.Day.ToString(), busy.Contains(day) ? bold : Font, box,
+                    day == Start ? SystemColors.HighlightText : day.Month == Start.Month ? Color.Black : Color.Gray);
+            }
         }
 
-        void Bold()
+        protected override void OnMouseClick(MouseEventArgs e)
         {
-            var days = scheduler!.Appointments.Select(a => a.Start.Date).Distinct().ToArray();
-            if (days.Length != BoldedDates.Length || days.Except(BoldedDates).Any())
-                BoldedDates = days;
+            base.OnMouseClick(e);
+            if (scheduler == null) return;
+            if (e.Y < Title && (e.X < 24 || e.X > Width - 24))
+                scheduler.Start = new DateTime(Start.Year, Start.Month, 1).AddMonths(e.X < 24 ? -1 : 1);
+            else if (SchedulerControl.MonthDays(Start, Grid).FirstOrDefault(d => d.Box.Contains(e.Location)) is { Box.IsEmpty: false } hit)
+                scheduler.Start = hit.Day;
         }
     }
 }
