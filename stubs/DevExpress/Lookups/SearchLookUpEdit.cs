@@ -130,8 +130,14 @@ namespace DevExpress.XtraEditors
         protected override void OnPropertiesChanged()
         {
             base.OnPropertiesChanged();
-            textBox.Visible = true;
             textBox.ReadOnly = true;
+        }
+
+        /// <summary>The view's focused row follows the value, so handlers can read the picked row from the view.</summary>
+        protected override void OnEditValueChanged()
+        {
+            if (EditValue != null && Properties.View.LocateByValue(Properties.ValueMember ?? "", EditValue) is var h && h >= 0) Properties.View.FocusedRowHandle = h;
+            base.OnEditValueChanged();
         }
 
         protected override void OnEditorKeyPress(KeyPressEventArgs e)

@@ -55,7 +55,6 @@ namespace DevExpress.XtraEditors
         protected override void OnPropertiesChanged()
         {
             base.OnPropertiesChanged();
-            textBox.Visible = true;
             textBox.ReadOnly = true;
         }
 

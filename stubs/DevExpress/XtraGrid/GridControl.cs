@@ -63,8 +63,8 @@ namespace DevExpress.XtraGrid
         public void RefreshDataSource() => mainView?.RefreshData();
         public BaseView? GetViewAt(Point point) => ClientRectangle.Contains(point) ? mainView : null;
         public void ForceInitialize() => mainView?.OnDataSourceChanged();
-        public void BeginInit() => (mainView as ColumnView)?.BeginUpdate();
-        public void EndInit() => (mainView as ColumnView)?.EndUpdate();
+        public void BeginInit() { }
+        public void EndInit() { }
     }
 
     public class GridLevelNode

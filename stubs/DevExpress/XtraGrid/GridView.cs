@@ -878,6 +878,12 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
         #endregion
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) { findTimer.Dispose(); if (bindingList != null) bindingList.ListChanged -= OnListChanged; }
+            base.Dispose(disposing);
+        }
+
         #region mouse, menu, hit test
         void OnHeaderClick(object? sender, DataGridViewCellMouseEventArgs e)
         {
