@@ -31,11 +31,6 @@ namespace DevExpress.XtraSplashScreen
         public virtual void ProcessCommand(Enum cmd, object? arg) => SetDescription(Convert.ToString(arg) ?? "");
     }
 
-    public partial class SplashScreen : XtraForm
-    {
-        public virtual void ProcessCommand(Enum cmd, object? arg) { }
-    }
-
     /// <summary>Shows a splash or wait form on the UI thread (repainted on every command) and overlays over busy controls.</summary>
     public partial class SplashScreenManager : System.ComponentModel.Component
     {
@@ -51,7 +46,6 @@ namespace DevExpress.XtraSplashScreen
         public static SplashScreenManager? Default { get; private set; }
         public int ClosingDelay { get; set; }
         public bool IsSplashFormVisible => form is { IsDisposed: false, Visible: true };
-        public Form? SplashForm => form;
 
         public void ShowWaitForm()
         {
@@ -83,20 +77,16 @@ namespace DevExpress.XtraSplashScreen
         }
         public static void CloseForm() => Default?.CloseWaitForm();
         public static void CloseForm(bool throwExceptionIfAlreadyClosed) => CloseForm();
-        public static void CloseForm(bool throwExceptionIfAlreadyClosed, int closingDelay, Form? parent) => CloseForm();
 
         /// <summary>Passes a command to the shown form's ProcessCommand and repaints it.</summary>
         public void SendCommand(Enum cmd, object? arg)
         {
             if (form == null || form.IsDisposed) return;
             if (form is WaitForm w) w.ProcessCommand(cmd, arg);
-            else if (form is SplashScreen s) s.ProcessCommand(cmd, arg);
             else form.GetType().GetMethod("ProcessCommand")?.Invoke(form, new[] { cmd, arg });
             form.Refresh();
             Application.DoEvents();
         }
-        public void SetWaitFormCaption(string caption) { if (form is WaitForm w) { w.SetCaption(caption); w.Refresh(); } }
-        public void SetWaitFormDescription(string description) { if (form is WaitForm w) { w.SetDescription(description); w.Refresh(); } }
 
         sealed class Overlay : IOverlaySplashScreenHandle
         {
@@ -115,13 +105,10 @@ namespace DevExpress.XtraSplashScreen
 
         /// <summary>Covers a control with a "loading" panel until <see cref="CloseOverlayForm"/>.</summary>
         public static IOverlaySplashScreenHandle ShowOverlayForm(Control owner) => new Overlay(owner);
-        public static IOverlaySplashScreenHandle ShowOverlayForm(Control owner, OverlayWindowOptions? options) => new Overlay(owner);
         public static void CloseOverlayForm(IOverlaySplashScreenHandle? handle) => handle?.Close();
 
         protected override void Dispose(bool disposing) { if (disposing) CloseWaitForm(); base.Dispose(disposing); }
     }
-
-    public partial class OverlayWindowOptions { }
 }
 
 namespace DevExpress.Images

@@ -19,8 +19,6 @@ namespace DevExpress.Utils
         public bool UseForeColor { get; set; }
         public bool UseFont { get; set; }
         public bool UseTextOptions { get; set; }
-        public bool UseBorderColor { get; set; }
-        public bool UseImage { get; set; }
     }
 
     public partial class TextOptions
@@ -41,11 +39,8 @@ namespace DevExpress.Utils
         public TextOptions TextOptions { get; } = new();
         public Color BackColor { get => backColor; set { backColor = value; Options.UseBackColor = true; OnChanged(); } }
         public Color ForeColor { get => foreColor; set { foreColor = value; Options.UseForeColor = true; OnChanged(); } }
-        public Color BorderColor { get; set; }
         public Font Font { get => font ?? Control.DefaultFont; set { font = value; Options.UseFont = true; OnChanged(); } }
         public FontStyle FontStyleDelta { get => fontStyleDelta; set { fontStyleDelta = value; OnChanged(); } }
-        public Image? Image { get; set; }
-        public Color BackColor2 { get; set; }
         protected void OnChanged() => Changed?.Invoke(this, EventArgs.Empty);
 
         /// <summary>Applies the set colours and font to a WinForms control.</summary>
@@ -91,7 +86,6 @@ namespace DevExpress.Utils
     public partial class DXMouseEventArgs : MouseEventArgs
     {
         public DXMouseEventArgs(MouseButtons button, int clicks, int x, int y, int delta) : base(button, clicks, x, y, delta) { }
-        public bool Handled { get; set; }
     }
 
     /// <summary>A list of images of one size (an ImageList).</summary>
@@ -129,10 +123,7 @@ namespace DevExpress.Utils
         readonly Dictionary<Control, object?> shown = new();
         public ToolTipController() { }
         public ToolTipController(IContainer container) : this() => container.Add(this);
-        public static ToolTipController DefaultController { get; } = new();
         public event ToolTipControllerGetActiveObjectInfoEventHandler? GetActiveObjectInfo;
-        public int InitialDelay { get => tip.InitialDelay; set => tip.InitialDelay = value; }
-        public int AutoPopDelay { get => tip.AutoPopDelay; set => tip.AutoPopDelay = value; }
 
         /// <summary>Starts asking for tool tips over this control.</summary>
         public void Attach(Control control)
@@ -156,15 +147,10 @@ namespace DevExpress.Utils
             tip.Show(info.Text, control, location.X + 12, location.Y + 18, 5000);
         }
 
-        public void SetToolTip(Control control, string text) => tip.SetToolTip(control, text);
         protected override void Dispose(bool disposing) { if (disposing) tip.Dispose(); base.Dispose(disposing); }
     }
 
-    public partial class SuperToolTip
-    {
-        public List<string> Items { get; } = new();
-        public override string ToString() => string.Join(Environment.NewLine, Items);
-    }
+    public partial class SuperToolTip { }
 }
 
 namespace DevExpress.Utils.Menu

@@ -64,16 +64,12 @@ namespace DevExpress.XtraBars
         public BarItemVisibility Visibility { get => visibility; set { visibility = value; UpdateViews(); } }
         public BarItemPaintStyle PaintStyle { get; set; }
         public BarItemImageOptions ImageOptions { get; } = new();
-        public Image? Glyph { get => ImageOptions.Image; set => ImageOptions.Image = value; }
         public AppearanceObject Appearance { get; } = new();
         public BarItemAppearances ItemAppearance { get; } = new();
         public BarItemCaptionAlignment CaptionAlignment { get; set; }
-        public BarShortcut? ItemShortcut { get; set; }
-        public SuperToolTip? SuperTip { get; set; }
         public int Width { get; set; }
 
         public event ItemClickEventHandler? ItemClick;
-        public event ItemClickEventHandler? ItemPress;
 
         /// <summary>Raises ItemClick as a click on the item does.</summary>
         public void PerformClick() => OnClick(null);
@@ -81,7 +77,6 @@ namespace DevExpress.XtraBars
         {
             if (!enabled) return;
             var e = new ItemClickEventArgs(this, link);
-            ItemPress?.Invoke(this, e);
             ItemClick?.Invoke(this, e);
             Manager?.RaiseItemClick(e);
         }
@@ -131,12 +126,6 @@ namespace DevExpress.XtraBars
         }
 
         internal IEnumerable<ToolStripItem> Views => views;
-    }
-
-    public partial class BarShortcut
-    {
-        public BarShortcut(Keys key) => Key = key;
-        public Keys Key { get; }
     }
 
     public partial class BarBaseButtonItem : BarItem
@@ -212,8 +201,6 @@ namespace DevExpress.XtraBars
     {
         public BarStaticItem() { }
         public BarStaticItem(BarManager manager, string caption) : base(manager, caption) { }
-        public bool AutoSize { get; set; } = true;
-        public StringAlignment TextAlignment { get; set; }
         protected override ToolStripItem CreateViewCore(BarItemLink link, bool inMenu, bool statusBar) =>
             statusBar ? new ToolStripStatusLabel() : inMenu ? new ToolStripMenuItem() : new ToolStripLabel();
     }
@@ -225,7 +212,6 @@ namespace DevExpress.XtraBars
         public BarEditItem() { }
         public BarEditItem(BarManager manager, RepositoryItem edit) : this() { Manager = manager; Edit = edit; manager.Items.Add(this); }
         public RepositoryItem? Edit { get; set; }
-        public int EditWidth { get => Width; set => Width = value; }
         public event EventHandler? EditValueChanged;
         public object? EditValue
         {
@@ -346,8 +332,6 @@ namespace DevExpress.XtraBars
         public bool DrawDragBorder { get; set; }
         public bool MultiLine { get; set; }
         public bool UseWholeRow { get; set; }
-        public bool AutoPopupMode { get; set; }
-        public bool AllowRename { get; set; }
     }
 
     /// <summary>A bar: the main menu (a MenuStrip), the status bar (a StatusStrip) or a tool bar (a ToolStrip).</summary>
@@ -355,7 +339,6 @@ namespace DevExpress.XtraBars
     {
         int updating;
         public Bar() { LinksPersistInfo.Changed += (_, _) => OnChanged(); ItemLinks = new BarItemLinkCollection(LinksPersistInfo); }
-        public Bar(BarManager manager, string name) : this() { Manager = manager; BarName = name; manager.Bars.Add(this); }
         public BarManager? Manager { get; set; }
         public string? BarName { get; set; }
         public string? Text { get; set; }
@@ -422,13 +405,6 @@ namespace DevExpress.XtraBars
         public Bar? MainMenu { get; set; }
         public Bar? StatusBar { get; set; }
         public int MaxItemId { get; set; }
-        public bool AllowCustomization { get; set; }
-        public bool AllowQuickCustomization { get; set; }
-        public bool AllowShowToolbarsPopup { get; set; }
-        public object? Images { get; set; }
-        public object? LargeImages { get; set; }
-        public ToolTipController? ToolTipController { get; set; }
-        public bool ShowScreenTipsInToolbars { get; set; } = true;
         public event ItemClickEventHandler? ItemClick;
         internal void RaiseItemClick(ItemClickEventArgs e) => ItemClick?.Invoke(this, e);
 
@@ -447,7 +423,6 @@ namespace DevExpress.XtraBars
         public void EndInit() { if (--init <= 0) { init = 0; Rebuild(); } }
         public void BeginUpdate() => BeginInit();
         public void EndUpdate() => EndInit();
-        public BarManager GetController() => this;
 
         /// <summary>Rebuilds every bar's strip from its links and places them in the dock controls.</summary>
         public void Rebuild()
@@ -518,14 +493,11 @@ namespace DevExpress.XtraBars
         int init;
         readonly List<ToolStripDropDown> attached = new();
         public PopupMenu() { LinksPersistInfo.Changed += (_, _) => Refill(); ItemLinks = new BarItemLinkCollection(LinksPersistInfo); }
-        public PopupMenu(IContainer container) : this() => container.Add(this);
         public PopupMenu(BarManager manager) : this() => Manager = manager;
         public BarManager? Manager { get; set; }
         public string? Name { get; set; }
         public LinksInfo LinksPersistInfo { get; } = new();
         public BarItemLinkCollection ItemLinks { get; }
-        public event CancelEventHandler? BeforePopup;
-        public event EventHandler? CloseUp;
         public BarItemLink AddItem(BarItem item) => ItemLinks.Add(item);
         public void AddItems(BarItem[] items) { foreach (var i in items) AddItem(i); }
         public void BeginInit() => init++;
@@ -536,8 +508,6 @@ namespace DevExpress.XtraBars
         {
             attached.Add(dropDown);
             dropDown.Disposed += (_, _) => attached.Remove(dropDown);
-            dropDown.Opening += (_, e) => { var c = new CancelEventArgs(); BeforePopup?.Invoke(this, c); e.Cancel = c.Cancel; };
-            dropDown.Closed += (_, _) => CloseUp?.Invoke(this, EventArgs.Empty);
             Fill(dropDown);
         }
 
@@ -549,14 +519,5 @@ namespace DevExpress.XtraBars
 
         void Refill() { if (init == 0) foreach (var d in attached.ToList()) Fill(d); }
 
-        public void ShowPopup(Point screenPosition)
-        {
-            var strip = new ContextMenuStrip();
-            AttachTo(strip);
-            strip.Closed += (_, _) => (Manager?.Form ?? (Control)strip).BeginInvoke(new Action(strip.Dispose));
-            strip.Show(screenPosition);
-        }
-        public void ShowPopup(BarManager manager, Point screenPosition) { Manager = manager; ShowPopup(screenPosition); }
-        public void HidePopup() { foreach (var d in attached.OfType<ContextMenuStrip>().ToList()) d.Close(); }
     }
 }

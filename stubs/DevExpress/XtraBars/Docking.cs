@@ -56,8 +56,6 @@ namespace DevExpress.XtraBars.Alerter
         public AlertControl(IContainer container) : this() => container.Add(this);
         public AlertButtonCollection Buttons { get; } = new();
         public bool ShowPinButton { get; set; } = true;
-        public bool ShowCloseButton { get; set; } = true;
-        public int AutoFormDelay { get; set; } = 7000;
         public event AlertClickEventHandler? AlertClick;
         public event AlertButtonClickEventHandler? ButtonClick;
 
@@ -82,7 +80,7 @@ namespace DevExpress.XtraBars.Alerter
             body.Click += (_, _) => AlertClick?.Invoke(this, new AlertClickEventArgs(form));
             var area = Screen.PrimaryScreen?.WorkingArea ?? new Rectangle(0, 0, 1024, 768);
             form.Location = new Point(area.Right - form.Width - 8, area.Bottom - form.Height - 8);
-            var timer = new System.Windows.Forms.Timer { Interval = AutoFormDelay };
+            var timer = new System.Windows.Forms.Timer { Interval = 7000 };
             timer.Tick += (_, _) => { timer.Stop(); if (!form.IsDisposed && !form.Bounds.Contains(Cursor.Position)) form.Close(); else timer.Start(); };
             form.FormClosed += (_, _) => { timer.Dispose(); tips.Dispose(); form.Dispose(); };
             form.Show(owner);
@@ -104,10 +102,8 @@ namespace DevExpress.XtraBars.Docking
         public bool AllowDockLeft { get; set; } = true;
         public bool AllowDockRight { get; set; } = true;
         public bool AllowDockTop { get; set; } = true;
-        public bool AllowFloating { get; set; } = true;
         public bool ShowAutoHideButton { get; set; }
         public bool ShowCloseButton { get; set; } = true;
-        public bool ShowMaximizeButton { get; set; }
     }
 
     public partial class ControlContainer : Panel { }
@@ -164,7 +160,6 @@ namespace DevExpress.XtraBars.Docking
             }
         }
 
-        public void Close() => Visibility = DockVisibility.Hidden;
         protected override void Dispose(bool disposing) { if (disposing && window != null && !window.IsDisposed) { window.Controls.Remove(this); window.Dispose(); } base.Dispose(disposing); }
     }
 
@@ -220,8 +215,6 @@ namespace DevExpress.XtraBars.Docking2010.Views
     {
         public BaseDocument(Control control) => Control = control;
         public Control Control { get; }
-        public Form? Form => Control as Form;
-        public string Caption { get => Control.Text; set => Control.Text = value; }
     }
 
     public partial class BaseDocumentCollection : IEnumerable<BaseDocument>

@@ -42,8 +42,6 @@ namespace DevExpress.XtraEditors
         public object? MenuManager { get; set; }
         ToolTipController? toolTipController;
         public ToolTipController? ToolTipController { get => toolTipController; set { toolTipController = value; value?.Attach(this); } }
-        public string? ToolTipTitle { get; set; }
-        public SuperToolTip? SuperTip { get; set; }
         public virtual string? ToolTip
         {
             get => toolTip;
@@ -120,13 +118,8 @@ namespace DevExpress.XtraEditors
 
         public virtual bool ReadOnly { get => Properties.ReadOnly; set => Properties.ReadOnly = value; }
         public virtual string DisplayText => Properties.GetDisplayText(this, EditValue);
-        public bool IsModified { get; set; }
-        public virtual bool DoValidate() => true;
-        public void Reset() => EditValue = null;
         public AppearanceObject Appearance => Properties.Appearance;
         public bool AutoSizeInLayoutControl { get; set; }
-        public bool EnterMoveNextControl { get; set; }
-        public string? ErrorText { get; set; }
     }
 
     /// <summary>A one-line text editor (a TextBox).</summary>
@@ -151,7 +144,6 @@ namespace DevExpress.XtraEditors
 
         public new RepositoryItemTextEdit Properties => (RepositoryItemTextEdit)base.Properties;
         protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemTextEdit();
-        public TextBox MaskBox => textBox;
 
         /// <summary>The typed text becomes the value, through the item's ParseEditValue handlers.</summary>
         protected virtual void OnTextEdited()
@@ -177,8 +169,6 @@ namespace DevExpress.XtraEditors
             else if (Properties.Appearance.TextOptions.HAlignment == HorzAlignment.Center) textBox.TextAlign = HorizontalAlignment.Center;
             else textBox.TextAlign = HorizontalAlignment.Left;
             Properties.Appearance.ApplyTo(textBox);
-            if (Properties.PasswordChar != '\0') textBox.PasswordChar = Properties.PasswordChar;
-            if (Properties.UseSystemPasswordChar) textBox.UseSystemPasswordChar = true;
             base.OnPropertiesChanged();
         }
 
@@ -187,10 +177,6 @@ namespace DevExpress.XtraEditors
         public override string Text { get => textBox.Text; set => EditValue = value; }
         public override ContextMenuStrip? ContextMenuStrip { get => textBox.ContextMenuStrip; set => textBox.ContextMenuStrip = value; }
         public void Select(int start, int length) => textBox.Select(start, length);
-        public void SelectAll() => textBox.SelectAll();
-        public int SelectionStart { get => textBox.SelectionStart; set => textBox.SelectionStart = value; }
-        public int SelectionLength { get => textBox.SelectionLength; set => textBox.SelectionLength = value; }
-        public string SelectedText { get => textBox.SelectedText; set => textBox.SelectedText = value; }
         protected override void OnGotFocus(EventArgs e) { base.OnGotFocus(e); textBox.Focus(); }
         public override bool Focused => textBox.Focused || base.Focused;
     }
@@ -287,7 +273,6 @@ namespace DevExpress.XtraEditors
         public event CancelEventHandler? QueryCloseUp;
         public event EventHandler? Popup;
         public event ClosedEventHandler? Closed;
-        public event CloseUpEventHandler? CloseUp;
 
         public bool IsPopupOpen => popupForm is { IsDisposed: false, Visible: true };
         public PopupBaseForm? PopupForm => popupForm;
@@ -347,12 +332,7 @@ namespace DevExpress.XtraEditors
             {
                 var value = popupForm!.ResultValue;
                 popupForm.Hide();
-                if (accept)
-                {
-                    var cu = new CloseUpEventArgs(value, true, closeMode);
-                    CloseUp?.Invoke(this, cu);
-                    if (cu.AcceptValue) EditValue = cu.Value;
-                }
+                if (accept) EditValue = value;
                 Closed?.Invoke(this, new ClosedEventArgs(closeMode));
                 Properties.RaiseClosed(this, new ClosedEventArgs(closeMode));
                 if (!IsDisposed && CanFocus) Focus();

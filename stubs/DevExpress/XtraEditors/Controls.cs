@@ -131,15 +131,6 @@ namespace DevExpress.XtraEditors.Controls
     }
     public delegate void ClosedEventHandler(object sender, ClosedEventArgs e);
 
-    public partial class CloseUpEventArgs : EventArgs
-    {
-        public CloseUpEventArgs(object? value, bool accept, PopupCloseMode mode) { Value = value; AcceptValue = accept; CloseMode = mode; }
-        public object? Value { get; set; }
-        public bool AcceptValue { get; set; }
-        public PopupCloseMode CloseMode { get; }
-    }
-    public delegate void CloseUpEventHandler(object sender, CloseUpEventArgs e);
-
     public partial class AddNewValueEventArgs : EventArgs
     {
         public bool Cancel { get; set; }

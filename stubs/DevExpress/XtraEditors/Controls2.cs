@@ -30,7 +30,6 @@ namespace DevExpress.XtraEditors
         }
         public override string Text { get => label.Text; set { label.Text = value; FitSize(); } }
         public LabelAutoSizeMode AutoSizeMode { get => autoSizeMode; set { autoSizeMode = value; FitSize(); } }
-        public bool AllowHtmlString { get; set; }
         protected override IEnumerable<Control> ToolTipTargets() => new Control[] { this, label };
 
         protected override void ApplyAppearance()
@@ -83,7 +82,7 @@ namespace DevExpress.XtraEditors
         public override string Text { get => button.Text; set => button.Text = value; }
         public bool AutoWidthInLayoutControl { get; set; }
         public DialogResult DialogResult { get; set; }
-        public void NotifyDefault(bool value) { }
+        public void NotifyDefault(bool value) => button.NotifyDefault(value);
         public void PerformClick() => OnClick(EventArgs.Empty);
         protected override void OnClick(EventArgs e)
         {
@@ -124,8 +123,6 @@ namespace DevExpress.XtraEditors
 
     public partial class SplitGroupPanel : PanelControl { }
 
-    public enum SplitFixedPanel { None, Panel1, Panel2 }
-    public enum SplitPanelVisibility { Both, Panel1, Panel2 }
 
     /// <summary>Two panels with a movable splitter (a SplitContainer); Horizontal puts them side by side.</summary>
     public partial class SplitContainerControl : ContainerControl, ISupportInitialize
@@ -137,33 +134,20 @@ namespace DevExpress.XtraEditors
             Controls.Add(split);
             split.Panel1.Controls.Add(Panel1);
             split.Panel2.Controls.Add(Panel2);
-            split.SplitterMoved += (_, _) => { if (!applying) position = FixedPanel == SplitFixedPanel.Panel2 ? Extent - split.SplitterDistance - split.SplitterWidth : split.SplitterDistance; };
+            split.SplitterMoved += (_, _) => { if (!applying) position = split.SplitterDistance; };
             Horizontal = true;
         }
         public SplitGroupPanel Panel1 { get; } = new() { Dock = DockStyle.Fill };
         public SplitGroupPanel Panel2 { get; } = new() { Dock = DockStyle.Fill };
         public bool Horizontal { get => split.Orientation == Orientation.Vertical; set { split.Orientation = value ? Orientation.Vertical : Orientation.Horizontal; ApplyPosition(); } }
         public int SplitterPosition { get => position >= 0 ? position : split.SplitterDistance; set { position = value; ApplyPosition(); } }
-        public SplitFixedPanel FixedPanel
-        {
-            get => split.FixedPanel switch { System.Windows.Forms.FixedPanel.Panel1 => SplitFixedPanel.Panel1, System.Windows.Forms.FixedPanel.Panel2 => SplitFixedPanel.Panel2, _ => SplitFixedPanel.None };
-            set => split.FixedPanel = value switch { SplitFixedPanel.Panel1 => System.Windows.Forms.FixedPanel.Panel1, SplitFixedPanel.Panel2 => System.Windows.Forms.FixedPanel.Panel2, _ => System.Windows.Forms.FixedPanel.None };
-        }
-        public SplitPanelVisibility PanelVisibility
-        {
-            get => split.Panel1Collapsed ? SplitPanelVisibility.Panel2 : split.Panel2Collapsed ? SplitPanelVisibility.Panel1 : SplitPanelVisibility.Both;
-            set { split.Panel1Collapsed = value == SplitPanelVisibility.Panel2; split.Panel2Collapsed = value == SplitPanelVisibility.Panel1; }
-        }
-        public bool IsSplitterFixed { get => split.IsSplitterFixed; set => split.IsSplitterFixed = value; }
-        public bool ShowSplitGlyph { get; set; }
         int Extent => split.Orientation == Orientation.Vertical ? split.Width : split.Height;
         bool applying;
 
         void ApplyPosition()
         {
             if (position < 0 || Extent <= 0) return;
-            var d = FixedPanel == SplitFixedPanel.Panel2 ? Extent - position - split.SplitterWidth : position;
-            d = Math.Max(split.Panel1MinSize, Math.Min(d, Extent - split.Panel2MinSize - split.SplitterWidth));
+            var d = Math.Max(split.Panel1MinSize, Math.Min(position, Extent - split.Panel2MinSize - split.SplitterWidth));
             if (d <= 0) return;
             applying = true;
             try { split.SplitterDistance = d; } catch (ArgumentException) { } finally { applying = false; }
@@ -260,11 +244,6 @@ namespace DevExpress.XtraEditors
         }
     }
 
-    /// <summary>Holds shared appearance for editors (accepted; WinForms has no shared styles).</summary>
-    public partial class StyleController : Component
-    {
-        public AppearanceObject Appearance { get; } = new();
-    }
 }
 
 namespace DevExpress.XtraEditors.DXErrorProvider
@@ -275,10 +254,7 @@ namespace DevExpress.XtraEditors.DXErrorProvider
         readonly ErrorProvider provider = new() { BlinkStyle = ErrorBlinkStyle.NeverBlink };
         public DXErrorProvider() { }
         public DXErrorProvider(IContainer container) : this() => container.Add(this);
-        public ContainerControl? ContainerControl { get => provider.ContainerControl; set => provider.ContainerControl = value; }
         public void SetError(Control control, string? text) => provider.SetError(control, text ?? "");
-        public string GetError(Control control) => provider.GetError(control);
-        public void ClearErrors() => provider.Clear();
         protected override void Dispose(bool disposing) { if (disposing) provider.Dispose(); base.Dispose(disposing); }
     }
 }

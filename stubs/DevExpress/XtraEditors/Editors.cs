@@ -181,7 +181,7 @@ namespace DevExpress.XtraEditors
             box.CheckStateChanged += (_, _) =>
             {
                 if (showing) return;
-                SetEditValueFromUser(box.CheckState switch { CheckState.Checked => Properties.ValueChecked, CheckState.Unchecked => Properties.ValueUnchecked, _ => Properties.ValueGrayed });
+                SetEditValueFromUser(box.Checked);
                 CheckedChanged?.Invoke(this, EventArgs.Empty);
             };
             EditValue = false;
@@ -189,7 +189,7 @@ namespace DevExpress.XtraEditors
         public new RepositoryItemCheckEdit Properties => (RepositoryItemCheckEdit)base.Properties;
         protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemCheckEdit();
         public event EventHandler? CheckedChanged;
-        public bool Checked { get => box.Checked; set => EditValue = value ? Properties.ValueChecked : Properties.ValueUnchecked; }
+        public bool Checked { get => box.Checked; set => EditValue = value; }
         public CheckState CheckState { get => box.CheckState; set => Checked = value == CheckState.Checked; }
         public override string Text { get => box.Text; set => Properties.Caption = value; }
         protected override void UpdateDisplay()
@@ -199,10 +199,8 @@ namespace DevExpress.XtraEditors
             {
                 box.Text = Properties.Caption ?? "";
                 box.AutoCheck = !Properties.ReadOnly;
-                box.ThreeState = Properties.AllowGrayed;
                 box.CheckAlign = Properties.ContentAlignment == HorzAlignment.Center ? ContentAlignment.MiddleCenter : Properties.ContentAlignment == HorzAlignment.Far ? ContentAlignment.MiddleRight : ContentAlignment.MiddleLeft;
-                box.CheckState = Equals(EditValue, Properties.ValueChecked) || EditValue is true ? CheckState.Checked
-                    : Properties.AllowGrayed && (EditValue == null || EditValue is DBNull) ? CheckState.Indeterminate : CheckState.Unchecked;
+                box.Checked = EditValue is true;
             }
             finally { showing = false; }
         }
@@ -341,8 +339,6 @@ namespace DevExpress.XtraEditors
         protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemCheckedComboBoxEdit();
         protected override PopupBaseForm CreatePopupForm() => new CheckedPopupForm(this);
 
-        public void SetEditValue(object? value) => EditValue = value;
-        public void CheckAll() { foreach (var i in Properties.GetItems()) i.CheckState = CheckState.Checked; EditValue = Properties.JoinChecked(); }
 
         protected override void OnEditValueChanged()
         {
@@ -417,7 +413,6 @@ namespace DevExpress.XtraEditors
         public new RepositoryItemLookUpEditBase Properties => (RepositoryItemLookUpEditBase)base.Properties;
         protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemLookUpEditBase();
         public object? GetSelectedDataRow() => Properties.GetRowByKeyValue(EditValue);
-        public string Text2 => DisplayText;
     }
 
     public partial class LookUpEdit : LookUpEditBase
@@ -485,7 +480,6 @@ namespace DevExpress.XtraEditors.Repository
         public object? NullDate { get; set; }
         public DateTime MinValue { get; set; }
         public DateTime MaxValue { get; set; }
-        public object? CalendarTimeEditing { get; set; }
         protected override BaseEdit CreateEditorCore() => new DateEdit();
 
         protected override string FormatValue(object? value)
@@ -547,12 +541,8 @@ namespace DevExpress.XtraEditors.Repository
     {
         public string? Caption { get; set; }
         public HorzAlignment ContentAlignment { get; set; }
-        public bool AllowGrayed { get; set; }
-        public object? ValueChecked { get; set; } = true;
-        public object? ValueUnchecked { get; set; } = false;
-        public object? ValueGrayed { get; set; }
         protected override BaseEdit CreateEditorCore() => new CheckEdit();
-        protected override string FormatValue(object? value) => Equals(value, ValueChecked) ? "Да" : Equals(value, ValueUnchecked) ? "Нет" : "";
+        protected override string FormatValue(object? value) => value is true ? "Да" : value is false ? "Нет" : "";
     }
 
     /// <summary>Base of the list editors' items: values with their display texts.</summary>
@@ -561,7 +551,6 @@ namespace DevExpress.XtraEditors.Repository
         public RepositoryItemComboBox() { Items.CollectionChanged += (_, _) => OnPropertiesChanged(); TextEditStyle = TextEditStyles.Standard; }
         public ComboBoxItemCollection Items { get; } = new();
         public int DropDownRows { get; set; } = 7;
-        public bool ImmediatePopup { get; set; }
         protected override BaseEdit CreateEditorCore() => new ComboBoxEdit();
         internal virtual int ItemCount => Items.Count;
         internal virtual object? ItemAt(int i) => Items[i];
@@ -585,8 +574,6 @@ namespace DevExpress.XtraEditors.Repository
     {
         public RepositoryItemImageComboBox() { Items.CollectionChanged += (_, _) => OnPropertiesChanged(); TextEditStyle = TextEditStyles.DisableTextEditor; }
         public new ImageComboBoxItemCollection Items { get; } = new();
-        public object? SmallImages { get; set; }
-        public object? LargeImages { get; set; }
         protected override BaseEdit CreateEditorCore() => new ImageComboBoxEdit();
         internal override int ItemCount => Items.Count;
         internal override object? ItemAt(int i) => Items[i];
@@ -601,7 +588,6 @@ namespace DevExpress.XtraEditors.Repository
         public RepositoryItemRadioGroup() => Items.CollectionChanged += (_, _) => OnPropertiesChanged();
         public RadioGroupItemCollection Items { get; } = new();
         public int Columns { get => columns; set { columns = value; OnPropertiesChanged(); } }
-        public bool EnableFocusRect { get; set; }
         protected override BaseEdit CreateEditorCore() => new RadioGroup();
         public void AddEnum<T>() where T : struct, Enum => AddEnum(typeof(T));
         public void AddEnum<T>(Converter<T, string> display) where T : struct, Enum
@@ -622,7 +608,6 @@ namespace DevExpress.XtraEditors.Repository
     public partial class RepositoryItemPictureEdit : RepositoryItem
     {
         public PictureSizeMode SizeMode { get; set; } = PictureSizeMode.Zoom;
-        public bool ShowMenu { get; set; }
         protected override BaseEdit CreateEditorCore() => new PictureEdit();
         protected override string FormatValue(object? value) => "";
     }
@@ -689,7 +674,6 @@ namespace DevExpress.XtraEditors.Repository
         public object? GetKeyValue(object row) => string.IsNullOrEmpty(ValueMember) ? row : ListSource.Member(row, ValueMember);
         public object? GetDisplayValue(object row) => string.IsNullOrEmpty(DisplayMember) ? row : ListSource.Member(row, DisplayMember);
         public object? GetRowByKeyValue(object? key) => key == null ? null : GetRows().FirstOrDefault(r => ListSource.SameKey(GetKeyValue(r), key));
-        public object? GetDisplayValueByKeyValue(object? key) => GetRowByKeyValue(key) is { } r ? GetDisplayValue(r) : null;
         protected override string FormatValue(object? value)
         {
             if (value == null || value is DBNull) return NullText ?? "";

@@ -33,16 +33,10 @@ namespace DevExpress.XtraEditors.Repository
         public string? NullText { get => nullText; set { nullText = value; OnPropertiesChanged(); } }
         public bool AllowMouseWheel { get; set; } = true;
         public bool AutoHeight { get; set; } = true;
-        public bool AllowFocused { get; set; } = true;
         public int EditValueChangedDelay { get; set; }
         public EditValueChangedFiringMode EditValueChangedFiringMode { get; set; }
         public AppearanceObject Appearance { get; } = new();
-        public AppearanceObject AppearanceReadOnly { get; } = new();
-        public AppearanceObject AppearanceFocused { get; } = new();
-        public AppearanceObject AppearanceDisabled { get; } = new();
         public FormatInfo DisplayFormat { get; } = new();
-        public FormatInfo EditFormat { get; } = new();
-        public virtual string EditorTypeName => GetType().Name.Replace("RepositoryItem", "");
 
         public event EventHandler? EditValueChanged;
         public event ChangingEventHandler? EditValueChanging;
@@ -93,12 +87,6 @@ namespace DevExpress.XtraEditors.Repository
             return e.Handled ? e.Value : ParseTextCore(text, oldValue);
         }
         protected virtual object? ParseTextCore(string text, object? oldValue) => text;
-
-        public virtual void Assign(RepositoryItem item)
-        {
-            readOnly = item.readOnly; nullText = item.nullText; Appearance.Assign(item.Appearance);
-            DisplayFormat.FormatString = item.DisplayFormat.FormatString;
-        }
     }
 
     public partial class FormatInfo
@@ -116,12 +104,7 @@ namespace DevExpress.XtraEditors.Repository
         public string? EditMask { get => Mask.EditMask; set => Mask.EditMask = value; }
         public TextEditStyles TextEditStyle { get => textEditStyle; set { textEditStyle = value; OnPropertiesChanged(); } }
         public int MaxLength { get => maxLength; set { maxLength = value; OnPropertiesChanged(); } }
-        public char PasswordChar { get; set; }
-        public bool UseSystemPasswordChar { get; set; }
-        public CharacterCasing CharacterCasing { get; set; }
         public bool IsTextEditable => TextEditStyle == TextEditStyles.Standard;
-        public string? NullValuePrompt { get; set; }
-        public bool NullValuePromptShowForEmptyValue { get; set; }
         protected override BaseEdit CreateEditorCore() => new TextEdit();
 
         protected override string FormatValue(object? value)
@@ -152,10 +135,8 @@ namespace DevExpress.XtraEditors.Repository
     {
         protected override void CreateDefaultButton() { }
         public Size PopupFormSize { get; set; }
-        public Size PopupFormMinSize { get; set; }
         public bool PopupSizeable { get; set; } = true;
         public ShowDropDown ShowDropDown { get; set; } = ShowDropDown.SingleClick;
-        public bool CloseOnOuterMouseClick { get; set; } = true;
         public event CancelEventHandler? QueryPopUp;
         public event EventHandler? Popup;
         public event ClosedEventHandler? Closed;
@@ -167,18 +148,11 @@ namespace DevExpress.XtraEditors.Repository
 
     public partial class RepositoryItemPopupBaseAutoSearchEdit : RepositoryItemPopupBase { }
 
-    /// <summary>The repository items of a grid (GridControl.RepositoryItems) or of a PersistentRepository.</summary>
+    /// <summary>The repository items of a grid (GridControl.RepositoryItems).</summary>
     public partial class RepositoryItemCollection : Collection<RepositoryItem>
     {
         public void AddRange(RepositoryItem[] items) { foreach (var i in items) Add(i); }
         public RepositoryItem? this[string name] => this.FirstOrDefault(i => i.Name == name);
-    }
-
-    public partial class PersistentRepository : Component
-    {
-        public PersistentRepository() { }
-        public PersistentRepository(IContainer container) => container.Add(this);
-        public RepositoryItemCollection Items { get; } = new();
     }
 }
 
@@ -191,10 +165,5 @@ namespace DevExpress.XtraEditors.Mask
         public string? EditMask { get; set; }
         public MaskType MaskType { get; set; }
         public bool UseMaskAsDisplayFormat { get; set; }
-        public bool BeepOnError { get; set; }
-        public bool IgnoreMaskBlank { get; set; } = true;
-        public bool ShowPlaceHolders { get; set; } = true;
-        public char PlaceHolder { get; set; } = '_';
-        public bool SaveLiteral { get; set; } = true;
     }
 }

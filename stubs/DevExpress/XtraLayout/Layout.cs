@@ -62,10 +62,6 @@ namespace DevExpress.XtraLayout
         internal OptionsView(LayoutControl owner) => this.owner = owner;
         /// <summary>True makes every editor of the layout read-only; False gives them back their own setting.</summary>
         public DefaultBoolean IsReadOnly { get => isReadOnly; set { isReadOnly = value; owner.ApplyReadOnly(); } }
-        public bool UseDefaultDragAndDropRendering { get; set; }
-        public bool AlwaysScrollActiveControlIntoView { get; set; }
-        public bool EnableIndentsInGroupsWithoutBorders { get; set; }
-        public bool ShareLookAndFeelWithChildren { get; set; }
     }
 
     /// <summary>An element of a layout: its requested Location/Size, its placed Bounds and its caption settings.</summary>
@@ -79,7 +75,6 @@ namespace DevExpress.XtraLayout
 
         public string? Name { get; set; }
         public object? Tag { get; set; }
-        public string? CustomizationFormText { get; set; }
         public string Text { get => text ?? ""; set { text = value; Changed(); } }
         public bool TextVisible { get => textVisible; set { textVisible = value; Changed(); } }
         public Locations TextLocation { get; set; }
@@ -87,7 +82,6 @@ namespace DevExpress.XtraLayout
         public TextAlignModeItem TextAlignMode { get; set; }
         public int TextToControlDistance { get; set; } = 5;
         public bool AllowHotTrack { get; set; }
-        public bool AllowHtmlStringInCaption { get; set; }
         public AppearanceObject AppearanceItemCaption { get; } = new();
         public BaseLayoutItemOptionsToolTip OptionsToolTip { get; } = new();
         public OptionsTableLayoutItem OptionsTableLayoutItem { get; } = new();
@@ -146,7 +140,6 @@ namespace DevExpress.XtraLayout
             set { control = value; Changed(); }
         }
         public VertAlignment ContentVertAlignment { get; set; }
-        public HorzAlignment ContentHorzAlignment { get; set; }
         public bool ContentVisible { get; set; } = true;
         internal override void Hide() { if (control != null) control.Visible = false; if (Label != null) Label.Visible = false; }
         protected override void Dispose(bool disposing) { if (disposing) Label?.Dispose(); base.Dispose(disposing); }
@@ -157,14 +150,6 @@ namespace DevExpress.XtraLayout
     {
         public EmptySpaceItem() => TextVisible = false;
         public EmptySpaceItem(LayoutControlGroup parent) : this() => parent.Add(this);
-    }
-
-    public partial class SimpleSeparator : BaseLayoutItem { }
-
-    public partial class SimpleLabelItem : BaseLayoutItem
-    {
-        internal Label? Label;
-        internal override void Hide() { if (Label != null) Label.Visible = false; }
     }
 
     public partial class ColumnDefinition
@@ -216,7 +201,6 @@ namespace DevExpress.XtraLayout
         }
         protected override void ClearItems() { foreach (var i in this) { i.Parent = null; i.Hide(); } base.ClearItems(); group.Owner?.RequestLayout(); }
         public void AddRange(BaseLayoutItem[] items) { foreach (var i in items) Add(i); }
-        public BaseLayoutItem? FindByName(string name) => this.FirstOrDefault(i => i.Name == name);
     }
 
     /// <summary>A group of items laid out in rows (or a table when LayoutMode is Table).</summary>
@@ -234,9 +218,6 @@ namespace DevExpress.XtraLayout
         public LayoutType DefaultLayoutType { get; set; }
         public OptionsItemText OptionsItemText { get; } = new();
         public OptionsTableLayoutGroup OptionsTableLayoutGroup { get; } = new();
-        public bool ExpandButtonVisible { get; set; }
-        public bool Expanded { get; set; } = true;
-        public AppearanceObject AppearanceGroup { get; } = new();
         internal GroupBox? Frame;
         internal override void Hide()
         {
@@ -281,8 +262,6 @@ namespace DevExpress.XtraLayout
         public BaseLayoutItem AddItem(BaseLayoutItem item) => Add(item);
         public LayoutControlItem AddItem(LayoutControlItem item) => (LayoutControlItem)Add(item);
         public BaseLayoutItem AddItem(BaseLayoutItem item, BaseLayoutItem baseItem, InsertType insertType) { Add(item); Place(item, baseItem, insertType); return item; }
-        public LayoutControlGroup AddGroup(string? text = null) { var g = new LayoutControlGroup { Text = text ?? "" }; Add(g); return g; }
-        public TabbedControlGroup AddTabbedGroup() { var g = new TabbedControlGroup(); Add(g); return g; }
         public void Remove(BaseLayoutItem item) => Items.Remove(item);
 
         /// <summary>Rows of the visible items: equal requested Y, ordered by X.</summary>
@@ -327,7 +306,6 @@ namespace DevExpress.XtraLayout
         protected override void InsertItem(int index, LayoutGroup item) { item.Parent = owner; base.InsertItem(index, item); owner.Owner?.RequestLayout(); }
         protected override void RemoveItem(int index) { this[index].Parent = null; base.RemoveItem(index); owner.Owner?.RequestLayout(); }
         public void AddRange(LayoutGroup[] groups) { foreach (var g in groups) Add(g); }
-        public LayoutControlGroup Add() { var g = new LayoutControlGroup(); Add(g); return g; }
     }
 
     /// <summary>Groups shown as pages of a tab control.</summary>
@@ -340,8 +318,6 @@ namespace DevExpress.XtraLayout
         public int SelectedTabPageIndex { get => Tabs?.SelectedIndex ?? selected; set { selected = value; if (Tabs != null && value < Tabs.TabCount) Tabs.SelectedIndex = value; } }
         public LayoutGroup? SelectedTabPage { get => SelectedTabPageIndex >= 0 && SelectedTabPageIndex < TabPages.Count ? TabPages[SelectedTabPageIndex] : null; set => SelectedTabPageIndex = value == null ? -1 : TabPages.IndexOf(value); }
         public LayoutControlGroup AddTabPage(string text) { var g = new LayoutControlGroup { Text = text, GroupBordersVisible = false }; TabPages.Add(g); return g; }
-        public event EventHandler? SelectedPageChanged;
-        internal void OnSelectedPageChanged() => SelectedPageChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public partial class TabbedControlGroup : TabbedGroup { }
@@ -366,7 +342,6 @@ namespace DevExpress.XtraLayout
         }
         public int Count => All().Count();
         public BaseLayoutItem this[int index] => All().ElementAt(index);
-        public BaseLayoutItem? FindByName(string name) => All().FirstOrDefault(i => i.Name == name);
         public IEnumerator<BaseLayoutItem> GetEnumerator() => All().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -396,22 +371,16 @@ namespace DevExpress.XtraLayout
         public ReadOnlyItemCollection Items { get; }
         public OptionsView OptionsView { get; }
         public object? MenuManager { get; set; }
-        public object? StyleController { get; set; }
-        public AppearanceObject Appearance { get; } = new();
-        public bool AllowCustomizationMenu { get; set; }
 
         public void BeginUpdate() => updating++;
         public void EndUpdate() { if (--updating <= 0) { updating = 0; RequestLayout(); } }
         public void BeginInit() => BeginUpdate();
         public void EndInit() => EndUpdate();
-        public bool IsUpdateLocked => updating > 0;
 
         public LayoutControlItem AddItem() => Root.AddItem();
         public LayoutControlItem AddItem(string text, Control control) { if (control.Parent != this) Controls.Add(control); return Root.AddItem(text, control); }
         public BaseLayoutItem AddItem(BaseLayoutItem item) { if (item is LayoutControlItem { Control: { } c } && c.Parent == null) Controls.Add(c); return Root.Add(item); }
         public LayoutControlItem AddItem(LayoutControlItem item) => (LayoutControlItem)AddItem((BaseLayoutItem)item);
-        public LayoutControlGroup AddGroup(string? text = null) => Root.AddGroup(text);
-        public LayoutControlItem? GetItemByControl(Control control) => Items.OfType<LayoutControlItem>().FirstOrDefault(i => i.Control == control);
 
         internal void RequestLayout() { if (updating == 0 && !inLayout) { ApplyReadOnly(); DoLayout(); } }
         protected override void OnLayout(LayoutEventArgs e) { base.OnLayout(e); if (updating == 0 && !inLayout) DoLayout(); }
@@ -502,8 +471,6 @@ namespace DevExpress.XtraLayout
                     if (c is TextEdit and not MemoEdit) h = Math.Max(c.MinimumSize.Height, 22);
                     if (ci.TextVisible && ci.TextLocation == Locations.Top) h += Font.Height + 2;
                     return h + ci.Padding.Height;
-                case SimpleLabelItem:
-                    return Font.Height + 6;
                 default:
                     return item.Size.Height > 0 ? Math.Min(item.Size.Height, 20) : 10;
             }
@@ -576,11 +543,6 @@ namespace DevExpress.XtraLayout
                 case TabbedGroup t: ArrangeTabs(t, rect, host); break;
                 case LayoutGroup g: ArrangeGroup(g, rect, host); break;
                 case LayoutControlItem ci: ArrangeItem(ci, rect, host); break;
-                case SimpleLabelItem sl:
-                    sl.Label ??= new Label { AutoSize = false };
-                    if (sl.Label.Parent != host) host.Controls.Add(sl.Label);
-                    sl.Label.Text = sl.Text; sl.Label.Bounds = Inner(rect, sl.Padding); sl.Label.Visible = true;
-                    break;
             }
         }
 
@@ -636,11 +598,7 @@ namespace DevExpress.XtraLayout
 
         void ArrangeTabs(TabbedGroup t, Rectangle rect, Control host)
         {
-            if (t.Tabs == null)
-            {
-                t.Tabs = new TabControl();
-                t.Tabs.SelectedIndexChanged += (_, _) => t.OnSelectedPageChanged();
-            }
+            t.Tabs ??= new TabControl();
             if (t.Tabs.Parent != host) host.Controls.Add(t.Tabs);
             t.Tabs.Bounds = rect;
             t.Tabs.Visible = true;

@@ -25,8 +25,6 @@ namespace DevExpress.XtraTab
         internal XtraTabControl? Owner { get; set; }
         public bool PageVisible { get => pageVisible; set { pageVisible = value; Owner?.SyncPages(); } }
         public bool PageEnabled { get => pageEnabled; set { pageEnabled = value; Enabled = value; } }
-        public AppearanceObject Appearance { get; } = new();
-        public string? Tooltip { get => ToolTipText; set => ToolTipText = value ?? ""; }
     }
 
     public partial class XtraTabPageCollection : Collection<XtraTabPage>
@@ -36,7 +34,6 @@ namespace DevExpress.XtraTab
         protected override void InsertItem(int index, XtraTabPage item) { if (Contains(item)) return; item.Owner = owner; base.InsertItem(index, item); owner.SyncPages(); }
         protected override void RemoveItem(int index) { this[index].Owner = null; base.RemoveItem(index); owner.SyncPages(); }
         protected override void ClearItems() { foreach (var p in this) p.Owner = null; base.ClearItems(); owner.SyncPages(); }
-        public XtraTabPage Add(string text) { var p = new XtraTabPage { Text = text }; Add(p); return p; }
         public void AddRange(XtraTabPage[] pages) { foreach (var p in pages) Add(p); }
         /// <summary>Moves a page to a new position.</summary>
         public void Move(int newIndex, XtraTabPage page)
@@ -57,9 +54,6 @@ namespace DevExpress.XtraTab
         public XtraTabControl() { TabPages = new XtraTabPageCollection(this); }
         public new XtraTabPageCollection TabPages { get; }
         public event TabPageChangedEventHandler? SelectedPageChanged;
-        public event TabPageChangingEventHandler? SelectedPageChanging;
-        public AppearanceObject Appearance { get; } = new();
-        public DefaultBoolean ShowTabHeader { get; set; }
         public TabHeaderLocation HeaderLocation
         {
             get => Alignment switch { TabAlignment.Bottom => TabHeaderLocation.Bottom, TabAlignment.Left => TabHeaderLocation.Left, TabAlignment.Right => TabHeaderLocation.Right, _ => TabHeaderLocation.Top };
@@ -95,10 +89,7 @@ namespace DevExpress.XtraTab
         protected override void OnSelecting(TabControlCancelEventArgs e)
         {
             base.OnSelecting(e);
-            if (syncing || e.TabPage is not XtraTabPage p) return;
-            var args = new TabPageChangingEventArgs(previous, p);
-            SelectedPageChanging?.Invoke(this, args);
-            e.Cancel = args.Cancel || !p.PageEnabled;
+            if (!syncing && e.TabPage is XtraTabPage { PageEnabled: false }) e.Cancel = true;
         }
 
         protected override void OnSelectedIndexChanged(EventArgs e)
@@ -114,12 +105,4 @@ namespace DevExpress.XtraTab
         public void BeginInit() => init++;
         public void EndInit() { if (--init <= 0) { init = 0; SyncPages(); } }
     }
-
-    public partial class TabPageChangingEventArgs : CancelEventArgs
-    {
-        public TabPageChangingEventArgs(XtraTabPage? prevPage, XtraTabPage? page) { PrevPage = prevPage; Page = page; }
-        public XtraTabPage? Page { get; }
-        public XtraTabPage? PrevPage { get; }
-    }
-    public delegate void TabPageChangingEventHandler(object sender, TabPageChangingEventArgs e);
 }
