@@ -89,12 +89,11 @@ namespace DevExpress.Pdf
         }
 
         public void SaveDocument(Stream stream) => Document.Document.Save(stream, false);
-        public void SaveDocument(string path) => Document.Document.Save(path);
 
         public void CloseDocument()
         {
             if (path != null && Document != null)
-                SaveDocument(path);
+                Document.Document.Save(path);
             path = null;
         }
 

@@ -104,7 +104,6 @@ namespace DevExpress.XtraRichEdit
     public class DocumentSaveOptions
     {
         public DocumentFormat CurrentFormat { get; set; } = DocumentFormat.OpenXml;
-        public string? CurrentFileName { get; set; }
     }
 
     public class RichEditControlOptions
@@ -134,7 +133,7 @@ namespace DevExpress.XtraRichEdit
         {
             using var server = new RichEditDocumentServer();
             load(server);
-            Text = server.Document.Text.Replace("\v", Environment.NewLine);
+            Text = server.Document.Text.Replace("\v", Environment.NewLine).Replace("\uFFFC", "");
             Select(0, 0);
         }
     }
@@ -394,7 +393,6 @@ namespace DevExpress.XtraRichEdit
                         break;
                     default:
                         Open();
-                        int before = blocks.Count;
                         Flow(child, inner, blocks, width, tight);
                         open = blocks.LastOrDefault() as W.Paragraph;
                         break;

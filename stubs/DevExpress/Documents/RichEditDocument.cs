@@ -79,7 +79,6 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         public DocumentRange Range => new(this, 0, Index.Text.Length);
         public DocumentRange CreateRange(int start, int length) => new(this, start, start + length);
-        public DocumentPosition CreatePosition(int start) => new(start);
         public string Text => GetText(Range);
         public string GetText(DocumentRange range)
         {

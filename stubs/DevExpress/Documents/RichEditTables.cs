@@ -138,8 +138,6 @@ namespace DevExpress.XtraRichEdit.API.Native
             var part = Create(header, type, shared.RootElement);
             Importer.CopyRelationships(part.RootElement!, shared, part);
         }
-
-        internal uint? Twips<T>(Func<T, UInt32Value?> get) where T : OpenXmlElement => Props.GetFirstChild<T>() is { } e ? get(e)?.Value : null;
     }
 
     public class SectionMargins

@@ -61,7 +61,6 @@ namespace DevExpress.Spreadsheet
         readonly Workbook book;
         internal WorksheetCollection(Workbook book) => this.book = book;
         public Worksheet this[int index] => book.Sheet(book.Book.Worksheet(index + 1));
-        public int Count => book.Book.Worksheets.Count;
     }
 
     public class Worksheet
@@ -209,7 +208,6 @@ namespace DevExpress.Spreadsheet
         internal readonly XLCellValue V;
         internal CellValue(XLCellValue value) => V = value;
         public bool IsText => V.IsText;
-        public bool IsEmpty => V.IsBlank;
         public string TextValue => V.IsText ? V.GetText() : "";
         public override string ToString() => V.ToString();
         public static implicit operator CellValue(string value) => new(value);
