@@ -392,6 +392,7 @@ sealed partial class Session(TcpClient client)
                 else if (name.Equals("@@ERROR", StringComparison.OrdinalIgnoreCase)) v = new Value(0, NpgsqlDbType.Integer);
                 else throw new TdsError(137, $"Must declare the scalar variable \"{name}\".", 15);
             }
+            if (v.Data == null && v.Type == NpgsqlDbType.Citext) return "NULL"; // an untyped null (SqlClient's default nvarchar) fits any column
             int i = args.IndexOf(v);
             if (i < 0) { args.Add(v); i = args.Count - 1; }
             return "$" + (i + 1) + (v.Type == NpgsqlDbType.Citext ? "::citext" : "");
@@ -657,6 +658,8 @@ sealed partial class Session(TcpClient client)
             Pg($"GRANT {Role(args[0].Data as string)} TO {Role(args[1].Data as string)}");
             return 0;
         }
+        if (name.Equals("sp_getapplock", StringComparison.OrdinalIgnoreCase) || name.Equals("sp_releaseapplock", StringComparison.OrdinalIgnoreCase))
+            return AppLock(name.EndsWith("getapplock", StringComparison.OrdinalIgnoreCase), args);
         string body;
         using (var c = new NpgsqlCommand("SELECT body FROM tsql.procedures WHERE name = $1", pg))
         {
@@ -677,6 +680,34 @@ sealed partial class Session(TcpClient client)
         }
         RunList(proc.Body, ctx);
         return ctx.Ret ?? 0;
+    }
+
+    /// <summary>sp_getapplock / sp_releaseapplock (@Resource, @LockMode, @LockOwner, @LockTimeout) as PostgreSQL advisory
+    /// locks on a hash of the resource: 0 granted, 1 granted after waiting, -1 timed out; release 0, or -999 if not held.</summary>
+    int AppLock(bool get, List<Value> args)
+    {
+        string[] order = ["@Resource", "@LockMode", "@LockOwner", "@LockTimeout"];
+        object? Arg(string p)
+        {
+            int k = Array.IndexOf(order, p);
+            return (args.FirstOrDefault(a => a.Name.Equals(p, StringComparison.OrdinalIgnoreCase)) ?? (k < args.Count && args[k].Name == "" ? args[k] : null))?.Data;
+        }
+        var session = string.Equals(Arg("@LockOwner") as string, "Session", StringComparison.OrdinalIgnoreCase);
+        var fn = get ? $"pg_try_advisory{(session ? "" : "_xact")}_lock" : "pg_advisory_unlock";
+        bool Try()
+        {
+            using var c = Command($"SELECT {fn}(hashtextextended($1, 0))", [new Value(Arg("@Resource") as string ?? "", NpgsqlDbType.Text)]);
+            return (bool)c.ExecuteScalar()!;
+        }
+        if (!get) return Try() ? 0 : -999;
+        int timeout = Arg("@LockTimeout") is { } t ? Convert.ToInt32(t) : -1;
+        var until = DateTime.UtcNow.AddMilliseconds(timeout < 0 ? int.MaxValue : timeout);
+        for (int waited = 0; ; waited = 1)
+        {
+            if (Try()) return waited;
+            if (DateTime.UtcNow >= until) return -1;
+            Thread.Sleep(50);
+        }
     }
 
     static string Role(string? name) => "\"" + (name ?? "").Replace("\"", "\"\"") + "\"";
