@@ -4,4 +4,7 @@ global using System.ComponentModel.DataAnnotations;
 global using System.Drawing;
 global using System.Runtime.CompilerServices;
 global using System.Windows.Forms;
+global using DevExpress.XtraEditors;
+global using DevExpress.XtraScheduler;
+global using DriveType = JalriTo.Documents.DriveType;
 global using StringSplitOptions = Velsabex.Utils.SplitOptions;

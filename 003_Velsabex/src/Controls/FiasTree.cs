@@ -6,15 +6,6 @@ using System.Windows.Forms;
 
 namespace Velsabex.Controls;
 
-/// <summary>Типы узлов справочника пересечений ГОСТ/пункт/показатель/значение.</summary>
-public enum PickerNodeKind
-{
-    Gost,
-    Clause,
-    Indicator,
-    Value
-}
-
 /// <summary>Строка кэша — одного узла дерева.</summary>
 public class PickerTreeNode
 {

@@ -56,7 +56,7 @@ public class ParametersService : BaseCrudService<ParameterModel>, IParametersSer
     /// <summary>
     /// Поля машины заявки (<see cref="JalriTo.DocClaimModel"/>): путь к ним из заявки не допускается, машину документа берут по чек-листу.
     /// </summary>
-    public static readonly IReadOnlySet<string> ClaimVehicleFields = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+    public static readonly ISet<string> ClaimVehicleFields = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
     {
         nameof(DocClaimModel.BrandId), nameof(DocClaimModel.BrandName),
         nameof(DocClaimModel.ModelId), nameof(DocClaimModel.ModelName),

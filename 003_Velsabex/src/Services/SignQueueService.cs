@@ -40,7 +40,7 @@ public class SignQueueService
         """;
 
     /// <summary>Документы, которые подписываются отдельно от дела.</summary>
-    public static readonly IReadOnlySet<SignDocumentType> SeparatelySigned =
+    public static readonly ISet<SignDocumentType> SeparatelySigned =
         new HashSet<SignDocumentType> { SignDocumentType.ПрошитыйФайл, SignDocumentType.СуммарныйПротокол };
 
     /// <summary>Тип файла результата подписи: без документа — подписанное дело, иначе — файл отдельно подписанного документа.</summary>

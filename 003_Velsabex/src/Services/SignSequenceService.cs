@@ -35,7 +35,7 @@ public class SignSequenceService : BaseCrudService<SignSequenceModel>
   ];
 
   /// <summary>Роли и только они — шаги цепочки подписания.</summary>
-  public static readonly IReadOnlySet<StaffPlanType> SigningRoles = new HashSet<StaffPlanType>
+  public static readonly ISet<StaffPlanType> SigningRoles = new HashSet<StaffPlanType>
   { StaffPlanType.Rukovoditel, StaffPlanType.Ekspert, StaffPlanType.Stazher, StaffPlanType.Predstavitel };
 
   /// <summary>Периоды действия правил в днях: конец — включительно, открытый — «бесконечность».</summary>

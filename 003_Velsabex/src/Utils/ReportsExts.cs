@@ -871,12 +871,12 @@ namespace Velsabex.Utils
         /// <paramref name="templateTags"/> — теги макета: строки первичного экземпляра, все ячейки которых есть в макете,
         /// в таблицу не выводятся, а в их пункте ставится отсылка <see cref="MovedToTableNote"/>.
         /// </summary>
-        public static void InsertIndicatorsTable(Document document, IndicatorsTableModel? model, IReadOnlySet<string>? templateTags = null)
+        public static void InsertIndicatorsTable(Document document, IndicatorsTableModel? model, ISet<string>? templateTags = null)
             => InsertIndicatorsTable(document, model, templateTags, IndicatorsTableViaMarkup);
 
         /// <param name="viaMarkup">строить таблицу разметкой OOXML, при неудаче — построителем документа</param>
         /// <returns>все таблицы построены разметкой</returns>
-        internal static bool InsertIndicatorsTable(Document document, IndicatorsTableModel? model, IReadOnlySet<string>? templateTags, bool viaMarkup)
+        internal static bool InsertIndicatorsTable(Document document, IndicatorsTableModel? model, ISet<string>? templateTags, bool viaMarkup)
         {
             bool subMarkupAcquired = true;
             foreach (var (placeholder, primary) in new[] { (IndicatorsTablePlaceholder, false), (PrimaryIndicatorsTablePlaceholder, true) })
@@ -912,7 +912,7 @@ namespace Velsabex.Utils
         /// <see cref="BuildIndicatorsTable"/>: свойства ячеек, строк и абзацев берутся из эталона. Возвращает false,
         /// если таблицу нужно строить прежним построителем.
         /// </summary>
-        private static bool BuildIndicatorsTableMarkup(Document document, DocumentPosition pos, string placeholder, IndicatorsTableModel model, bool primary = false, IReadOnlySet<string>? templateTags = null)
+        private static bool BuildIndicatorsTableMarkup(Document document, DocumentPosition pos, string placeholder, IndicatorsTableModel model, bool primary = false, ISet<string>? templateTags = null)
         {
             if (!model.Rows.All(IsXmlSafe))
                 return false;
@@ -1350,7 +1350,7 @@ namespace Velsabex.Utils
         /// Построение таблицы показателей средствами документа: строка шапки, заголовки колонок и строки слотов
         /// с объединением ячеек пункта, показателя и заключения
         /// </summary>
-        private static Table BuildIndicatorsTable(Document document, DocumentPosition pos, IndicatorsTableModel model, bool primary = false, IReadOnlySet<string>? templateTags = null)
+        private static Table BuildIndicatorsTable(Document document, DocumentPosition pos, IndicatorsTableModel model, bool primary = false, ISet<string>? templateTags = null)
         {
             var movedRows = new HashSet<IndicatorsTableRow>();
             bool HasDataSlots(IndicatorsTableRow r)

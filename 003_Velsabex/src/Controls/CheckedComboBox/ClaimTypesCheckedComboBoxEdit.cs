@@ -33,7 +33,7 @@ namespace Velsabex.Controls.CheckedComboBox
             {
                 var data = Enum.GetValues(typeof(ClaimType))
                     .Cast<ClaimType>().Distinct()
-                    .Select(e => new Models.CodeNameModel { Id = Convert.ToInt32(e), Code = Convert.ToInt32(e).ToString(), Name = e.GetDisplayName() })
+                    .Select(e => new CodeNameModel { Id = Convert.ToInt32(e), Code = Convert.ToInt32(e).ToString(), Name = e.GetDisplayName() })
                     .ToList();
 
                 // DataSource must be set on the UI thread, so calls from other threads are

@@ -14,6 +14,6 @@ public interface IDocClaimsService : IBaseDocCrudService<DocClaimModel>
     /// <summary>
     /// Builds FGIS models for several claims in a single call.
     /// </summary>
-    Task<List<Models.FgisDocClaimModel>> GetFgisDocClaimsAsync(List<int> claimsIds);
+    Task<List<FgisDocClaimModel>> GetFgisDocClaimsAsync(List<int> claimsIds);
 
 }
