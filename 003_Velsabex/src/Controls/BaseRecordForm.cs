@@ -554,9 +554,9 @@ namespace Velsabex.Controls;
                 new RetrieveFieldParameters {FieldName = nameof(BaseModel.Id), GenerateField = false},
                 new RetrieveFieldParameters {FieldName = nameof(Record.Created), GenerateField = false},
                 new RetrieveFieldParameters {FieldName = nameof(Record.CreatedBy), GenerateField = false},
-                new RetrieveFieldParameters {FieldName = nameof(Record.Comments), GenerateField = false},
+                new RetrieveFieldParameters {FieldName = "Comments", GenerateField = false},
                 new RetrieveFieldParameters {FieldName = "HeaderId", GenerateField = false},
-                new RetrieveFieldParameters {FieldName = nameof(Record.GlIcon), GenerateField = false},
+                new RetrieveFieldParameters {FieldName = "GlIcon", GenerateField = false},
             };
             var retrieveFieldsParameters = new List<RetrieveFieldParameters>();
 
@@ -959,12 +959,12 @@ namespace Velsabex.Controls;
             var laboratoryId = Program.CurrentUser.Laboratories.Single();
             var firstAddress = (await UiExts.GetCrudService<LaboratoryAddressModel>()
                 .GetListAsync(" LaboratoryId = @laboratoryId ", new { laboratoryId },
-                    sort: " x.Id asc ", desc: true)).FirstOrDefault();
+                    orderBy: " x.Id asc ", useView: true)).FirstOrDefault();
             if (firstAddress is null)
                 return null;
 
             return (await labLaneCrud.GetListAsync(
-                " LaboratoryAddressId = @Id ", firstAddress, sort: " x.Id asc ", desc: true)).FirstOrDefault();
+                " LaboratoryAddressId = @Id ", firstAddress, orderBy: " x.Id asc ", useView: true)).FirstOrDefault();
         }
 
         protected virtual void SetFillParametersAction()

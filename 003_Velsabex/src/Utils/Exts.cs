@@ -324,7 +324,7 @@ public static class Exts
         return CreateRecordFormInstance<T>(recordFormType, null);
     }
 
-    public static Type? TableNameToType(string tableName)
+    public static Type? TableNameToType(this string tableName)
     {
         return TableTypeResolver.TableNameToType(tableName);
     }

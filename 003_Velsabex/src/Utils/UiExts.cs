@@ -162,7 +162,7 @@ public static class UiExts
     /// Builds the list form for a model type. The form type is resolved once and then cached. A
     /// fresh CRUD service is created for every call and put into BaseListFormOptions&lt;T&gt;.
     /// </summary>
-    public static DevExpress.XtraEditors.XtraForm GetListForm(Type t)
+    public static DevExpress.XtraEditors.XtraForm GetListForm(this Type t)
     {
         // находим тип списочной формы для этой модели
         // или используем базовый
@@ -230,7 +230,7 @@ public static class UiExts
     /// <summary>
     /// A non-null predefinedType bypasses both the lookup and the cache, and is never stored in it.
     /// </summary>
-    public static ABaseRecordForm<T>? GetRecordForm<T>(Type? predefinedType, params object[] args)
+    public static ABaseRecordForm<T>? GetRecordForm<T>(this Type? predefinedType, params object[] args)
         where T : BaseModel
     {
 
@@ -424,7 +424,7 @@ public static class UiExts
     /// safe, but two threads may still scan the assembly concurrently; the second TryAdd is
     /// ignored.
     /// </summary>
-    public static Type GetCrudServiceType(Type t)
+    public static Type GetCrudServiceType(this Type t)
     {
         if (BaseCrudServiceCache.ContainsKey(t))
         {
@@ -463,7 +463,7 @@ public static class UiExts
     /// column. Unless ignored, Created and CreatedBy visibility then follow local settings and
     /// override those attributes.
     /// </summary>
-    public static void SetGridColumns(GridView gridVw, Type rowType, bool ignoreShowCreatedCreatedBySettings = false)
+    public static void SetGridColumns(this GridView gridVw, Type rowType, bool ignoreShowCreatedCreatedBySettings = false)
     {
         foreach (var pi in rowType.GetProperties())
         {
@@ -918,7 +918,7 @@ public static class UiExts
     /// Picks the value that matches the current UI zoom. Any zoom other than 125 or 150 uses
     /// normal.
     /// </summary>
-    public static int ZoomToHeight(int normal, int z125, int z150)
+    public static int ZoomToHeight(this int normal, int z125, int z150)
     {
         return Program.CurrentZoom switch
         {
@@ -1015,7 +1015,7 @@ public static class UiExts
     /// so it still throws.
     /// </summary>
     public static async Task ViewReportsAsync<T>(
-        object? tag,
+        this object? tag,
         List<T> records,
         Type reportType, 
         Type parametersValuesServiceType)

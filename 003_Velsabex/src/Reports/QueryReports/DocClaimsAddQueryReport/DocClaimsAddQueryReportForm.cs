@@ -60,7 +60,7 @@ public class DocClaimsAddQueryReportForm :
 
         var form = new DocClaimRecordForm(data.Id);
         // The form key includes the claim Id, so each claim opens as its own window.
-        Program.MainForm.OpenForm(form, formGuid: $"{form.GetType().Name}_{nameof(DocClaimModel)}_{data.Id}");
+        Program.MainForm.OpenForm(form, controlName: $"{form.GetType().Name}_{nameof(DocClaimModel)}_{data.Id}");
     }
 
     protected override async Task<Dictionary<string, object>>
