@@ -63,6 +63,10 @@ public class BaseRecordFormParametersOptions
     public int HeightAdd { get; set; }
     public string? TabTitle { get; set; }
     public string? LogicalName { get; set; }
+    /// <summary>
+    /// Blank rows are written by a merge keyed on their primary key instead of an upsert by value.
+    /// </summary>
+    public bool DapperPlusUsePrimaryKey { get; set; }
 }
 
 /// <summary>

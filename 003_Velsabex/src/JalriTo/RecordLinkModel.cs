@@ -29,7 +29,7 @@ public class RecordLinkModel
     /// the raw table and column names.
     /// </summary>
     [Browsable(false)]
-    public Type? Type => Utils.Exts.TableNameToType(TableName);
+    public Type? Type => Velsabex.Utils.Exts.TableNameToType(TableName);
 
     /// <summary>
     /// Имя поля в таблице
@@ -57,7 +57,7 @@ public class RecordLinkModel
         get
         {
             // ColumnName is expected to be set whenever this is read.
-            if (Type != null) return Utils.Exts.ColumnNameToPropertyName(Type, ColumnName!);
+            if (Type != null) return Velsabex.Utils.Exts.ColumnNameToPropertyName(Type, ColumnName!);
             else return ColumnName!;
         }
     }

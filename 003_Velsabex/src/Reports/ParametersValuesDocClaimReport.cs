@@ -81,7 +81,7 @@ public class ParametersValuesDocClaimReport : IDocClaimReport
                             worksheet0.Cells[$"A{row}"].Value = parameter.Tag;
                             // CellValueOf converts the raw value to a spreadsheet cell value;
                             // column D records the runtime type name, or blank for null.
-                            worksheet0.Cells[$"B{row}"].SetValue(CellValueOf(parameter.Value));
+                            worksheet0.Cells[$"B{row}"].SetValue(parameter.Value.CellValueOf());
                             worksheet0.Cells[$"C{row}"].Value = $"{parameter.ParameterName} #{parameter.ParameterId}";
                             worksheet0.Cells[$"D{row}"].Value = parameter.Value == null ? "" : parameter.Value.GetType().Name;
                             worksheet0.Cells[$"E{row}"].Value = parameter.SourceType.ToString("G");

@@ -463,7 +463,7 @@ namespace Velsabex.Utils
         /// <summary>
         /// Значение для ячейки Excel: простые типы как есть, прочие — строкой
         /// </summary>
-        public static object? CellValueOf(object? value)
+        public static object? CellValueOf(this object? value)
             => value == null || value is string or bool or DateTime or byte or short or int or long or float or double or decimal
                 ? value
                 : Convert.ToString(value);
