@@ -18,7 +18,10 @@ public class DetailListControl<T> : BaseListControl<T>, IRecordFormAddService wh
 
     public string? LogicalName { get; set; }
 
-    public event EventHandler? ListChanged;
+    /// <summary>
+    /// Never raised: rows are saved by their own cards, so a change here leaves the master unchanged.
+    /// </summary>
+    public event EventHandler? ListChanged { add { } remove { } }
 
     public DetailListControl(string foreignKey, BaseListFormOptions<T>? options = null)
         : base(options ?? new BaseListFormOptions<T> { CrudService = UiExts.GetCrudService<T>() })
@@ -28,7 +31,6 @@ public class DetailListControl<T> : BaseListControl<T>, IRecordFormAddService wh
         _editable = _optionsEditable = Options.Editable;
         // Title may be set after construction, so the caption is taken on load.
         Load += (_, _) => Lbl.Text = Options.Title;
-        BindingList.ListChanged += (_, _) => ListChanged?.Invoke(this, EventArgs.Empty);
         SetMaster(null);
     }
 
@@ -40,7 +42,14 @@ public class DetailListControl<T> : BaseListControl<T>, IRecordFormAddService wh
         SetConditions($"{_foreignKey} = @masterId", new { masterId = masterId ?? 0 });
         if (masterId is > 0) Options.RecordDefaultValues[_foreignKey] = masterId.Value;
         else Options.RecordDefaultValues.Remove(_foreignKey);
-        SetControlsEditable(_editable && masterId is > 0);
+        ApplyEditable();
+    }
+
+    private void ApplyEditable()
+    {
+        var editable = _editable && Options.RecordDefaultValues.ContainsKey(_foreignKey);
+        Options.Editable = editable;
+        SetControlsEditable(editable);
     }
 
     public Task SaveAsync(int masterId, IDbTransaction? transaction = null)
@@ -64,8 +73,7 @@ public class DetailListControl<T> : BaseListControl<T>, IRecordFormAddService wh
 
     public void SetEditable(bool editable)
     {
-        _editable = editable;
-        Options.Editable = _optionsEditable && editable;
-        SetControlsEditable(editable && Options.RecordDefaultValues.ContainsKey(_foreignKey));
+        _editable = _optionsEditable && editable;
+        ApplyEditable();
     }
 }
