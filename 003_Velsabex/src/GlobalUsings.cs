@@ -1,10 +1,24 @@
 // Namespaces the program's files rely on without naming them.
 global using System.ComponentModel;
+global using System.Data.SqlClient;
+global using System.Reflection;
 global using System.ComponentModel.DataAnnotations;
 global using System.Drawing;
 global using System.Runtime.CompilerServices;
 global using System.Windows.Forms;
 global using DevExpress.XtraEditors;
 global using DevExpress.XtraScheduler;
+global using JalriTo;
+global using JalriTo.Documents;
+global using JalriTo.Interfaces;
+global using JalriTo.Laboratory;
+global using JalriTo.Fgis;
+global using JalriTo.Parameters;
+global using Dapper;
+global using DevExpress.XtraGrid;
+global using DevExpress.XtraScheduler.Drawing;
+global using Velsabex.Controls.QueryReport;
+global using Velsabex.Controls.QueryReport.Attributes;
+global using Velsabex.LookUps;
 global using DriveType = JalriTo.Documents.DriveType;
-global using StringSplitOptions = Velsabex.Utils.SplitOptions;
+global using StringSplitOptions = Velsabex.SplitOptions;

@@ -1067,8 +1067,6 @@ public class FileGridControl : XtraUserControl
         var chooseFolderDialog = new FolderBrowserDialog
         {
             Description = "Выберите папку для выгрузки",
-            AddToRecent = true,
-            AutoUpgradeEnabled = true,
             ShowNewFolderButton = true
         };
         if (chooseFolderDialog.ShowDialog() != DialogResult.OK)

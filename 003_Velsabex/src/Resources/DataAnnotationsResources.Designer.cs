@@ -1,4 +1,4 @@
-namespace Velsabex.Resources {
+namespace Velsabex.Properties {
     /// <summary>
     ///   Класс ресурса со строгой типизацией для поиска локализованных строк и т.д.
     /// </summary>

@@ -412,7 +412,7 @@ public class BaseCrudService<T> : IBaseCrudService<T> where T : BaseModel
         return await policy.ClearAsync(payload, transaction);
     }
 
-    protected async Task PolicyHasAccessAsync(T payload, IDbTransaction transaction)
+    protected async Task PolicyHasAccessAsync(T payload, IDbTransaction transaction = null)
     {
         var policy = GetPolicy();
         if (policy == null)

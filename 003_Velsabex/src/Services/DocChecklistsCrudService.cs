@@ -301,7 +301,7 @@ namespace Velsabex.Services
             var category = frame?.CategoryId is > 0
                 ? await UiExts.GetCrudService<VehicleCategoryModel>().GetAsync(frame.CategoryId, transaction)
                 : null;
-            VehicleCategoryCode.ForDocuments(category?.Code, category?.CanBeG ?? false, allowSpecialNoKat: true);
+            VehicleCategoryCode.ForDocuments(category?.Code, category?.CanBeG ?? false, checklistOptG: true);
         }
 
         /// <summary>Обязательные поля чек-листа перед проведением.</summary>
@@ -400,7 +400,7 @@ namespace Velsabex.Services
             {
                 return;
             }
-            var values = await new Dictionary<string, object> { [nameof(DocChecklistModel)] = payload }.GetParametersValuesAsync(measurements, transaction: transaction);
+            var values = await new Dictionary<string, object> { [nameof(DocChecklistModel)] = payload }.GetParametersValuesAsync(measurements);
             Dictionary<int, VehicleTestHistoryService.Substitution> historyValues = null;
             // Values from the body's test history can fill in gaps only when a frame is set.
             // Without a frame, every empty measurement counts as missing.

@@ -292,7 +292,7 @@ public class DocClaimsService : BaseDocCrudService<DocModelClaims>, IDocClaimsSe
     {
         // если хотя бы один ресурс по чек-листу попал в подписанное дело или подписан ЭП отдельно
         // (протокол испытаний, первичная запись), откат не даём
-        if (await SignQueueService.SignedClaimAsync(claimId: payload.Id, resourceId: null, transaction) != null)
+        if (await SignQueueService.SignedClaimAsync(claimId: payload.Id, checklistId: null, transaction) != null)
         {
             throw new ValidationException($"У заявки «{payload.No} от {payload.Dated:dd.MM.yyyy}» есть подписанное дело или документ, подписанный ЭП " +
                                           $"отдельно (протокол испытаний, первичная запись), — откатить её нельзя");

@@ -65,9 +65,9 @@ public class FgisEquipmentsService : BaseCrudService<FgisEquipmentModel>, IFgisE
 
         try
         {
-            var gauges = await UiExts.GetCrudService<GaugeModel>().GetListAsync(transaction: trn, onlyActive: true);
-            var labLanes = await UiExts.GetCrudService<LaboratoryLaneModel>().GetListAsync(transaction: trn, onlyActive: true);
-            var labAddresses = await UiExts.GetCrudService<LaboratoryAddressModel>().GetListAsync(transaction: trn, onlyActive: true);
+            var gauges = await UiExts.GetCrudService<GaugeModel>().GetListAsync(" IsActive = 1 ", transaction: trn);
+            var labLanes = await UiExts.GetCrudService<LaboratoryLaneModel>().GetListAsync(transaction: trn);
+            var labAddresses = await UiExts.GetCrudService<LaboratoryAddressModel>().GetListAsync(transaction: trn);
             var labAddressesMap = labAddresses.ToDictionary(k => k.Id, v => v.LaboratoryId);
             // This throws KeyNotFoundException when an active lane points to an inactive or
             // missing address, and the catch below then rolls back the whole run.

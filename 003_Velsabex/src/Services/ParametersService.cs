@@ -168,7 +168,7 @@ public class ParametersService : BaseCrudService<ParameterModel>, IParametersSer
             !AttachedFilesCatalog.Facsimiles.Contains(fileType))
         {
             throw new ArgumentException($"Для параметра «{SourceType.Facsimile:G}» путь к данным — присоединённый файл вида «Факсимиле», " +
-                                        $"например «{nameof(DocClaimModel)}|{nameof(DocClaimModel.BrokerId)}|{nameof(DocClaimModel.AttachedFiles)}|{FileType.BrokerFacsimile:G}»");
+                                        $"например «{nameof(DocClaimModel)}|{nameof(DocClaimModel.BrokerId)}|{AttachedFilesCatalog.Segment}|{FileType.BrokerFacsimile:G}»");
         }
     }
 
@@ -292,7 +292,7 @@ public class ParametersService : BaseCrudService<ParameterModel>, IParametersSer
         {
             throw new Exception("Не указано выражение для вычисления");
         }
-        RoslynCodeService.CheckAndCompileCode(code: payload.Expression, imports: "");
+        RoslynCodeService.CheckAndCompileCode(payload: payload.Expression, add: "");
     }
 
     void CheckTag(ParameterModel payload)

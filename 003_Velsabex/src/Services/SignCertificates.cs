@@ -110,7 +110,7 @@ namespace Velsabex.Services
         }
 
         /// <summary>Почему сертификат не годится для подписания на заданный момент; null — годится.</summary>
-        public static string ProblemForSigning(JalriTo.Sign.SignCertificateModel certificate, DateTime at, int reserveDays)
+        public static string ProblemForSigning(JalriTo.Sign.SignCertificateModel certificate, DateTime at, int reserveDays = 0)
         {
             if (certificate == null)
                 return "сертификата нет";

@@ -473,7 +473,7 @@ public class SignQueueService
                     Seq = step.Seq,
                     DocumentType = step.DocumentType,
                     Role = step.Role,
-                    StaffId = ownerKind == SignatureMarks.OwnerKind.УчрежденныйСотрудник ? ownerId : null,
+                    StaffId = ownerKind == SignatureMarks.OwnerKind.Сотрудник ? ownerId : null,
                     BrokerId = ownerKind == SignatureMarks.OwnerKind.Брокер ? ownerId : null,
                     CertificateId = certificate.Id,
                     Thumbprint = certificate.Thumbprint,

@@ -76,7 +76,7 @@ public static class SignStation
         if (step.DocumentType == SignDocumentType.Фото)
             return files.Where(f => f.Kind == SignJobFileKind.Фото).ToList();
 
-        return files.Where(f => f.Kind == SignJobFileKind.Документ && f.FileType == step.DocumentType).ToList();
+        return files.Where(f => f.Kind == SignJobFileKind.Документ && SignJobPlanner.SignTypeOf(f.FileType) == step.DocumentType).ToList();
     }
 
     /// <summary>Тема задания: для документа заявки или для дела, с окончанием нужного рода.</summary>

@@ -141,7 +141,7 @@ public static class ThumbnailsService {
         var scale = Size / Convert.ToDouble(longSide);
         var width = Math.Max(1, Convert.ToInt32(Convert.ToDouble(image.Width) * scale));
         var height = Math.Max(1, Convert.ToInt32(Convert.ToDouble(image.Height) * scale));
-        using var thumbnail = image.GetThumbnailImage(width, height, () => false, nint.Zero);
+        using var thumbnail = image.GetThumbnailImage(width, height, () => false, IntPtr.Zero);
         thumbnail.Save(jpeg, ImageFormat.Jpeg);
         return jpeg.ToArray();
     }

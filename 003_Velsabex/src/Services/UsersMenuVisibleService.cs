@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using JalriTo;
 using JalriTo.Attributes;
+using Velsabex.Utils;
 using Velsabex.Services.Interfaces;
 
 namespace Velsabex.Services;

@@ -14,7 +14,7 @@ namespace Velsabex.Utils;
 /// </summary>
 public static class ComboValues
 {
-    public static BindingList<IdComboValueModel> WithSavedValue(IEnumerable<IdComboValueModel> values, object savedValue)
+    public static BindingList<IdComboValueModel> WithSavedValue(this IEnumerable<IdComboValueModel> values, object savedValue)
     {
         var list = new BindingList<IdComboValueModel>((values ?? Array.Empty<IdComboValueModel>()).ToList());
         // Null, non-string or blank saved values add nothing.

@@ -68,7 +68,7 @@ public static class Exts
         return null;
     }
 
-    public static string NormalizeString(string str)
+    public static string NormalizeString(this string str)
     {
         return new string(Array.FindAll(str.ToLowerInvariant().ToCharArray(), char.IsLetterOrDigit));
     }
@@ -108,7 +108,7 @@ public static class Exts
         return new DateTime(value.Year, value.Month, value.Day, 0, 0, 0);
     }
 
-    public static async Task<byte[]> CompressAsync(byte[] bytes)
+    public static async Task<byte[]> CompressAsync(this byte[] bytes)
     {
         using var outputStream = new MemoryStream();
         // The gzip stream must be disposed before ToArray so its final block and footer are
@@ -118,7 +118,7 @@ public static class Exts
         return outputStream.ToArray();
     }
 
-    public static async Task<byte[]> DecompressAsync(byte[] bytes)
+    public static async Task<byte[]> DecompressAsync(this byte[] bytes)
     {
         using var compressStream = new MemoryStream(bytes);
         using var decompressedStream = new MemoryStream();
@@ -345,7 +345,7 @@ public static class Exts
         return prop?.GetCustomAttribute<DisplayAttribute>()?.Name ?? columnName;
     }
 
-    public static string? PersonNameDeclensionRod(string personName, Gender gender)
+    public static string? PersonNameDeclensionRod(this string personName, Gender gender = Gender.Unknow)
     {
         if (string.IsNullOrWhiteSpace(personName))
             return null;
@@ -353,7 +353,7 @@ public static class Exts
         return nameCaseLib.QFullName(personName, Padeg.Rodit, gender);
     }
 
-    public static Gender GetGenderByPersonName(string personName)
+    public static Gender GetGenderByPersonName(this string personName)
     {
         if (string.IsNullOrWhiteSpace(personName))
             return Gender.Unknow;
@@ -371,7 +371,7 @@ public static class Exts
         return str.Substring(0, 1).ToUpper() + str.Substring(1, str.Length - 1);
     }
 
-    public static string GetShortPersonName(string name, bool familyFirst = false)
+    public static string GetShortPersonName(this string name, bool familyFirst = false)
     {
         if (string.IsNullOrWhiteSpace(name))
             return name;
@@ -543,7 +543,7 @@ public static class Exts
 
     #endregion
 
-    public static void RotateImage(string filename, double angle)
+    public static void RotateImage(this string filename, double angle)
     {
         using var stream = new MemoryStream(File.ReadAllBytes(filename));
         using var bmp = SKBitmap.Decode(stream);
@@ -692,7 +692,7 @@ public static class Exts
         return result;
     }
 
-    public static bool ValidateOgrn(string ogrn)
+    public static bool ValidateOgrn(this string ogrn)
     {
         // Проверяем, что длина ОГРН 13 или 15 цифр
         if (ogrn.Length != 13 && ogrn.Length != 15)
@@ -724,7 +724,7 @@ public static class Exts
         return controlDigit == calculatedControlDigit;
     }
 
-    public static bool ValidateInn(string inn)
+    public static bool ValidateInn(this string inn)
     {
         // 10 digits is a legal entity, 12 an individual; any other length is invalid.
         if (inn.Length == 10)

@@ -274,7 +274,7 @@ public static class ParametersExts
     /// Для показателей-изображений находит файл: по пути к вложениям — среди файлов документа,
     /// иначе — по id записи о файле в значении
     /// </summary>
-    public static async Task SetImagesAsync(List<ParameterValueModel> resultParameters, List<ParameterResultMessageModel>? messages = null)
+    public static async Task SetImagesAsync(this List<ParameterValueModel> resultParameters, List<ParameterResultMessageModel>? messages = null)
     {
         var filesService = new FilesCrudService();
         // Values of image parameters are not formatted later on (see FormatValue). This method
@@ -362,7 +362,7 @@ public static class ParametersExts
         return images.Count == 0 ? null : images[random.Next(images.Count)];
     }
     
-    public static void SetParametersTags(List<ParameterValueModel> parameters, List<ParameterModel> allParameters)
+    public static void SetParametersTags(this List<ParameterValueModel> parameters, List<ParameterModel> allParameters)
     {
         int id = 1;
         List<ParameterValueModel> forRemove = [];
@@ -388,7 +388,7 @@ public static class ParametersExts
     /// Обработка параметров cо одинаковыми тегами
     /// </summary>
     public static void ProceedDuplicates(
-        List<ParameterValueModel> parameters,
+        this List<ParameterValueModel> parameters,
         List<ParameterResultMessageModel> messages)
     {
         foreach (var duplicate in parameters
@@ -470,7 +470,7 @@ public static class ParametersExts
     /// Только сообщает о повторяющихся тегах, ничего не удаляя
     /// </summary>
     public static void ProceedDuplicatesAbs(
-        List<ParameterValueModel> parameters,
+        this List<ParameterValueModel> parameters,
         List<ParameterResultMessageModel> messages)
     {
         foreach (var duplicate in parameters
@@ -585,7 +585,7 @@ public static class ParametersExts
         return true;
     }
     
-    public static void SetParametersOutput(List<ParameterValueModel> parameters, List<ParameterModel> allParameters,
+    public static void SetParametersOutput(this List<ParameterValueModel> parameters, List<ParameterModel> allParameters,
         Dictionary<string, object?> pathDictionary, List<ParameterResultMessageModel>? messages = null,
         IReadOnlyDictionary<int, VehicleTestHistoryService.Substitution>? history = null,
         ICollection<ParameterModel>? emptyByCondition = null)
@@ -603,7 +603,7 @@ public static class ParametersExts
     /// Прогон вывода по чек-листу: возвращает показатели, значение которых выводится по условию,
     /// но не заполнено
     /// </summary>
-    public static List<ParameterModel> EmptyByOutputCondition(List<ParameterValueModel> values, List<ParameterModel> measurements,
+    public static List<ParameterModel> EmptyByOutputCondition(this List<ParameterValueModel> values, List<ParameterModel> measurements,
         DocChecklistModel checklist, IReadOnlyDictionary<int, VehicleTestHistoryService.Substitution>? history)
     {
         List<ParameterModel> emptyByCondition = [];
@@ -969,7 +969,7 @@ public static class ParametersExts
     /// <summary>
     /// Возвращает список параметров
     /// </summary>
-    public static async Task<List<ParameterModel>?> GetParametersAsync(DateTime dated, UsageType usage)
+    public static async Task<List<ParameterModel>?> GetParametersAsync(this DateTime dated, UsageType usage)
     {
         // Only parameters that are active on the given date are loaded. A null Expired date counts
         // as open-ended.
@@ -977,8 +977,8 @@ public static class ParametersExts
 
         return await service.GetListAsync(
             $""" 
-             {ParametersService.Vocabulary.IsActive} = 1 and @{nameof(dated)} between Start and isnull(Expired, CONVERT(DATE, '9999-12-31', 120)) 
-             AND {ParametersService.Vocabulary.Usage} = {usage:D} 
+             {nameof(ParameterModel.IsActive)} = 1 and @{nameof(dated)} between Start and isnull(Expired, CONVERT(DATE, '9999-12-31', 120)) 
+             AND {nameof(ParameterModel.Usage)} = {usage:D} 
              """
             , new { dated }, null, null, true);
     }
@@ -1034,7 +1034,7 @@ public static class ParametersExts
     /// <summary>
     /// Собирает значения параметров по путям к данным и добавляет значения, уже посчитанные в документах
     /// </summary>
-    public static async Task<List<ParameterValueModel>> GetParametersValuesAsync(Dictionary<string, object?> pathDictionary,
+    public static async Task<List<ParameterValueModel>> GetParametersValuesAsync(this Dictionary<string, object?> pathDictionary,
         IEnumerable<ParameterModel> allParameters, IEnumerable<ParameterValueModel>? docParametersValues = null,
         IEnumerable<ParameterValueModel>? refParametersValues = null)
     {
@@ -1233,7 +1233,7 @@ public static class ParametersExts
     /// <summary>
     /// Вычисление «вычисляемых» параметров (Расчётный)
     /// </summary>
-    public static async Task ExecuteRoslynCodeAsync(List<ParameterValueModel> parametersValues,
+    public static async Task ExecuteRoslynCodeAsync(this List<ParameterValueModel> parametersValues,
         IEnumerable<ParameterModel> allParameters, List<ParameterResultMessageModel> messages, ExecuteRoslynCodePayload? payload)
     {
         // Scripts run in Sort order. Each script sees the values added by earlier scripts, because

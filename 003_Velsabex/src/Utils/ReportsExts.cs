@@ -204,7 +204,7 @@ namespace Velsabex.Utils
         /// <param name="countPages">Правильное количество страниц в файле (долго генерируется)</param>
         /// <returns>Информация о результирующем файле и данные отчета</returns>
         /// <exception cref="Exception"></exception>
-        public static async Task<ReportResultModel> FillFileTemplateAsync<T>(T payload, FileModel filex, ParametersResultModel parameters, string? suffixTitle = null, bool countPages = true) where T : BaseModel
+        public static async Task<ReportResultModel> FillFileTemplateAsync<T>(this T payload, FileModel filex, ParametersResultModel parameters, string? suffixTitle = null, bool countPages = true) where T : BaseModel
         {
             if (filex.MimeType is not ("application/vnd.openxmlformats-officedocument.wordprocessingml.document" or "application/msword"))
                 throw new Exception("Файл шаблона документа должен быть в формате MS Word");
@@ -638,7 +638,7 @@ namespace Velsabex.Utils
         /// <summary>
         /// Является ли тег местом отметки ЭП (оканчивается на <see cref="MarkSlotSuffix"/>)
         /// </summary>
-        public static bool IsMarkSlot(string? tag)
+        public static bool IsMarkSlot(this string? tag)
             => tag is not null && tag.EndsWith(MarkSlotSuffix, StringComparison.OrdinalIgnoreCase);
 
         /// <summary>

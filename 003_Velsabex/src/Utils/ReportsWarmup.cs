@@ -104,16 +104,16 @@ public static class ReportsWarmup
             // line breaks.
             _ = Regex.Matches(doc.Text, "{{(.*?)}}", RegexOptions.Singleline).Count;
 
-            ReportsExts.ReplaceTag(doc, "{{w_tag}}", "значение", checkTableCells: false);
-            ReportsExts.ReplaceTag(doc, "{{w_cb=Да}}", "☑", checkTableCells: true);
-            ReportsExts.ReplaceTag(doc, "{{w_cb=Нет}}", "☐", checkTableCells: true);
+            ReportsExts.ReplaceTag(doc, "{{w_tag}}", "значение", checkbox: false);
+            ReportsExts.ReplaceTag(doc, "{{w_cb=Да}}", "☑", checkbox: true);
+            ReportsExts.ReplaceTag(doc, "{{w_cb=Нет}}", "☐", checkbox: true);
 
             // Замена внутри зоны колонтитула.
             var hsec = doc.Sections[0];
             // The header is a separate sub-document, so the body replacements above do not reach
             // its tag.
             var docHeader = hsec.BeginUpdateHeader(HeaderFooterType.Primary);
-            ReportsExts.ReplaceTag(docHeader, "{{w_tag}}", "значение", checkTableCells: false);
+            ReportsExts.ReplaceTag(docHeader, "{{w_tag}}", "значение", checkbox: false);
             hsec.EndUpdateHeader(docHeader);
 
             var indicators = new IndicatorsTableModel
@@ -171,7 +171,7 @@ public static class ReportsWarmup
                 {
                     new()
                     {
-                        Category = GaugeCategory.Required,
+                        Category = (int)GaugeCategory.Required,
                         Title = "Средства измерения",
                         Rows  = { new GaugesTableRow { Name = "Прибор", Range = "0-10",
                                                        Accuracy = "1", CheckInfo = "№ 1" } }

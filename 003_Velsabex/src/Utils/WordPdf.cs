@@ -531,7 +531,7 @@ public static class WordPdf
         try
         {
             using var process = Process.GetProcessById(pid);
-            if (!process.WaitForExit(wait))
+            if (!process.WaitForExit((int)wait.TotalMilliseconds))
                 KillOwn(pid);
         }
         catch (ArgumentException)

@@ -11,8 +11,8 @@ namespace Velsabex.Controls.CheckedComboBox
     {
         public ClaimTypesCheckedComboBoxEdit()
         {
-            Properties.DisplayMember = nameof(Models.CodeNameModel.Name);
-            Properties.ValueMember = nameof(Models.CodeNameModel.Id);
+            Properties.DisplayMember = nameof(CodeNameModel.Name);
+            Properties.ValueMember = nameof(CodeNameModel.Id);
             Properties.AllowMultiSelect = true;
             Properties.SeparatorChar = ',';
             Properties.SelectAllItemVisible = true;
@@ -45,15 +45,15 @@ namespace Velsabex.Controls.CheckedComboBox
                         Properties.DataSource = data;
                         // Display and value members are set again after the DataSource, matching
                         // the constructor.
-                        Properties.DisplayMember = nameof(Models.CodeNameModel.Name);
-                        Properties.ValueMember = nameof(Models.CodeNameModel.Id);
+                        Properties.DisplayMember = nameof(CodeNameModel.Name);
+                        Properties.ValueMember = nameof(CodeNameModel.Id);
                     });
                 }
                 else
                 {
                     Properties.DataSource = data;
-                    Properties.DisplayMember = nameof(Models.CodeNameModel.Name);
-                    Properties.ValueMember = nameof(Models.CodeNameModel.Id);
+                    Properties.DisplayMember = nameof(CodeNameModel.Name);
+                    Properties.ValueMember = nameof(CodeNameModel.Id);
                 }
             }
             catch (Exception ex)

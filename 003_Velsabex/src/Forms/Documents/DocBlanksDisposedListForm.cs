@@ -139,8 +139,6 @@ namespace Velsabex.Forms.Documents
             var fileDlg = new FolderBrowserDialog
             {
                 Description = @"Выберите папку для выгрузки",
-                AddToRecent = true,
-                AutoUpgradeEnabled = true,
                 ShowNewFolderButton = true
             };
 

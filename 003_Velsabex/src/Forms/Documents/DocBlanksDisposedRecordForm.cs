@@ -247,7 +247,7 @@ namespace Velsabex.Forms.Documents
             // dialog. Cancelling leaves without any work.
             var folderDialog = new FolderBrowserDialog
             {
-                Description = "Выберите папку для выгрузки", AddToRecent = true, AutoUpgradeEnabled = true,
+                Description = "Выберите папку для выгрузки",
                 ShowNewFolderButton = true
             };
             if (folderDialog.ShowDialog() != DialogResult.OK) return;

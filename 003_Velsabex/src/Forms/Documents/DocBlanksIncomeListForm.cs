@@ -192,7 +192,7 @@ namespace Velsabex.Forms.Documents
 
             var folderDialog = new FolderBrowserDialog
             {
-                Description = "Выберите папку для выгрузки", AddToRecent = true, AutoUpgradeEnabled = true,
+                Description = "Выберите папку для выгрузки",
                 ShowNewFolderButton = true
             };
             // Cancelling the dialog leaves without showing the loading panel.

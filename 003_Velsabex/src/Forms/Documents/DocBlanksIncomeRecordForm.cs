@@ -252,8 +252,6 @@ namespace Velsabex.Forms.Documents
             FolderBrowserDialog folderDlg = new FolderBrowserDialog
             {
                 Description = "Выберите папку для выгрузки",
-                AddToRecent = true,
-                AutoUpgradeEnabled = true,
                 ShowNewFolderButton = true
             };
 

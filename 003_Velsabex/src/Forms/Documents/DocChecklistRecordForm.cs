@@ -883,7 +883,7 @@ public class DocChecklistRecordForm : BaseRecordForm<DocChecklistModel>
     {
         if (Record == null)
             return;
-        await Utils.UiExts.OpenDocClaimsFormFromDocCheckListAsync([Record.Id]);
+        await Velsabex.Utils.UiExts.OpenDocClaimsFormFromDocCheckListAsync([Record.Id]);
     }
 
     /// <summary>

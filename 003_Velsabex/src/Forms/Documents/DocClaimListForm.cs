@@ -388,8 +388,6 @@ public class DocClaimListForm : BaseListForm<DocClaimModel>
         var owd = new FolderBrowserDialog
         {
             Description = @"Выберите папку для выгрузки",
-            AddToRecent = true,
-            AutoUpgradeEnabled = true,
             ShowNewFolderButton = true,
         };
         var result = owd.ShowDialog();

@@ -70,7 +70,7 @@ public static class DocClaimTemplateActions
             return;
 
         const string parametersItemCaption = "Параметры и значения";
-        popup.AddButton($"{actionPrefix}AllParametersBtn", parametersItemCaption, addSeparator: true, "parameters")
+        popup.AddButton($"{actionPrefix}AllParametersBtn", parametersItemCaption, beginGroup: true, "parameters")
                 .ItemClick += handler;
     }
 }

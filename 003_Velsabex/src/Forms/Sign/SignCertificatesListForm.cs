@@ -97,7 +97,7 @@ public class SignCertificatesListForm : BaseListForm<SignCertificateModel>
             store.Open(OpenFlags.ReadOnly);
             // Only certificates that have a private key and have not yet expired are offered,
             // sorted by owner name.
-            certificates = store.Certificates
+            certificates = store.Certificates.Cast<X509Certificate2>()
                 .Where(c => c.HasPrivateKey && c.NotAfter > DateTime.Now)
                 .OrderBy(c => SignCertificates.OwnerName(c.SubjectName))
                 .ToList();

@@ -1,3 +1,5 @@
+using Velsabex.Utils;
+
 namespace Velsabex.Reports.QueryReports.GaugeChecksQueryReport;
 
 public class GaugeChecksQueryReportParametersModel : INotifyPropertyChanged
