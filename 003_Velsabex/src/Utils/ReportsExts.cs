@@ -226,7 +226,7 @@ namespace Velsabex.Utils
             foreach (Match match in matches)
             {
                 //тег может быть записан несколькими способами, нужно найти все способы записи
-                var key = match.Value.Replace("{", "", StringComparison.InvariantCultureIgnoreCase).Replace("}", "", StringComparison.InvariantCultureIgnoreCase).Trim();
+                var key = match.Value.Replace("{", "", StringComparison.OrdinalIgnoreCase).Replace("}", "", StringComparison.OrdinalIgnoreCase).Trim();
                 if (!tags.ContainsKey(key))
                     tags.Add(key, [match.Value]);
                 else if (!tags[key].Contains(match.Value))

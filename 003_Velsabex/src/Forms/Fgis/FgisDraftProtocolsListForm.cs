@@ -1028,7 +1028,7 @@ public partial class FgisDraftProtocolsListForm : BaseListForm<FgisDraftProtocol
                         {
                             // All braces are stripped from the match before trimming, so "{{ v_vin
                             // }}" gives the tag "v_vin".
-                            var tag = match.Value.Replace("{", "", StringComparison.InvariantCultureIgnoreCase).Replace("}", "", StringComparison.InvariantCultureIgnoreCase).Trim();
+                            var tag = match.Value.Replace("{", "", StringComparison.OrdinalIgnoreCase).Replace("}", "", StringComparison.OrdinalIgnoreCase).Trim();
                             var item = parameters.Parameters.FirstOrDefault(f => f.Tag == tag);
                             if (item == null)
                             {

@@ -1911,7 +1911,7 @@ public class ClaimsImportForm : XtraForm
             if (string.IsNullOrWhiteSpace(retVal.Snils)
                 && part.StartsWith("СНИЛС", StringComparison.InvariantCultureIgnoreCase))
             {
-                retVal.Snils = part.Replace("СНИЛС", "", StringComparison.InvariantCultureIgnoreCase)
+                retVal.Snils = part.Replace("СНИЛС", "", StringComparison.OrdinalIgnoreCase)
                     .Replace(":", "")
                     .Trim();
             }
@@ -1919,21 +1919,21 @@ public class ClaimsImportForm : XtraForm
             if (string.IsNullOrWhiteSpace(retVal.Inn)
                 && part.StartsWith("ИНН", StringComparison.InvariantCultureIgnoreCase))
             {
-                retVal.Inn = part.Replace("ИНН", "", StringComparison.InvariantCultureIgnoreCase).Replace(":", "")
+                retVal.Inn = part.Replace("ИНН", "", StringComparison.OrdinalIgnoreCase).Replace(":", "")
                     .Trim();
             }
 
             if (string.IsNullOrWhiteSpace(retVal.Ogrn)
                 && part.StartsWith("ОГРН", StringComparison.InvariantCultureIgnoreCase))
             {
-                retVal.Ogrn = part.Replace("ОГРН", "", StringComparison.InvariantCultureIgnoreCase).Replace(":", "")
+                retVal.Ogrn = part.Replace("ОГРН", "", StringComparison.OrdinalIgnoreCase).Replace(":", "")
                     .Trim();
             }
 
             if (string.IsNullOrWhiteSpace(retVal.PassportIssued)
                 && part.StartsWith("ВЫДАН", StringComparison.InvariantCultureIgnoreCase))
             {
-                retVal.PassportIssued = part.Replace("ВЫДАН", "", StringComparison.InvariantCultureIgnoreCase)
+                retVal.PassportIssued = part.Replace("ВЫДАН", "", StringComparison.OrdinalIgnoreCase)
                     .Replace(":", "").Trim();
             }
 
@@ -2115,7 +2115,7 @@ public class ClaimsImportForm : XtraForm
                 if (tmp >= 0)
                 {
                     retVal.PassportIssued = retVal.Passport[tmp..];
-                    retVal.Passport = retVal.Passport.Replace(retVal.PassportIssued, "", StringComparison.InvariantCultureIgnoreCase);
+                    retVal.Passport = retVal.Passport.Replace(retVal.PassportIssued, "", StringComparison.OrdinalIgnoreCase);
                     break;
                 }
             }
@@ -2133,14 +2133,14 @@ public class ClaimsImportForm : XtraForm
         retVal.PassportIssued = retVal.PassportIssued?.Trim(charsToTrim);
         if (!string.IsNullOrWhiteSpace(retVal.PassportIssued))
         {
-            var tempIssued = retVal.PassportIssued.Replace("ВЫДАН", "", StringComparison.InvariantCultureIgnoreCase).Trim();
+            var tempIssued = retVal.PassportIssued.Replace("ВЫДАН", "", StringComparison.OrdinalIgnoreCase).Trim();
             // The issuing authority is the issued text without the word "ВЫДАН" and without
             // dd.mm.yyyy dates. What remains in PassportIssued after the authority is removed is
             // mainly the date.
             retVal.PassportIssuedBy = RemoveDates(tempIssued).Trim();
             if (!string.IsNullOrWhiteSpace(retVal.PassportIssuedBy))
             {
-                retVal.PassportIssued = retVal.PassportIssued.Replace(retVal.PassportIssuedBy, "", StringComparison.InvariantCultureIgnoreCase);
+                retVal.PassportIssued = retVal.PassportIssued.Replace(retVal.PassportIssuedBy, "", StringComparison.OrdinalIgnoreCase);
             }
         }
 
