@@ -7,12 +7,12 @@ export MONO_IOMAP=all
 dotnet build Velsabex.sln -nologo -v q -clp:ErrorsOnly
 # The tests run the program's start on a fresh database of their own, named in a settings file of
 # their own (LocalSettings reads it from the user's data folder).
-export VELSABEX_DB=velsabex_test VELSABEX_FRESH=1
+export VELSABEX_DB=${VELSABEX_TEST_DB:-velsabex_test} VELSABEX_FRESH=1
 bash stubs/SqlServer/start.sh
 export XDG_CONFIG_HOME=$(mktemp -d)
 mkdir -p "$XDG_CONFIG_HOME/Velsabex"
 cat > "$XDG_CONFIG_HOME/Velsabex/settings.json" <<JSON
-{ "ConnectionString": "Data Source=127.0.0.1,${SQLSERVER_PORT:-1433};Initial Catalog=velsabex_test;User ID=admin;Password=admin;", "PathToFiles": "$XDG_CONFIG_HOME/files" }
+{ "ConnectionString": "Data Source=127.0.0.1,${SQLSERVER_PORT:-1433};Initial Catalog=$VELSABEX_DB;User ID=admin;Password=admin;", "PathToFiles": "$XDG_CONFIG_HOME/files" }
 JSON
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
