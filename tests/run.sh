@@ -18,7 +18,7 @@ packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //'
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 results=$(mktemp -d)/results.xml
 status=0
-xvfb-run -a mono "$runner" tests/bin/Debug/net48/Velsabex.Tests.dll -noappdomain -parallel none -xml "$results" || status=$?
+xvfb-run -a mono "$runner" tests/bin/Debug/net48/Tests.Velsabex.dll -noappdomain -parallel none -xml "$results" || status=$?
 [ -f "$results" ] || { echo "0 passed, 1 failed"; exit 1; }
 python3 - "$results" <<'PY'
 import sys, xml.etree.ElementTree as ET
