@@ -544,6 +544,7 @@ sealed partial class Session(TcpClient client)
         var rw = NewRewriter(ctx, args);
         var sql = rw.Emit(n, true);
         if (Program.Trace) Console.Error.WriteLine("PG: " + sql);
+        if (n[0].Up is "SELECT" or "WITH" && !n.Any(x => x.Is("INSERT") || x.Is("UPDATE") || x.Is("DELETE") || x.Is("MERGE"))) AwaitWriters(n);
         bool sp = savepoint && tranCount > 0;
         if (sp) Pg("SAVEPOINT tsql_stmt");
         try
@@ -558,6 +559,48 @@ sealed partial class Session(TcpClient client)
             if (sp) Pg("ROLLBACK TO SAVEPOINT tsql_stmt");
             else if (tranCount > 0) tranCount = 0;
             throw MapError(e, n[0].Up == "WITH" ? n.FirstOrDefault(x => x.Is("INSERT") || x.Is("UPDATE") || x.Is("DELETE"))?.Up : n[0].Up);
+        }
+    }
+
+    const string WritersSql = """
+        WITH RECURSIVE r(oid) AS (
+          SELECT to_regclass(x)::oid FROM unnest($1::text[]) x WHERE to_regclass(x) IS NOT NULL
+          UNION
+          SELECT d.refobjid FROM r JOIN pg_rewrite w ON w.ev_class = r.oid
+            JOIN pg_depend d ON d.classid = 'pg_rewrite'::regclass AND d.objid = w.oid AND d.refclassid = 'pg_class'::regclass AND d.refobjid <> r.oid)
+        SELECT EXISTS (SELECT 1 FROM pg_locks l JOIN r ON l.relation = r.oid
+          WHERE l.mode = 'RowExclusiveLock' AND l.granted AND l.pid <> pg_backend_pid()
+            AND l.database = (SELECT oid FROM pg_database WHERE datname = current_database()))
+        """;
+
+    /// <summary>SQL Server's READ COMMITTED read waits for rows another transaction has written and not
+    /// yet committed; PostgreSQL reads the last committed version at once. So a read waits here (a few
+    /// seconds at most) while another session holds uncommitted writes on a table it reads, directly or
+    /// through a view.</summary>
+    void AwaitWriters(List<Node> n)
+    {
+        var tables = new List<string>();
+        Tables(n, tables);
+        if (tables.Count == 0) return;
+        for (var until = DateTime.UtcNow.AddSeconds(3); DateTime.UtcNow < until; Thread.Sleep(50))
+        {
+            using var c = new NpgsqlCommand(WritersSql, pg);
+            c.Parameters.Add(new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Array | NpgsqlDbType.Text, Value = tables.ToArray() });
+            if (!(bool)c.ExecuteScalar()!) return;
+        }
+    }
+
+    /// <summary>The names after FROM and JOIN, in subqueries too.</summary>
+    static void Tables(List<Node> n, List<string> tables)
+    {
+        for (int i = 0; i < n.Count; i++)
+        {
+            if (n[i].Kind == K.Group) Tables(n[i].Items, tables);
+            else if ((n[i].Is("FROM") || n[i].Is("JOIN")) && i + 1 < n.Count && n[i + 1].IsName)
+            {
+                int j = i + 1;
+                tables.Add(TSql.ObjName(TSql.Name(n, ref j)));
+            }
         }
     }
 

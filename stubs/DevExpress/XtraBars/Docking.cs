@@ -356,6 +356,8 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed
             {
                 f.FormBorderStyle = FormBorderStyle.None;
                 f.ControlBox = false;
+                // A docked document keeps the bounds the view gives it; a centred start would move it.
+                f.StartPosition = FormStartPosition.Manual;
             }
             var group = DocumentGroups.List.LastOrDefault(g => g.Items.List.Contains(ActiveDocument as Document ?? d)) ?? DocumentGroups.List.FirstOrDefault() ?? NewGroup();
             AddToGroup(d, group);
