@@ -31,6 +31,7 @@ namespace JalriTo.Mobile
         [Display(Name = "Бензин+Гибрид")]
         GasolineTurbo = БензинГибрид,
         [MobileDisplay("Дизель")]
+        [Display(Name = "Дизель")]
         Diesel = Дизель,
         [MobileDisplay("Дизель+Гибрид")]
         [Display(Name = "Дизель+Гибрид")]
