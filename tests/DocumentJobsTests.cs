@@ -1,0 +1,207 @@
+using JalriTo;
+using JalriTo.Blanks;
+using JalriTo.Documents;
+using JalriTo.Laboratory;
+using JalriTo.Mobile;
+using JalriTo.Parameters;
+using JalriTo.Vehicle;
+using Velsabex.Services;
+using Velsabex.Services.Blanks;
+using Velsabex.Services.Interfaces;
+using Velsabex.Utils;
+using Xunit;
+using DriveType = JalriTo.Documents.DriveType;
+
+namespace Velsabex.Tests;
+
+/// <summary>Documents made through the program's services.</summary>
+public static class Docs
+{
+    public static int Staff((int Id, int AddressId, int LaneId, int CustomerId) lab, StaffPlanType type, DateTime from)
+    {
+        var n = Seed.Next();
+        var staff = Seed.Id(new StaffModel { LaboratoryId = lab.Id, NameFull = "Сотрудник " + n, NameShort = "С. " + n });
+        Seed.Id(new StaffPlanModel { StaffId = staff, StaffType = type, PositionId = Seed.Id(new StaffPositionModel { Name = type.ToString() }), Start = from, Sort = 1 });
+        return staff;
+    }
+
+    /// <summary>A checklist of an M1 frame that has all a commit asks for, but the conditions document.</summary>
+    public static DocChecklistModel Checklist((int Id, int AddressId, int LaneId, int CustomerId) lab, DateTime dated)
+    {
+        var frame = Seed.Frame();
+        var checklist = new DocChecklistModel
+        {
+            Dated = dated, LaboratoryLaneId = lab.LaneId, Vin = " xta210990y" + Seed.Next() + " ",
+            BrandId = Seed.Get<VehicleModelModel>(frame.ModelId).BrandId, ModelId = frame.ModelId, FrameId = frame.Id, EngineId = frame.EngineId,
+            EngineType = EngineType.Бензин, DriveType = DriveType.Передний, TransmissionType = TransmissionType.Механика,
+            ParkingBrake = ParkingBrake.Механический, SeatsScheme = "2/3",
+            BossId = Staff(lab, StaffPlanType.Руководитель, dated), ExpertId = Staff(lab, StaffPlanType.Эксперт, dated),
+        };
+        return Seed.Get<DocChecklistModel>(Seed.Id(checklist));
+    }
+
+    /// <summary>A committed conditions document for the laboratory's address on the day.</summary>
+    public static int Conditions((int Id, int AddressId, int LaneId, int CustomerId) lab, DateTime dated)
+    {
+        var id = Seed.Id(new DocConditionModel { LaboratoryAddressId = lab.AddressId, Dated = dated });
+        new DocConditionsCrudService().CommitAsync(id).GetAwaiter().GetResult();
+        return id;
+    }
+
+    public static DocClaimModel Claim((int Id, int AddressId, int LaneId, int CustomerId) lab, DocChecklistModel? checklist)
+    {
+        var claim = new DocClaimModel
+        {
+            LaboratoryId = lab.Id, No = Seed.Next() % 100000, Dated = DateTime.Today, ClaimType = ClaimType.ЗаявкаФизическогоЛица, Client = "Иванов И.И.",
+            CheckListId = checklist?.Id, Vin = checklist?.Vin, BrokerId = Seed.Id(new BrokerModel { Name = "Брокер", Start = DateTime.Today }),
+            MaxWeight = 2000, EquipedWeight = 1400,
+        };
+        return Seed.Get<DocClaimModel>(Seed.Id(claim));
+    }
+}
+
+[Collection("Program")]
+public class DocumentJobsTests
+{
+    [Fact]
+    public void J33_J35_Checklist_IsCommittedOnlyWithConditionsAndPlannedStaff_AndFeedsTheHistory()
+    {
+        var lab = Seed.NewLaboratory();
+        var dated = DateTime.Today.AddDays(-3);
+        var checklist = Docs.Checklist(lab, dated);
+        Assert.StartsWith("XTA210990Y", checklist.Vin);
+        var service = new DocChecklistsCrudService();
+        Assert.StartsWith("Не существует документа изменения данных окружения", Assert.ThrowsAny<Exception>(() => service.CommitAsync(checklist.Id).GetAwaiter().GetResult()).Message);
+
+        var conditions = Docs.Conditions(lab, dated);
+        Assert.Equal(conditions, new DocConditionsCrudService().GetAptAsync(dated, lab.AddressId).GetAwaiter().GetResult().Id);
+        var stranger = Seed.Id(new StaffModel { LaboratoryId = lab.Id, NameFull = "Чужой", NameShort = "Чужой" });
+        checklist.TraineeId = stranger;
+        UiExts.GetCrudService<DocChecklistModel>().UpdateAsync(checklist).GetAwaiter().GetResult();
+        Assert.Contains("не значится в штатном расписании", Assert.ThrowsAny<Exception>(() => service.CommitAsync(checklist.Id).GetAwaiter().GetResult()).Message);
+
+        checklist = Seed.Get<DocChecklistModel>(checklist.Id);
+        checklist.TraineeId = null;
+        service.UpdateAsync(checklist).GetAwaiter().GetResult();
+        var parameter = Seed.Parameter(ParameterType.Number);
+        UiExts.GetEntityService<DocChecklistParameterModel>().InsertAsync(new DocChecklistParameterModel { MasterId = checklist.Id, ParameterId = parameter.Id, ParameterType = ParameterType.Number, Value = 23.7m }).GetAwaiter().GetResult();
+        Assert.True(service.CommitAsync(checklist.Id).GetAwaiter().GetResult() > 0);
+        var history = new VehicleTestHistoryService();
+        Assert.Equal("23,7", history.GetValuesForVehicleAsync(checklist.FrameId!.Value, null, null!).GetAwaiter().GetResult()[parameter.Id].Value);
+        Assert.Throws<ArgumentException>(() => service.UpdateAsync(Seed.Get<DocChecklistModel>(checklist.Id)).GetAwaiter().GetResult());
+
+        Docs.Claim(lab, checklist);
+        Assert.True(service.RollbackAsync(checklist.Id).GetAwaiter().GetResult());
+        Assert.False(history.GetValuesForVehicleAsync(checklist.FrameId!.Value, null, null!).GetAwaiter().GetResult().ContainsKey(parameter.Id));
+        Assert.StartsWith("Чек-лист указан в заявке", Assert.Throws<ArgumentException>(() => service.DeleteAsync(checklist.Id).GetAwaiter().GetResult()).Message);
+    }
+
+    [Fact]
+    public void J34_Checklist_WarnsOfMeasurementsOutOfNormBeforeTheCommit()
+    {
+        var lab = Seed.Laboratory();
+        var checklist = Docs.Checklist(lab, DateTime.Today);
+        checklist.FrontPlateLower = 250;
+        checklist.FrontPlateUpper = 1300;
+        checklist.FrontPlateUpperNotApplicable = true;
+        Assert.Equal(["Высота от ОП передний гос.знак (низ): 250 — норма не менее 300 мм"], DocChecklistsCrudService.GetWarnings(checklist));
+        var question = DocChecklistsCrudService.CommitQuestionAsync(checklist).GetAwaiter().GetResult();
+        Assert.StartsWith("Замеры вне нормы:", question);
+        Assert.EndsWith("Провести чек-лист?", question);
+        checklist.FrontPlateLower = 300;
+        Assert.Null(DocChecklistsCrudService.CommitQuestionAsync(checklist).GetAwaiter().GetResult());
+    }
+
+    [Fact]
+    public void J27_J31_Claim_IsCommittedAfterItsChecks_AndKeepsItsDateOnceCommitted()
+    {
+        var lab = Seed.NewLaboratory();
+        var claims = new DocClaimsService();
+        var bare = Docs.Claim(lab, null);
+        Assert.StartsWith("Укажите Чек-лист", Assert.ThrowsAny<Exception>(() => claims.CommitAsync(bare.Id).GetAwaiter().GetResult()).Message);
+
+        var other = Docs.Checklist(Seed.NewLaboratory(), DateTime.Today);
+        var foreign = Docs.Claim(lab, other);
+        Assert.EndsWith("от другой лаборатории", Assert.ThrowsAny<Exception>(() => claims.CommitAsync(foreign.Id).GetAwaiter().GetResult()).Message);
+
+        var checklist = Docs.Checklist(lab, DateTime.Today);
+        var claim = Docs.Claim(lab, checklist);
+        claim.MaxWeight = 1500;
+        claim.Vin = "XTA21099000000001";
+        claims.UpdateAsync(claim).GetAwaiter().GetResult();
+        Assert.Contains("Грузоподъёмность недостаточна", Assert.ThrowsAny<Exception>(() => claims.CommitAsync(claim.Id).GetAwaiter().GetResult()).Message);
+        Assert.Contains(claims.GetWarningsAsync(claim.Id).GetAwaiter().GetResult(), w => w.StartsWith("VIN заявки «XTA21099000000001» не совпадает"));
+
+        claim = Seed.Get<DocClaimModel>(claim.Id);
+        claim.MaxWeight = 1800;
+        claims.UpdateAsync(claim).GetAwaiter().GetResult();
+        Assert.True(claims.SetDatedAsync(claim.Id, DateTime.Today.AddDays(-1)).GetAwaiter().GetResult());
+        var status = Seed.Id(new StatusModel { Name = "Готово", Type = StatusType.Информационный });
+        Assert.True(claims.SetStatusAsync(claim.Id, Seed.Get<StatusModel>(status)).GetAwaiter().GetResult());
+        Assert.True(claims.CommitAsync(claim.Id).GetAwaiter().GetResult() > 0);
+        claim = Seed.Get<DocClaimModel>(claim.Id);
+        Assert.Equal((DateTime.Today.AddDays(-1), (int?)status), (claim.Dated, claim.StatusId));
+        Assert.Equal("Нельзя менять дату в проведенном документе", Assert.ThrowsAny<Exception>(() => claims.SetDatedAsync(claim.Id, DateTime.Today).GetAwaiter().GetResult()).Message);
+        Assert.True(claims.RollbackAsync(claim.Id).GetAwaiter().GetResult());
+    }
+
+    [Fact]
+    public void J28_ClaimParameters_AreComputedFromTheChecklistAndTheLane()
+    {
+        var lab = Seed.NewLaboratory();
+        var checklist = Docs.Checklist(lab, DateTime.Today);
+        var gauge = Seed.Id(new GaugeModel { Tag = "g_scale", GaugeName = "Весы", GaugeCategory = GaugeCategory.СредствоИзмерения, HasChecks = true, IsActive = true, Sort = 1 });
+        Seed.Id(new GaugeLaneModel { GaugeId = gauge, LaboratoryLaneId = lab.LaneId });
+        var claim = Docs.Claim(lab, checklist);
+        var result = new ParametersValuesService(claim.Id).ExecuteAsync().GetAwaiter().GetResult();
+        Assert.DoesNotContain(result.Messages, m => m.MessageType == ParameterResultMessageType.Ошибка);
+        Assert.Equal(checklist.Vin, result.Parameters.Single(p => p.Tag == "v_vin").Value);
+        Assert.Contains(result.Messages, m => m.Message.StartsWith("Нет проведённого документа изменения данных окружения"));
+        Assert.Contains(result.Messages, m => m.Message == $"У оборудования «Весы» нет действующей поверки на {DateTime.Today:dd.MM.yyyy}");
+        Assert.Equal("Весы", result.GaugesTable.Groups.Single().Rows.Single().Name);
+    }
+
+    [Fact]
+    public void J36_ClaimTasks_OfAClaim()
+    {
+        var lab = Seed.Laboratory();
+        var claim = Docs.Claim(lab, null);
+        var id = Seed.Id(new ClaimTaskModel { LaboratoryId = lab.Id, ClaimId = claim.Id, Kind = ClaimTaskKind.НеполныйКомплект, Text = "Нет ПТС" });
+        var task = Seed.Get<ClaimTaskModel>(id);
+        Assert.Equal(claim.Name, task.ClaimName);
+        task.TaskStatus = ClaimTaskStatus.Выполнена;
+        Assert.True(UiExts.GetCrudService<ClaimTaskModel>().UpdateAsync(task).GetAwaiter().GetResult());
+    }
+
+    [Fact]
+    public void J06_J37_J38_Blanks_AreReceivedAndDisposedThroughDocuments()
+    {
+        var lab = Seed.NewLaboratory();
+        var income = Seed.Id(new DocBlankIncomeModel { LaboratoryId = lab.Id, BlankType = BlankType.Основные, Dated = DateTime.Today.AddDays(-1) });
+        var incomes = new DocBlanksIncomeService();
+        Assert.EndsWith("не содержит бланков", Assert.ThrowsAny<Exception>(() => incomes.CommitAsync(income).GetAwaiter().GetResult()).Message);
+        var items = UiExts.GetDocBlanksItemService<DocBlankIncomeItemModel>();
+        items.BulkMergeAsync([new DocBlankIncomeItemModel { MasterId = income, Value = 1001 }, new DocBlankIncomeItemModel { MasterId = income, Value = 1002 }],
+            " x.MasterId = @MasterId ", null, "Value", true, null, 0).GetAwaiter().GetResult();
+        incomes.CommitAsync(income).GetAwaiter().GetResult();
+        var blanks = UiExts.GetCrudService<GlBlankModel>().GetListAsync("x.LaboratoryId = @Id", new { lab.Id }).GetAwaiter().GetResult();
+        Assert.Equal([1001L, 1002L], blanks.Select(b => b.No).OrderBy(n => n));
+        Assert.Equal("Операции с бланками производятся через документы", Assert.ThrowsAny<Exception>(() => Seed.Id(new GlBlankModel { LaboratoryId = lab.Id, No = 1 })).Message);
+
+        var again = Seed.Id(new DocBlankIncomeModel { LaboratoryId = lab.Id, BlankType = BlankType.Основные, Dated = DateTime.Today });
+        Seed.Id(new DocBlankIncomeItemModel { MasterId = again, Value = 1002 });
+        Assert.Contains("`1002` уже оприходованы", Assert.ThrowsAny<Exception>(() => incomes.CommitAsync(again).GetAwaiter().GetResult()).Message);
+
+        var disposal = Seed.Id(new DocBlankDisposeModel { LaboratoryId = lab.Id, BlankType = BlankType.Основные, Dated = DateTime.Today, Reason = BlankDisposedReason.Испорчен, ReasonText = "Порван" });
+        Seed.Id(new DocBlankDisposeItemModel { MasterId = disposal, Value = 1001 });
+        Seed.Id(new DocBlankDisposeItemModel { MasterId = disposal, Value = 7 });
+        var disposals = new DocBlanksDisposeService();
+        Assert.Contains("непринятые бланки:\r\n7", Assert.ThrowsAny<Exception>(() => disposals.CommitAsync(disposal).GetAwaiter().GetResult()).Message);
+        UiExts.GetCrudService<DocBlankDisposeItemModel>().GetListAsync("x.MasterId = @disposal AND x.Value = 7", new { disposal }).GetAwaiter().GetResult()
+            .ForEach(i => UiExts.GetCrudService<DocBlankDisposeItemModel>().DeleteAsync(i.Id).GetAwaiter().GetResult());
+        disposals.CommitAsync(disposal).GetAwaiter().GetResult();
+        var disposed = UiExts.GetCrudService<GlBlankDisposedModel>().GetListAsync("x.LaboratoryId = @Id", new { lab.Id }).GetAwaiter().GetResult().Single();
+        Assert.Equal((1001L, BlankDisposedReason.Испорчен, "Порван"), (disposed.No, disposed.Reason, disposed.ReasonText));
+        Assert.Equal("Нельзя откатить документ. Существуют списанные бланки.", Assert.ThrowsAny<Exception>(() => incomes.RollbackAsync(income).GetAwaiter().GetResult()).Message);
+    }
+}
