@@ -54,7 +54,7 @@ public static class Docs
         {
             LaboratoryId = lab.Id, No = Seed.Next() % 100000, Dated = DateTime.Today, ClaimType = ClaimType.ЗаявкаФизическогоЛица, Client = "Иванов И.И.",
             CheckListId = checklist?.Id, Vin = checklist?.Vin, BrokerId = Seed.Id(new BrokerModel { Name = "Брокер", Start = DateTime.Today }),
-            MaxWeight = 2000, EquipedWeight = 1400,
+            MaxWeight = 1800, EquipedWeight = 1400,
         };
         return Seed.Get<DocClaimModel>(Seed.Id(claim));
     }

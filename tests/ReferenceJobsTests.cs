@@ -50,6 +50,12 @@ public static class Seed
     /// <summary>A self-signed certificate of Иванов Иван Иванович (ООО Лаб), its key usable to 01.01.2030.</summary>
     public const string CertificateBase64 = "MIIB5TCCAYugAwIBAgIUGC0AkRVFxbHhhMmN/V9KYOzOAZYwCgYIKoZIzj0EAwIwUzEVMBMGA1UEBAwM0JjQstCw0L3QvtCyMSIwIAYDVQQqDBnQmNCy0LDQvSDQmNCy0LDQvdC+0LLQuNGHMRYwFAYDVQQDDA3QntCe0J4g0JvQsNCxMB4XDTI2MTIxMzE2MTAwMFoXDTM2MTIxMDE2MTAwMFowUzEVMBMGA1UEBAwM0JjQstCw0L3QvtCyMSIwIAYDVQQqDBnQmNCy0LDQvSDQmNCy0LDQvdC+0LLQuNGHMRYwFAYDVQQDDA3QntCe0J4g0JvQsNCxMFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAEXbZtPpBmvdRQjT9ljtM8usYpxywwAbwbppM89C7QK8Ke4iao+2xTHOlhFKngXS4VBOTciCAZHP1MGReCmZKFc6M9MDswGgYDVR0QBBMwEYEPMjAzMDAxMDEwMDAwMDBaMB0GA1UdDgQWBBRMQxHyRcE9luX/eOzFFwxfKtfkdDAKBggqhkjOPQQDAgNIADBFAiBbV2piU5h94k4eRuorfEZIyWNLIYPDPc/c8EhndPRFGwIhAJhxBXrp8MdeRf2G/vIzHYgPHvh6WtYH07F07aGsIM9/";
 
+    private static (SignCertificateModel, bool)? _certificate;
+
+    /// <summary>The certificate as its first import through the program gave it.</summary>
+    public static (SignCertificateModel Certificate, bool Added) Certificate() => _certificate ??=
+        new SignCertificatesService().ImportAsync(SignCertificates.Load(System.Text.Encoding.ASCII.GetBytes(CertificateBase64))).GetAwaiter().GetResult();
+
     /// <summary>A brand, model, category and frame.</summary>
     public static VehicleFrameModel Frame(string category = "M1")
     {
@@ -287,10 +293,10 @@ public class ReferenceJobsTests
     [Fact]
     public void J22_J23_Certificates_AreImportedOnceAndHaveOneKindOfOwner()
     {
+        var (certificate, added) = Seed.Certificate();
+        Assert.True(added);
         var x509 = SignCertificates.Load(System.Text.Encoding.ASCII.GetBytes(Seed.CertificateBase64));
         var service = new SignCertificatesService();
-        var (certificate, added) = service.ImportAsync(x509).GetAwaiter().GetResult();
-        Assert.True(added);
         Assert.Equal("Иванов Иван Иванович", certificate.OwnerName);
         Assert.Equal(new DateTime(2030, 1, 1), certificate.KeyValidTo!.Value.ToUniversalTime().Date);
         Assert.False(service.ImportAsync(x509).GetAwaiter().GetResult().Added);
