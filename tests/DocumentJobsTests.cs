@@ -58,6 +58,17 @@ public static class Docs
         };
         return Seed.Get<DocClaimModel>(Seed.Id(claim));
     }
+
+    /// <summary>A committed claim with its committed checklist.</summary>
+    public static DocClaimModel CommittedClaim((int Id, int AddressId, int LaneId, int CustomerId) lab)
+    {
+        var checklist = Docs.Checklist(lab, DateTime.Today);
+        Docs.Conditions(lab, DateTime.Today);
+        new DocChecklistsCrudService().CommitAsync(checklist.Id).GetAwaiter().GetResult();
+        var claim = Docs.Claim(lab, checklist);
+        new DocClaimsService().CommitAsync(claim.Id).GetAwaiter().GetResult();
+        return Seed.Get<DocClaimModel>(claim.Id);
+    }
 }
 
 [Collection("Program")]

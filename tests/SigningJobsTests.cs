@@ -11,17 +11,6 @@ namespace Velsabex.Tests;
 [Collection("Program")]
 public class SigningJobsTests
 {
-    /// <summary>A committed claim with its committed checklist.</summary>
-    private static DocClaimModel CommittedClaim((int Id, int AddressId, int LaneId, int CustomerId) lab)
-    {
-        var checklist = Docs.Checklist(lab, DateTime.Today);
-        Docs.Conditions(lab, DateTime.Today);
-        new DocChecklistsCrudService().CommitAsync(checklist.Id).GetAwaiter().GetResult();
-        var claim = Docs.Claim(lab, checklist);
-        new DocClaimsService().CommitAsync(claim.Id).GetAwaiter().GetResult();
-        return Seed.Get<DocClaimModel>(claim.Id);
-    }
-
     private static int QueuedJob(DocClaimModel claim, int certificate)
     {
         var job = Seed.Id(new SignJobModel { DocClaimId = claim.Id, LaboratoryId = claim.LaboratoryId, ChecklistId = claim.CheckListId!.Value, Status = SignJobStatus.ВОчереди, Kind = SignJobKind.Подписать });
@@ -39,7 +28,7 @@ public class SigningJobsTests
 
         var draft = Docs.Claim(lab, Docs.Checklist(lab, DateTime.Today));
         Assert.Equal("Заявка не проведена — на подпись ставится проведённая", Refused(draft.Id));
-        var claim = CommittedClaim(lab);
+        var claim = Docs.CommittedClaim(lab);
         Assert.StartsWith("У лаборатории нет очерёдности подписания", Refused(claim.Id));
         Assert.StartsWith("«Заявка» отдельно от дела не подписывается", Refused(claim.Id, SignDocumentType.Заявка));
 
@@ -54,7 +43,7 @@ public class SigningJobsTests
     public void J39_SigningQueue_JobsAreCancelledButNotEdited()
     {
         var lab = Seed.NewLaboratory();
-        var claim = CommittedClaim(lab);
+        var claim = Docs.CommittedClaim(lab);
         var job = QueuedJob(claim, Seed.Certificate().Certificate.Id);
         var jobs = new SignJobsService();
         Assert.Throws<System.ComponentModel.DataAnnotations.ValidationException>(() => jobs.UpdateAsync(Seed.Get<SignJobModel>(job)).GetAwaiter().GetResult());
@@ -70,7 +59,7 @@ public class SigningJobsTests
     public void J40_SigningStation_HoldsItsLock_TakesTheNextJob_AndWarnsOfAnExpiringKey()
     {
         var lab = Seed.NewLaboratory();
-        var claim = CommittedClaim(lab);
+        var claim = Docs.CommittedClaim(lab);
         var job = QueuedJob(claim, Seed.Certificate().Certificate.Id);
         var held = SignStationService.StationLock.TryAcquireAsync().GetAwaiter().GetResult()!;
         try
