@@ -113,7 +113,8 @@ namespace DevExpress.XtraSplashScreen
 
 namespace DevExpress.Images
 {
-    /// <summary>The stock images by key ("images/actions/add_16x16.png"): a blank image of the size the key names.</summary>
+    /// <summary>The stock images by key ("images/actions/add_16x16.png"): an image of the size the key names showing
+    /// the name's first letter, so a button with only an image can still be found.</summary>
     public partial class ImageResourceCache
     {
         readonly Dictionary<string, Image> cache = new();
@@ -127,6 +128,12 @@ namespace DevExpress.Images
                 var m = System.Text.RegularExpressions.Regex.Match(key, @"_(\d+)x(\d+)");
                 var size = m.Success ? new Size(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value)) : new Size(16, 16);
                 image = new Bitmap(size.Width, size.Height);
+                var name = System.IO.Path.GetFileName(key.TrimEnd('/'));
+                if (name.Length > 0)
+                    using (var g = Graphics.FromImage(image))
+                    using (var font = new Font(FontFamily.GenericSansSerif, size.Height * 0.55f, FontStyle.Bold, GraphicsUnit.Pixel))
+                        TextRenderer.DrawText(g, char.ToUpperInvariant(name[0]).ToString(), font, new Rectangle(Point.Empty, size), Color.DimGray,
+                            TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
                 cache[key] = image;
                 return image;
             }

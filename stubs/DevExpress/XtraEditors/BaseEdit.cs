@@ -48,7 +48,35 @@ namespace DevExpress.XtraEditors
             set { toolTip = value; tip ??= new ToolTip(); foreach (var c in ToolTipTargets()) tip.SetToolTip(c, value); }
         }
         protected virtual IEnumerable<Control> ToolTipTargets() => Controls.Cast<Control>().Prepend(this);
-        protected override void Dispose(bool disposing) { if (disposing) tip?.Dispose(); base.Dispose(disposing); }
+        protected override void Dispose(bool disposing) { if (disposing) { tip?.Dispose(); Unfollow(); } base.Dispose(disposing); }
+
+        /// <summary>.NET's bindings to a plain object follow its INotifyPropertyChanged; Mono's don't, so a
+        /// control bound to one reads the value again when the object reports the property changed.</summary>
+        public BaseControl() => DataBindings.CollectionChanged += (_, _) => FollowSources();
+        readonly List<(INotifyPropertyChanged Source, PropertyChangedEventHandler Handler)> followed = new();
+
+        void FollowSources()
+        {
+            Unfollow();
+            foreach (Binding b in DataBindings)
+            {
+                if (b.DataSource is not INotifyPropertyChanged source || b.DataSource is IBindingList or BindingSource) continue;
+                var binding = b;
+                PropertyChangedEventHandler handler = (_, e) =>
+                {
+                    if (!string.IsNullOrEmpty(e.PropertyName) && e.PropertyName != binding.BindingMemberInfo.BindingField) return;
+                    if (IsHandleCreated && InvokeRequired) BeginInvoke((Action)binding.ReadValue); else binding.ReadValue();
+                };
+                source.PropertyChanged += handler;
+                followed.Add((source, handler));
+            }
+        }
+
+        void Unfollow()
+        {
+            foreach (var (source, handler) in followed) source.PropertyChanged -= handler;
+            followed.Clear();
+        }
     }
 
     /// <summary>An editor: holds a bindable <see cref="EditValue"/> and its settings in <see cref="Properties"/>.</summary>
@@ -279,7 +307,7 @@ namespace DevExpress.XtraEditors
 
         protected override void EnsureDefaultButton()
         {
-            if (Properties.Buttons.Count == 0) Properties.Buttons.Add(new EditorButton(ButtonPredefines.Combo));
+            if (Properties.Buttons.Count == 0) Properties.Buttons.Add(new EditorButton(ButtonPredefines.Combo) { IsDefaultButton = true });
         }
 
         /// <summary>Builds the drop-down window; editors override it to put their content in.</summary>

@@ -56,6 +56,7 @@ namespace DevExpress.XtraEditors.Controls
         public EditorButtonImageOptions ImageOptions { get; private set; } = new();
         public Image? Image { get => ImageOptions.Image; set { ImageOptions.Image = value; OnChanged(); } }
         public int Index { get; internal set; }
+        internal bool IsDefaultButton { get; set; }
 
         public event EventHandler? Click;
         internal void RaiseClick(object sender) => Click?.Invoke(sender, EventArgs.Empty);
@@ -89,7 +90,13 @@ namespace DevExpress.XtraEditors.Controls
         protected override void SetItem(int index, EditorButton item) { this[index].Changed -= ItemChanged; base.SetItem(index, item); Hook(item); OnChanged(); }
         protected override void RemoveItem(int index) { this[index].Changed -= ItemChanged; base.RemoveItem(index); OnChanged(); }
         protected override void ClearItems() { foreach (var b in this) b.Changed -= ItemChanged; base.ClearItems(); OnChanged(); }
-        public void AddRange(IEnumerable<EditorButton?> buttons) { foreach (var b in buttons) if (b != null) Add(b); }
+        internal Func<bool>? IsLoading;
+        /// <summary>Adds the buttons; while the settings are being initialised they replace the default button.</summary>
+        public void AddRange(IEnumerable<EditorButton?> buttons)
+        {
+            if (IsLoading?.Invoke() == true) foreach (var d in this.Where(x => x.IsDefaultButton).ToList()) Remove(d);
+            foreach (var b in buttons) if (b != null) Add(b);
+        }
         public EditorButton? this[ButtonPredefines kind] => this.FirstOrDefault(b => b.Kind == kind);
     }
 

@@ -96,7 +96,7 @@ namespace DevExpress.XtraEditors
             public override object? ResultValue
             {
                 get => value;
-                set { this.value = value; calendar.Date = value is DateTime d ? d.Date : DateTime.Today; }
+                set { this.value = value; calendar.Date = value is DateTime d && d != DateTime.MinValue ? d.Date : DateTime.Today; }
             }
         }
 
@@ -486,7 +486,7 @@ namespace DevExpress.XtraEditors.Repository
         {
             if (value is DateTime d)
             {
-                if (NullDate is DateTime nd && nd == d) return NullText ?? "";
+                if (d == (NullDate is DateTime nd ? nd : DateTime.MinValue)) return NullText ?? "";
                 var fmt = !string.IsNullOrEmpty(DisplayFormat.FormatString) ? DisplayFormat.FormatString : !string.IsNullOrEmpty(Mask.EditMask) ? Mask.EditMask : "d";
                 return fmt!.Contains("{0") ? string.Format(fmt, d) : d.ToString(fmt);
             }

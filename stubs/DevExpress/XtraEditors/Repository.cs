@@ -22,6 +22,7 @@ namespace DevExpress.XtraEditors.Repository
         public event EventHandler? PropertiesChanged;
         protected void OnPropertiesChanged() { if (initCount == 0) PropertiesChanged?.Invoke(this, EventArgs.Empty); }
         int initCount;
+        internal bool IsLoading => initCount > 0;
         public void BeginInit() => initCount++;
         public void EndInit() { if (--initCount <= 0) { initCount = 0; OnPropertiesChanged(); } }
         public void BeginUpdate() => BeginInit();
@@ -120,10 +121,11 @@ namespace DevExpress.XtraEditors.Repository
         public RepositoryItemButtonEdit()
         {
             Buttons.Changed += (_, _) => OnPropertiesChanged();
+            Buttons.IsLoading = () => IsLoading;
             CreateDefaultButton();
         }
         /// <summary>A plain button editor starts with one ellipsis button.</summary>
-        protected virtual void CreateDefaultButton() => Buttons.Add(new EditorButton());
+        protected virtual void CreateDefaultButton() => Buttons.Add(new EditorButton { IsDefaultButton = true });
         public EditorButtonCollection Buttons { get; } = new();
         public event ButtonPressedEventHandler? ButtonClick;
         public event ButtonPressedEventHandler? ButtonPressed;
