@@ -123,6 +123,14 @@ namespace DevExpress.XtraBars
                 BarItemCaptionAlignment.Bottom => TextImageRelation.ImageAboveText,
                 _ => large ? TextImageRelation.ImageAboveText : TextImageRelation.ImageBeforeText
             };
+            if (view.Owner is { } strip and not (MenuStrip or StatusStrip or ToolStripDropDown)) FitHeight(strip);
+        }
+
+        /// <summary>A tool bar as high as its highest item (Mono's tool strips keep one text line's height).</summary>
+        internal static void FitHeight(ToolStrip strip)
+        {
+            strip.AutoSize = false;
+            strip.Height = Math.Max(25, strip.Items.Cast<ToolStripItem>().Where(i => i.Available).Select(i => i.GetPreferredSize(Size.Empty).Height + i.Margin.Vertical).DefaultIfEmpty(0).Max() + strip.Padding.Vertical + 2);
         }
 
         internal IEnumerable<ToolStripItem> Views => views;
@@ -444,6 +452,7 @@ namespace DevExpress.XtraBars
                 if (bar.LinksPersistInfo.Any(l => l.Item is BarLargeButtonItem && l.Item.ImageOptions.LargeImage == null && l.Item.ImageOptions.Image?.Width >= 24))
                     strip.ImageScalingSize = new Size(32, 32);
                 AddLinks(strip.Items, bar.LinksPersistInfo, bar == MainMenu, bar == StatusBar);
+                if (bar != MainMenu && bar != StatusBar) BarItem.FitHeight(strip);
                 bar.Strip = strip;
             }
             foreach (var group in Bars.Where(b => b.Strip != null).GroupBy(b => b.DockStyle))
@@ -453,7 +462,11 @@ namespace DevExpress.XtraBars
                 var bars = group.OrderBy(b => b.DockRow).ThenBy(b => b.DockCol).ToList();
                 // Docked strips stack from the last added, so they are added bottom row first.
                 foreach (var bar in Enumerable.Reverse(bars)) { bar.Strip!.Dock = DockStyle.Top; dock.Controls.Add(bar.Strip); }
-                if (group.Key is BarDockStyle.Top or BarDockStyle.Bottom) dock.Height = bars.Sum(b => b.Strip!.GetPreferredSize(new Size(Math.Max(form.ClientSize.Width, 200), 0)).Height);
+                if (group.Key is not (BarDockStyle.Top or BarDockStyle.Bottom)) continue;
+                // The dock keeps the strips' height, also when later images or captions change it.
+                void Fit() => dock.Height = bars.Sum(b => b.Strip!.AutoSize ? b.Strip.GetPreferredSize(new Size(Math.Max(form.ClientSize.Width, 200), 0)).Height : b.Strip.Height);
+                Fit();
+                foreach (var bar in bars) bar.Strip!.SizeChanged += (_, _) => Fit();
             }
             foreach (var dock in DockControls.Where(d => d.Dock is DockStyle.Left or DockStyle.Right)) dock.Width = 0;
             form.ResumeLayout(true);

@@ -172,6 +172,7 @@ namespace DevExpress.XtraEditors
 
         public new RepositoryItemTextEdit Properties => (RepositoryItemTextEdit)base.Properties;
         protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemTextEdit();
+        internal void MaskPassword() => textBox.UseSystemPasswordChar = true;
 
         /// <summary>The typed text becomes the value, through the item's ParseEditValue handlers.</summary>
         protected virtual void OnTextEdited()

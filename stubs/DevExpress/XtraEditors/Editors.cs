@@ -592,11 +592,11 @@ namespace DevExpress.XtraEditors.Repository
         public void AddEnum<T>() where T : struct, Enum => AddEnum(typeof(T));
         public void AddEnum<T>(Converter<T, string> display) where T : struct, Enum
         {
-            foreach (T v in Enum.GetValues(typeof(T))) Items.Add(new RadioGroupItem(v, display(v)));
+            foreach (T v in EnumDisplay.Values(typeof(T))) Items.Add(new RadioGroupItem(v, display(v)));
         }
         public void AddEnum(Type enumType)
         {
-            foreach (Enum v in Enum.GetValues(enumType)) Items.Add(new RadioGroupItem(v, EnumDisplay.Text(v)));
+            foreach (var v in EnumDisplay.Values(enumType)) Items.Add(new RadioGroupItem(v, EnumDisplay.Text(v)));
         }
         protected override string FormatValue(object? value)
         {
@@ -725,16 +725,20 @@ namespace DevExpress.XtraEditors.Repository
     /// <summary>The text of an enum member: its [Display(Name)] or [Description], else its name.</summary>
     public static class EnumDisplay
     {
+        /// <summary>Each value once (a value with several names is listed once).</summary>
+        public static IEnumerable<Enum> Values(Type enumType) => Enum.GetValues(enumType).Cast<Enum>().Distinct();
+
+        /// <summary>The value's [Display]/[Description] text, else the first name declared for it.</summary>
         public static string Text(Enum value)
         {
-            var field = value.GetType().GetField(value.ToString());
+            var field = value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).FirstOrDefault(f => Equals(f.GetValue(null), value));
             if (field == null) return value.ToString();
             foreach (var a in field.GetCustomAttributes(true))
             {
                 if (a.GetType().Name == "DisplayAttribute" && a.GetType().GetMethod("GetName")?.Invoke(a, null) is string n && n.Length > 0) return n;
                 if (a is DescriptionAttribute d) return d.Description;
             }
-            return value.ToString();
+            return field.Name;
         }
     }
 }
@@ -766,7 +770,7 @@ namespace DevExpress.XtraEditors.Controls
     {
         public void Add(string description, object? value, int imageIndex = -1) => Add(new ImageComboBoxItem(description, value, imageIndex));
         public void AddRange(IEnumerable<ImageComboBoxItem> items) { foreach (var i in items) Add(i); }
-        public void AddEnum(Type enumType) { foreach (Enum v in Enum.GetValues(enumType)) Add(new ImageComboBoxItem(EnumDisplay.Text(v), v)); }
+        public void AddEnum(Type enumType) { foreach (var v in EnumDisplay.Values(enumType)) Add(new ImageComboBoxItem(EnumDisplay.Text(v), v)); }
         public void AddEnum<T>() where T : struct, Enum => AddEnum(typeof(T));
         public ImageComboBoxItem? GetItem(object? value) => this.FirstOrDefault(i => Equals(i.Value, value));
         public void BeginUpdate() { }

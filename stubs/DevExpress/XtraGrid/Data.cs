@@ -34,7 +34,7 @@ namespace DevExpress.Data
             switch (value)
             {
                 case null or DBNull: return "";
-                case Enum e: return DisplayName(e.GetType().GetField(e.ToString())) ?? e.ToString();
+                case Enum e: return DevExpress.XtraEditors.Repository.EnumDisplay.Text(e);
                 case IFormattable f when !string.IsNullOrEmpty(format):
                     return format!.Contains("{0") ? string.Format(format, value) : f.ToString(format, null);
                 case DateTime d: return d.TimeOfDay == TimeSpan.Zero ? d.ToString("d") : d.ToString("g");

@@ -113,6 +113,7 @@ namespace DevExpress.XtraDataLayout
             if (format?.GetType().GetProperty("DataFormatString")?.GetValue(format) is string fs) editor.Properties.DisplayFormat.FormatString = fs;
             var length = p.GetCustomAttributes().FirstOrDefault(a => a.GetType().Name == "StringLengthAttribute");
             if (editor is TextEdit te && length?.GetType().GetProperty("MaximumLength")?.GetValue(length) is int max && max > 0) te.Properties.MaxLength = max;
+            if (editor is TextEdit pe && p.GetCustomAttribute<PasswordPropertyTextAttribute>()?.Password == true) pe.MaskPassword();
             return editor;
         }
 
