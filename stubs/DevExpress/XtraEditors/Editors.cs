@@ -365,7 +365,7 @@ namespace DevExpress.XtraEditors
                 list.ItemCheck += OnItemCheck;
             }
             bool HasSelectAll => edit.Properties.SelectAllItemVisible && edit.Properties.AllowMultiSelect;
-            public override Size DefaultPopupSize => new(250, Math.Min(items.Count + 1, 12) * 18 + 40);
+            public override Size DefaultPopupSize => new(250, Math.Min(edit.Properties.GetItems().Count() + 1, 12) * 18 + 40);
 
             public override void BeforeShow()
             {

@@ -701,7 +701,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 var check = OptionsSelection.MultiSelect && OptionsSelection.MultiSelectMode == GridMultiSelectMode.CheckBoxRowSelect;
                 if (check && selectColumn == null)
                 {
-                    selectColumn = new DataGridViewCheckBoxColumn { Width = 28, Resizable = DataGridViewTriState.False, SortMode = DataGridViewColumnSortMode.NotSortable, HeaderText = "✓" };
+                    selectColumn = new DataGridViewCheckBoxColumn { Width = 28, AutoSizeMode = DataGridViewAutoSizeColumnMode.None, Resizable = DataGridViewTriState.False, SortMode = DataGridViewColumnSortMode.NotSortable, HeaderText = "✓" };
                     grid.Columns.Insert(0, selectColumn);
                 }
                 else if (!check && selectColumn != null) { grid.Columns.Remove(selectColumn); selectColumn = null; }

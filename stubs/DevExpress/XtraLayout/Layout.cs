@@ -85,8 +85,11 @@ namespace DevExpress.XtraLayout
         public AppearanceObject AppearanceItemCaption { get; } = new();
         public BaseLayoutItemOptionsToolTip OptionsToolTip { get; } = new();
         public OptionsTableLayoutItem OptionsTableLayoutItem { get; } = new();
+        Size maxSize;
         public Size MinSize { get; set; }
-        public Size MaxSize { get; set; }
+        /// <summary>The set maximum; unset, an item whose editor has a fixed height reports that height (DevExpress's default constraints).</summary>
+        public Size MaxSize { get => maxSize.IsEmpty && fixedHeight > 0 ? new Size(0, fixedHeight) : maxSize; set => maxSize = value; }
+        internal int naturalY, fixedHeight;
         public SizeConstraintsType SizeConstraintsType { get; set; }
         public Utils.Padding Padding { get; set; } = new(2);
         public Utils.Padding Spacing { get; set; }
@@ -106,7 +109,8 @@ namespace DevExpress.XtraLayout
         /// <summary>The placed rectangle, relative to the control that hosts the item.</summary>
         public Rectangle Bounds { get; internal set; }
         public int X => Bounds.Width > 0 ? Bounds.X : location.X;
-        public int Y => Bounds.Width > 0 ? Bounds.Y : location.Y;
+        /// <summary>The top of the item where the items take their own heights, before spare height is shared out to stretching items.</summary>
+        public int Y => Bounds.Width > 0 ? naturalY : location.Y;
 
         protected void Changed() => Owner?.RequestLayout();
         public void BeginInit() => Owner?.BeginUpdate();
@@ -413,7 +417,14 @@ namespace DevExpress.XtraLayout
                 }
                 else AutoScrollMinSize = Size.Empty;
                 var offset = AutoScrollPosition;
-                Arrange(root, new Rectangle(offset.X, offset.Y, width, Math.Max(need, ClientSize.Height)), this);
+                // First at the items' own heights, to note where each one starts, then at the full height.
+                Arrange(root, new Rectangle(offset.X, offset.Y, width, need), this);
+                foreach (var i in Items)
+                {
+                    i.naturalY = i.Bounds.Y;
+                    i.fixedHeight = i is LayoutControlItem { Control: { } c } && FixedHeight(c) ? i.Bounds.Height : 0;
+                }
+                if (ClientSize.Height > need) Arrange(root, new Rectangle(offset.X, offset.Y, width, ClientSize.Height), this);
             }
             finally { ResumeLayout(false); inLayout = false; }
         }
