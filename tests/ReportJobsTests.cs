@@ -18,13 +18,16 @@ public static class Ui
 {
     /// <summary>
     /// Runs the work with a WinForms message loop on this thread until it ends and done() holds;
-    /// message boxes shown meanwhile are closed, and their texts are returned.
+    /// message boxes shown meanwhile are closed, and their texts are returned; other dialogs are
+    /// handed to dialog() once.
     /// </summary>
-    public static List<string> Run(Func<Task> work, Func<bool>? done = null)
+    public static List<string> Run(Func<Task> work, Func<bool>? done = null, Action<Form>? dialog = null)
     {
         var context = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        var loop = new Loop();
+        SynchronizationContext.SetSynchronizationContext(loop);
         var boxes = new List<string>();
+        var answered = new HashSet<Form>();
         using var timer = new System.Windows.Forms.Timer { Interval = 20 };
         timer.Tick += (_, _) =>
         {
@@ -33,6 +36,8 @@ public static class Ui
                 boxes.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(box));
                 box.Close();
             }
+            foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.GetType().Name != "MessageBoxForm" && answered.Add(f)).ToList())
+                dialog?.Invoke(form);
         };
         timer.Start();
         try
@@ -41,9 +46,12 @@ public static class Ui
             var end = DateTime.Now.AddSeconds(30);
             while (!(task.IsCompleted && (done?.Invoke() ?? true)) && DateTime.Now < end)
             {
+                while (loop.Queue.TryTake(out var posted))
+                    posted.Callback(posted.State);
                 Application.DoEvents();
                 Thread.Sleep(5);
             }
+            Assert.True(task.IsCompleted, "The work did not end in 30 s");
             task.GetAwaiter().GetResult();
         }
         finally
@@ -52,6 +60,13 @@ public static class Ui
             SynchronizationContext.SetSynchronizationContext(context);
         }
         return boxes;
+    }
+
+    /// <summary>Carries the awaits of the work back to the thread that runs it.</summary>
+    private sealed class Loop : SynchronizationContext
+    {
+        public readonly System.Collections.Concurrent.BlockingCollection<(SendOrPostCallback Callback, object? State)> Queue = new();
+        public override void Post(SendOrPostCallback d, object? state) => Queue.Add((d, state));
     }
 
     /// <summary>A member of the form that only its class reaches.</summary>

@@ -31,7 +31,7 @@ CREATE TABLE dbo.brokers_emails (
     CreatedBy NVARCHAR(128) NULL DEFAULT (SUSER_SNAME()),
     Created DATETIME NULL DEFAULT (GETDATE()),
     OptimisticLockField INT NULL,
-    BrokerId INT NOT NULL,
+    BrokerId INT NOT NULL REFERENCES dbo.brokers (Id) ON DELETE CASCADE,
     Email NVARCHAR(500) NOT NULL,
     Comments NVARCHAR(500) NULL
 );
