@@ -243,9 +243,9 @@ namespace DevExpress.XtraEditors
             foreach (var b in Properties.Buttons)
             {
                 if (!b.Visible) continue;
+                var caption = b.ImageOptions.Image == null ? b.DisplayCaption : "";
                 var button = new Button
                 {
-                    Text = b.ImageOptions.Image == null ? b.DisplayCaption : "",
                     Image = b.ImageOptions.Image,
                     Enabled = b.Enabled && !(Properties.ReadOnly && b.Kind is ButtonPredefines.Combo or ButtonPredefines.DropDown),
                     Width = b.Width > 0 ? b.Width : 22,
@@ -256,6 +256,10 @@ namespace DevExpress.XtraEditors
                     Tag = b
                 };
                 button.FlatAppearance.BorderSize = 0;
+                // The caption is drawn unclipped: Mono's button leaves out a line taller than its padded text area.
+                if (caption.Length > 0)
+                    button.Paint += (_, e) => TextRenderer.DrawText(e.Graphics, caption, button.Font, button.ClientRectangle, button.Enabled ? button.ForeColor : SystemColors.GrayText,
+                        TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding | TextFormatFlags.NoClipping);
                 if (!string.IsNullOrEmpty(b.ToolTip)) buttonTips.SetToolTip(button, b.ToolTip);
                 var eb = b;
                 button.Click += (_, _) => PerformClick(eb);
