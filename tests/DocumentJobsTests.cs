@@ -201,7 +201,7 @@ public class DocumentJobsTests
 
         var again = Seed.Id(new DocBlankIncomeModel { LaboratoryId = lab.Id, BlankType = BlankType.Основные, Dated = DateTime.Today });
         Seed.Id(new DocBlankIncomeItemModel { MasterId = again, Value = 1002 });
-        Assert.Contains("`1002` уже оприходованы", Assert.ThrowsAny<Exception>(() => incomes.CommitAsync(again).GetAwaiter().GetResult()).Message);
+        Assert.Contains("Основные бланки `1002` уже оприходованы", Assert.ThrowsAny<Exception>(() => incomes.CommitAsync(again).GetAwaiter().GetResult()).Message);
 
         var disposal = Seed.Id(new DocBlankDisposeModel { LaboratoryId = lab.Id, BlankType = BlankType.Основные, Dated = DateTime.Today, Reason = BlankDisposedReason.Испорчен, ReasonText = "Порван" });
         Seed.Id(new DocBlankDisposeItemModel { MasterId = disposal, Value = 1001 });

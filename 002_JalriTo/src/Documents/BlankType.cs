@@ -5,8 +5,8 @@ namespace JalriTo.Documents;
 /// </summary>
 public enum BlankType
 {
-    Основные,
-    Дополнительные,
-
-    Blanks = Основные
+    // Blanks first, so that Mono's ToString gives Основные.
+    Blanks = 0,
+    Основные = 0,
+    Дополнительные = 1
 }

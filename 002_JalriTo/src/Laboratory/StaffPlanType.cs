@@ -7,29 +7,29 @@ namespace JalriTo.Laboratory;
 /// </summary>
 public enum StaffPlanType
 {
+    // Members of one value stand together, in the order that makes Mono's ToString give the
+    // Russian name, the one with the Tag.
+    Bos = 0,
+    Rukovoditel = 0,
+    Boss = 0,
     [Tag("sign_boss")]
-    Руководитель,
+    Руководитель = 0,
+    Ekspert = 1,
+    Член_Комиссии = 1,
+    Expert = 1,
+    Ins = 1,
     [Tag("sign_expert")]
-    Эксперт,
+    Эксперт = 1,
+    Stazher = 2,
+    Начинающий = 2,
+    Trainee = 2,
+    Trn = 2,
     [Tag("sign_trainee")]
-    Стажер,
+    Стажер = 2,
+    Заявитель = 3,
     [Tag("sign_agent")]
-    Представитель,
+    Представитель = 3,
+    Predstavitel = 3,
     [Tag("sign_other")]
-    Прочие = 99,
-
-    // Order chosen so that Mono's ToString gives the Russian name where it can
-    Ekspert = Эксперт,
-    Начинающий = Стажер,
-    Expert = Эксперт,
-    Rukovoditel = Руководитель,
-    Stazher = Стажер,
-    Trn = Стажер,
-    Predstavitel = Представитель,
-    Trainee = Стажер,
-    Bos = Руководитель,
-    Член_Комиссии = Эксперт,
-    Boss = Руководитель,
-    Ins = Эксперт,
-    Заявитель = Представитель
+    Прочие = 99
 }

@@ -240,7 +240,7 @@ public static class TspClient
                 var raw = certificates.ReadEncodedValue();
                 try
                 {
-                    using var certificate = X509CertificateLoader.LoadCertificate(raw.Span);
+                    using var certificate = X509CertificateLoader.LoadCertificate(raw.ToArray());
                     var name = certificate.GetNameInfo(X509NameType.SimpleName, false);
                     fallback ??= name;
                     if (certificate.Extensions.OfType<X509EnhancedKeyUsageExtension>()
