@@ -215,4 +215,47 @@ public class DocumentJobsTests
         Assert.Equal((1001L, BlankDisposedReason.Испорчен, "Порван"), (disposed.No, disposed.Reason, disposed.ReasonText));
         Assert.Equal("Нельзя откатить документ. Существуют списанные бланки.", Assert.ThrowsAny<Exception>(() => incomes.RollbackAsync(income).GetAwaiter().GetResult()).Message);
     }
+
+    [Fact]
+    public void J29_ClaimDocuments_AreFilledFromTheLaboratorysTemplate()
+    {
+        var lab = Seed.NewLaboratory();
+        var claim = Docs.Claim(lab, Docs.Checklist(lab, DateTime.Today));
+        var template = Seed.Id(new TemplateModel { LaboratoryId = lab.Id, Name = "Заявка", Start = DateTime.Today.AddDays(-1), IsActive = true });
+        using (var server = new DevExpress.XtraRichEdit.RichEditDocumentServer())
+        using (var docx = new MemoryStream())
+        {
+            server.Document.AppendText("Заявка на {{v_brand}}, VIN {{v_vin}}");
+            server.SaveDocument(docx, DevExpress.XtraRichEdit.DocumentFormat.OpenXml);
+            var file = Seed.Id(new FileModel { Type = FileType.ШаблонЗаявка, Filename = "Заявка.docx", MimeType = "application/vnd.openxmlformats-officedocument.wordprocessingml.document", Data = docx.ToArray() });
+            Seed.Id(new FileSourceModel { Source = "templates", SourceId = template, FileId = file });
+        }
+        var values = new ParametersValuesService(claim.Id).ExecuteAsync().GetAwaiter().GetResult();
+        var report = Assert.Single(new Velsabex.Reports.DocClaimReport(FileType.ШаблонЗаявка).ExecuteAsync(claim, values).GetAwaiter().GetResult());
+        using var filled = new DevExpress.XtraRichEdit.RichEditDocumentServer();
+        filled.LoadDocument(report.Filename);
+        var brand = Seed.Get<VehicleBrandModel>(Seed.Get<DocChecklistModel>(claim.CheckListId!.Value).BrandId).Name;
+        Assert.Equal($"Заявка на {brand}, VIN {claim.Vin}", filled.Document.Text.Trim());
+        Assert.Equal("Ни одного файла шаблона не найдено", Assert.ThrowsAny<Exception>(() => new Velsabex.Reports.DocClaimReport(FileType.ШаблонСБКТС).ExecuteAsync(claim, values).GetAwaiter().GetResult()).Message);
+    }
+
+    [Fact]
+    public void J53_AttachedFiles_AreKeptOnDiskAndReplacedByTheirKind()
+    {
+        var files = new FilesCrudService();
+        Assert.Equal("Нулевые файлы нельзя подгружать", Assert.ThrowsAny<Exception>(() => files.InsertAsync(new FileModel { Type = FileType.Прочее, Filename = "x.txt", MimeType = "text/plain", Data = [] }).GetAwaiter().GetResult()).Message);
+        var id = files.InsertAsync(new FileModel { Type = FileType.Прочее, Filename = "акт.txt", MimeType = "text/plain", Data = [1, 2, 3] }).GetAwaiter().GetResult();
+        var stored = FilesCrudService.GetStorageFilePath(files.GetAsync(id).GetAwaiter().GetResult()!)!;
+        Assert.Equal([1, 2, 3], File.ReadAllBytes(stored));
+        Assert.Equal("Протокол испытания/экспертизы должен храниться как Pdf", Assert.ThrowsAny<Exception>(() => files.ChangeFileTypeAsync(id, FileType.TestProtocol).GetAwaiter().GetResult()).Message);
+
+        var pdf = Path.Combine(Path.GetTempPath(), "протокол " + Seed.Next() + ".pdf");
+        File.WriteAllBytes(pdf, [4, 5]);
+        var replaced = files.ReplaceAsync(id, pdf).GetAwaiter().GetResult();
+        Assert.Equal("application/pdf", replaced.MimeType);
+        Assert.Equal([4, 5], files.GetWithBodyAsync(id).GetAwaiter().GetResult().Data);
+        Assert.True(files.ChangeFileTypeAsync(id, FileType.TestProtocol).GetAwaiter().GetResult());
+        Assert.True(files.DeleteAsync(id).GetAwaiter().GetResult());
+        Assert.False(File.Exists(stored));
+    }
 }
