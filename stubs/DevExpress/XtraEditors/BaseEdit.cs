@@ -53,6 +53,10 @@ namespace DevExpress.XtraEditors
         /// <summary>.NET's bindings to a plain object follow its INotifyPropertyChanged; Mono's don't, so a
         /// control bound to one reads the value again when the object reports the property changed.</summary>
         public BaseControl() => DataBindings.CollectionChanged += (_, _) => FollowSources();
+
+        /// <summary>Mono skips the docking of a hidden control's children (an editor on a tab page not shown
+        /// when it was sized), so it is done when the control is shown.</summary>
+        protected override void OnVisibleChanged(EventArgs e) { base.OnVisibleChanged(e); if (Visible) PerformLayout(); }
         readonly List<(INotifyPropertyChanged Source, PropertyChangedEventHandler Handler)> followed = new();
 
         void FollowSources()
