@@ -335,7 +335,13 @@ namespace DevExpress.XtraEditors
             popupForm.Size = new Size(popupForm.MatchEditorWidth ? Math.Max(size.Width, Width) : size.Width, size.Height);
             var screen = PointToScreen(new Point(0, Height));
             var area = Screen.FromControl(this).WorkingArea;
-            if (screen.Y + popupForm.Height > area.Bottom) screen.Y = PointToScreen(Point.Empty).Y - popupForm.Height;
+            if (screen.Y + popupForm.Height > area.Bottom)
+            {
+                // Above the editor when there is more room there; either way no taller than the room.
+                var top = PointToScreen(Point.Empty).Y;
+                if (top - area.Top > area.Bottom - screen.Y) { popupForm.Height = Math.Min(popupForm.Height, top - area.Top); screen.Y = top - popupForm.Height; }
+                else popupForm.Height = area.Bottom - screen.Y;
+            }
             if (screen.X + popupForm.Width > area.Right) screen.X = Math.Max(area.Left, area.Right - popupForm.Width);
             popupForm.Location = screen;
             popupForm.BeforeShow();
