@@ -126,9 +126,11 @@ namespace DevExpress.XtraBars
             if (view.Owner is { } strip and not (MenuStrip or StatusStrip or ToolStripDropDown)) FitHeight(strip);
         }
 
-        /// <summary>A tool bar as high as its highest item (Mono's tool strips keep one text line's height).</summary>
+        /// <summary>A tool bar with captions of several lines is as high as its highest item (Mono's tool strips keep
+        /// one text line's height; a strip made higher draws its overflowing items, so only such bars grow).</summary>
         internal static void FitHeight(ToolStrip strip)
         {
+            if (!strip.Items.Cast<ToolStripItem>().Any(i => i.Available && i.Text.Contains('\n'))) return;
             strip.AutoSize = false;
             strip.Height = Math.Max(25, strip.Items.Cast<ToolStripItem>().Where(i => i.Available).Select(i => i.GetPreferredSize(Size.Empty).Height + i.Margin.Vertical).DefaultIfEmpty(0).Max() + strip.Padding.Vertical + 2);
         }
@@ -242,6 +244,7 @@ namespace DevExpress.XtraBars
             var panel = new FlowLayoutPanel { AutoSize = true, WrapContents = false, BackColor = Color.Transparent, Margin = Padding.Empty };
             panel.Controls.Add(new Label { Text = Caption ?? "", AutoSize = true, Anchor = AnchorStyles.Left, Margin = new Padding(3, 6, 3, 0) });
             panel.Controls.Add(editor);
+            panel.Size = panel.GetPreferredSize(Size.Empty); // Mono's host takes the panel's size before it has laid out
             return new ToolStripControlHost(panel) { AutoSize = true };
         }
 
