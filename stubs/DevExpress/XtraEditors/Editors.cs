@@ -728,17 +728,16 @@ namespace DevExpress.XtraEditors.Repository
         /// <summary>Each value once (a value with several names is listed once).</summary>
         public static IEnumerable<Enum> Values(Type enumType) => Enum.GetValues(enumType).Cast<Enum>().Distinct();
 
-        /// <summary>The value's [Display]/[Description] text, else the first name declared for it.</summary>
         public static string Text(Enum value)
         {
-            var field = value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).FirstOrDefault(f => Equals(f.GetValue(null), value));
+            var field = value.GetType().GetField(value.ToString());
             if (field == null) return value.ToString();
             foreach (var a in field.GetCustomAttributes(true))
             {
                 if (a.GetType().Name == "DisplayAttribute" && a.GetType().GetMethod("GetName")?.Invoke(a, null) is string n && n.Length > 0) return n;
                 if (a is DescriptionAttribute d) return d.Description;
             }
-            return field.Name;
+            return value.ToString();
         }
     }
 }
