@@ -18,7 +18,7 @@ namespace Velsabex.Tests;
 public static class Seed
 {
     private static (int Id, int AddressId, int LaneId, int CustomerId)? _lab;
-    private static int _n = (int)(DateTime.Now.Ticks / 10_000_000 % 100_000_000);
+    private static int _n = (int)(DateTime.Now.Ticks / 10_000 % 1_000_000_000);
 
     /// <summary>A number no other caller of this run gets.</summary>
     public static int Next() => Interlocked.Increment(ref _n);
@@ -378,5 +378,65 @@ public class ReferenceJobsTests
         {
             listener.Stop();
         }
+    }
+
+    [Fact]
+    public void J15_IndicatorsTree_ShowsTheStandardsInOrderAndMovesAnIndicator()
+    {
+        var gost = Seed.Id(new GostModel { Code = "ГОСТ Р " + Seed.Next(), Sort = 1, Start = DateTime.Today, IsActive = true });
+        var clause = Seed.Id(new GostClauseModel { GostId = gost, Code = "4.1", Sort = 1 });
+        var first = Seed.Id(new TestIndicatorModel { GostClauseId = clause, Characteristic = "Свет", Sort = 1, Start = DateTime.Today });
+        var second = Seed.Id(new TestIndicatorModel { GostClauseId = clause, Characteristic = "Шум", Sort = 2, Start = DateTime.Today });
+        var parameter = Seed.Parameter(ParameterType.Number);
+        Seed.Id(new TestIndicatorValueModel { TestIndicatorId = first, ParameterId = parameter.Id, Sort = 1 });
+        using var tree = new Velsabex.Forms.Refs.TestIndicatorsTreeForm();
+        var list = (DevExpress.XtraTreeList.TreeList)Ui.Member(tree, "_tree")!;
+        List<Velsabex.Forms.Refs.TestIndicatorsTreeForm.TreeNode> Nodes() => (list.DataSource as List<Velsabex.Forms.Refs.TestIndicatorsTreeForm.TreeNode> ?? []).Where(n => n.Key == "g" + gost || n.Key.StartsWith("c" + clause) || n.Key == "i" + first || n.Key == "i" + second).ToList();
+        Assert.Empty(Ui.Run(() => { tree.Show(); return Task.CompletedTask; }, () => Nodes().Count == 4));
+        Assert.Equal(["g" + gost, "c" + clause, "i" + first, "i" + second], Nodes().Select(n => n.Key));
+        Assert.Equal("{{" + parameter.Tag + "}}", Nodes()[2].Value);
+
+        list.FocusedNode = list.FindNodeByFieldValue("Key", "i" + first);
+        Assert.Empty(Ui.Run(() => (Task)Ui.Member(tree, "MoveFocusedAsync", 1)!));
+        Assert.Equal((2, 1), (Seed.Get<TestIndicatorModel>(first).Sort, Seed.Get<TestIndicatorModel>(second).Sort));
+    }
+
+    [Fact]
+    public void J19_VehicleCatalog_CreatesAFrameVariantWithItsHistory()
+    {
+        var frame = Seed.Frame();
+        Seed.Id(new VehicleTestHistoryModel { ParameterId = Seed.Parameter(ParameterType.Number).Id, FrameId = frame.Id, Value = "7", OptionState = TestValueOptionState.НеВажно });
+        Task<int?> Create() => (Task<int?>)typeof(Velsabex.Forms.VehicleCatalogForm).GetMethod("CreateFrameVariantAsync", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!.Invoke(null, [frame])!;
+        Assert.StartsWith("Вариант кузова: Сначала укажите у кузова", Assert.Single(Ui.Run(Create)));
+
+        frame.TransmissionType = TransmissionType.Механика;
+        UiExts.GetCrudService<VehicleFrameModel>().UpdateAsync(frame).GetAwaiter().GetResult();
+        Task<int?>? created = null;
+        using var main = new Velsabex.Forms.MainForm();
+        Program.MainForm = main;
+        try
+        {
+            Assert.Empty(Ui.Run(() => created = Create(), dialog: form =>
+            {
+                var record = (Velsabex.Controls.ABaseRecordForm<VehicleFrameModel>)form;
+                record.Record!.TransmissionType = TransmissionType.Автомат;
+                Ui.Member(form, "SaveBtnOnItemClick", null!, null!);
+                var closer = new System.Windows.Forms.Timer { Interval = 20 };
+                closer.Tick += (_, _) =>
+                {
+                    if (record.Record.Id <= 0 || (bool)Ui.Member(form, "HasRecordChanged")!) return;
+                    closer.Dispose();
+                    form.Close();
+                };
+                closer.Start();
+            }));
+        }
+        finally
+        {
+            Program.MainForm = null;
+        }
+        var variant = Seed.Get<VehicleFrameModel>(created!.Result!.Value);
+        Assert.Equal((frame.ModelId, TransmissionType.Автомат), (variant.ModelId, variant.TransmissionType));
+        Assert.Equal("7", new VehicleTestHistoryService().GetValuesForVehicleAsync(variant.Id, null, null!).GetAwaiter().GetResult().Values.Single().Value);
     }
 }

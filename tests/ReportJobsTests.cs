@@ -28,8 +28,8 @@ public static class Ui
         SynchronizationContext.SetSynchronizationContext(loop);
         var boxes = new List<string>();
         var answered = new HashSet<Form>();
-        using var timer = new System.Windows.Forms.Timer { Interval = 20 };
-        timer.Tick += (_, _) =>
+        var end = DateTime.Now.AddSeconds(30);
+        void Tick(object? sender, EventArgs e)
         {
             foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
             {
@@ -38,16 +38,31 @@ public static class Ui
             }
             foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.GetType().Name != "MessageBoxForm" && answered.Add(f)).ToList())
                 dialog?.Invoke(form);
-        };
+            // A dialog the work left open ends the run, as it would hold the work for good.
+            if (DateTime.Now > end)
+                foreach (var form in answered.Where(f => !f.IsDisposed).ToList())
+                    form.Dispose();
+            Drain();
+        }
+        // The awaits of the work go on here, and inside any modal loop one of them opens: a spare
+        // timer keeps answering while a callback runs, since a busy timer does not tick.
+        void Drain()
+        {
+            using var spare = new System.Windows.Forms.Timer { Interval = 20 };
+            spare.Tick += Tick;
+            spare.Start();
+            while (loop.Queue.TryTake(out var posted))
+                posted.Callback(posted.State);
+        }
+        using var timer = new System.Windows.Forms.Timer { Interval = 20 };
+        timer.Tick += Tick;
         timer.Start();
         try
         {
             var task = work();
-            var end = DateTime.Now.AddSeconds(30);
             while (!(task.IsCompleted && (done?.Invoke() ?? true)) && DateTime.Now < end)
             {
-                while (loop.Queue.TryTake(out var posted))
-                    posted.Callback(posted.State);
+                Drain();
                 Application.DoEvents();
                 Thread.Sleep(5);
             }

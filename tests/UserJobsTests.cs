@@ -121,3 +121,27 @@ public class UserJobsTests
         Assert.Contains("\"IsFinal\":false", rows[0].Data);
     }
 }
+
+[Collection("Program")]
+public class ListJobsTests
+{
+    [Fact]
+    public void J55_Lists_KeepTheirPeriodAndLayout_AndCopyARecordAsNew()
+    {
+        var lab = Seed.NewLaboratory();
+        var old = Seed.Id(new JalriTo.Documents.DocConditionModel { LaboratoryAddressId = lab.AddressId, Dated = DateTime.Today.AddDays(-40) });
+        var recent = Docs.Conditions(lab, DateTime.Today);
+        new SysUserPeriodsService<JalriTo.Documents.DocConditionModel>().SetAsync(new PeriodModel { Start = DateTime.Today.AddDays(-10), End = DateTime.Today }).GetAwaiter().GetResult();
+        using var list = new Velsabex.Forms.Documents.DocConditionListForm();
+        List<JalriTo.Documents.DocConditionModel> Rows() => ((System.Windows.Forms.BindingSource)Ui.Member(list, "BindingSource")!).Cast<JalriTo.Documents.DocConditionModel>().ToList();
+        Assert.Empty(Ui.Run(() => { list.Show(); return Task.CompletedTask; }, () => Rows().Any(r => r.Id == recent)));
+        Assert.DoesNotContain(Rows(), r => r.Id == old);
+
+        var layouts = new SysUserLayoutsService<JalriTo.Documents.DocConditionModel>();
+        layouts.SetAsync("<layout />").GetAwaiter().GetResult();
+        Assert.Equal("<layout />", layouts.GetAsync().GetAwaiter().GetResult());
+
+        var copy = UiExts.GetCrudService<JalriTo.Documents.DocConditionModel>().GetCopyAsync(recent).GetAwaiter().GetResult();
+        Assert.Equal((0, null, null, null, lab.AddressId), (copy.Id, copy.HeaderId, copy.OptimisticLockField, copy.CreatedBy, copy.LaboratoryAddressId));
+    }
+}
