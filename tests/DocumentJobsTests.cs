@@ -59,6 +59,18 @@ public static class Docs
         return Seed.Get<DocClaimModel>(Seed.Id(claim));
     }
 
+    /// <summary>A claim template of the laboratory with a Word file of the text.</summary>
+    public static void Template((int Id, int AddressId, int LaneId, int CustomerId) lab, string text)
+    {
+        var template = Seed.Id(new TemplateModel { LaboratoryId = lab.Id, Name = "Заявка", Start = DateTime.Today.AddDays(-1), IsActive = true });
+        using var server = new DevExpress.XtraRichEdit.RichEditDocumentServer();
+        using var docx = new MemoryStream();
+        server.Document.AppendText(text);
+        server.SaveDocument(docx, DevExpress.XtraRichEdit.DocumentFormat.OpenXml);
+        var file = Seed.Id(new FileModel { Type = FileType.ШаблонЗаявка, Filename = "Заявка.docx", MimeType = "application/vnd.openxmlformats-officedocument.wordprocessingml.document", Data = docx.ToArray() });
+        Seed.Id(new FileSourceModel { Source = "templates", SourceId = template, FileId = file });
+    }
+
     /// <summary>A committed claim with its committed checklist.</summary>
     public static DocClaimModel CommittedClaim((int Id, int AddressId, int LaneId, int CustomerId) lab)
     {
@@ -221,15 +233,7 @@ public class DocumentJobsTests
     {
         var lab = Seed.NewLaboratory();
         var claim = Docs.Claim(lab, Docs.Checklist(lab, DateTime.Today));
-        var template = Seed.Id(new TemplateModel { LaboratoryId = lab.Id, Name = "Заявка", Start = DateTime.Today.AddDays(-1), IsActive = true });
-        using (var server = new DevExpress.XtraRichEdit.RichEditDocumentServer())
-        using (var docx = new MemoryStream())
-        {
-            server.Document.AppendText("Заявка на {{v_brand}}, VIN {{v_vin}}");
-            server.SaveDocument(docx, DevExpress.XtraRichEdit.DocumentFormat.OpenXml);
-            var file = Seed.Id(new FileModel { Type = FileType.ШаблонЗаявка, Filename = "Заявка.docx", MimeType = "application/vnd.openxmlformats-officedocument.wordprocessingml.document", Data = docx.ToArray() });
-            Seed.Id(new FileSourceModel { Source = "templates", SourceId = template, FileId = file });
-        }
+        Docs.Template(lab, "Заявка на {{v_brand}}, VIN {{v_vin}}");
         var values = new ParametersValuesService(claim.Id).ExecuteAsync().GetAwaiter().GetResult();
         var report = Assert.Single(new Velsabex.Reports.DocClaimReport(FileType.ШаблонЗаявка).ExecuteAsync(claim, values).GetAwaiter().GetResult());
         using var filled = new DevExpress.XtraRichEdit.RichEditDocumentServer();
@@ -257,5 +261,43 @@ public class DocumentJobsTests
         Assert.True(files.ChangeFileTypeAsync(id, FileType.TestProtocol).GetAwaiter().GetResult());
         Assert.True(files.DeleteAsync(id).GetAwaiter().GetResult());
         Assert.False(File.Exists(stored));
+    }
+
+    [Fact]
+    public void J30_Download_PutsTheDocumentsAndAttachmentsOfAClaimInItsFolder()
+    {
+        var lab = Seed.NewLaboratory();
+        var claim = Docs.Claim(lab, Docs.Checklist(lab, DateTime.Today));
+        Docs.Template(lab, "VIN {{v_vin}}");
+        var files = new FilesCrudService();
+        void Attach(string source, int owner, FileType type, string name) =>
+            Seed.Id(new FileSourceModel { Source = source, SourceId = owner, FileId = files.InsertAsync(new FileModel { Type = type, Filename = name, MimeType = "application/octet-stream", Data = [1] }).GetAwaiter().GetResult() });
+        Attach("doc_claims", claim.Id, FileType.Прочее, "паспорт.pdf");
+        Attach("doc_checklists", claim.CheckListId!.Value, FileType.FileJpg, "IMG_01.jpg");
+        Attach("brokers", claim.BrokerId!.Value, FileType.Прочее, "доверенность.pdf");
+
+        var folder = Path.Combine(Path.GetTempPath(), "download" + Seed.Next());
+        var result = new ProcessItemModel();
+        var parameters = new ProcessFormParametersModel<DocClaimModel> { Directory = folder, Reports = [new Velsabex.Reports.DocClaimReport(FileType.ШаблонЗаявка)], DownloadAttachmentFiles = true };
+        Velsabex.Forms.Documents.DocClaimListForm.ToDoAction(new(claim, ToDoActionEnum.Сформировать), typeof(ParametersValuesService), parameters, result).GetAwaiter().GetResult();
+        Assert.Equal(ProcessItemResult.Предупреждение, result.Result);
+        var claimFolder = Path.Combine(folder, $"{claim.No:00000} от {claim.Dated:dd.MM.yyyy}");
+        var vin = claim.Vin!.Trim();
+        Assert.Equal(new[] { "Брокер/доверенность.pdf", "Фотография 1.jpg" }.Select(f => Path.Combine(vin, f)).Append($"{claim.Client} {vin}/паспорт.pdf"),
+            Directory.GetFiles(claimFolder, "*", SearchOption.AllDirectories).Select(f => f.Substring(claimFolder.Length + 1)).Where(f => f.Contains('/')).OrderBy(f => f));
+        Assert.Single(Directory.GetFiles(claimFolder, "*.docx"));
+    }
+
+    [Fact]
+    public void J54_WordViewer_ShowsADocument()
+    {
+        using var server = new DevExpress.XtraRichEdit.RichEditDocumentServer();
+        using var docx = new MemoryStream();
+        server.Document.AppendText("Протокол испытаний");
+        server.SaveDocument(docx, DevExpress.XtraRichEdit.DocumentFormat.OpenXml);
+        using var viewer = new Velsabex.Forms.Utils.Viewers.WordViewForm(docx.ToArray(), "Протокол");
+        var editor = (System.Windows.Forms.Control)Ui.Member(viewer, "richEditControl1")!;
+        Assert.Empty(Ui.Run(() => { viewer.Show(); return Task.CompletedTask; }, () => editor.Text.Contains("Протокол испытаний")));
+        Assert.Equal("Протокол", viewer.Text);
     }
 }
