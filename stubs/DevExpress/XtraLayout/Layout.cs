@@ -612,8 +612,8 @@ namespace DevExpress.XtraLayout
             t.Tabs ??= new TabControl();
             if (t.Tabs.Parent != host) host.Controls.Add(t.Tabs);
             t.Tabs.Bounds = rect;
-            t.Tabs.Visible = true;
             var pages = t.TabPages.Where(p => p.Visible).ToList();
+            t.Tabs.Visible = pages.Count > 0; // Mono's tab control without pages throws on mouse messages
             while (t.Tabs.TabPages.Count > pages.Count) t.Tabs.TabPages.RemoveAt(t.Tabs.TabPages.Count - 1);
             while (t.Tabs.TabPages.Count < pages.Count) t.Tabs.TabPages.Add(new TabPage { UseVisualStyleBackColor = true });
             for (var n = 0; n < pages.Count; n++)

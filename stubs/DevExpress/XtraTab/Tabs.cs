@@ -104,5 +104,12 @@ namespace DevExpress.XtraTab
 
         public void BeginInit() => init++;
         public void EndInit() { if (--init <= 0) { init = 0; SyncPages(); } }
+
+        /// <summary>Mono's tab control repaints its selected tab on focus changes and throws when no page is shown.</summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (TabCount == 0 && m.Msg is 0x0007 or 0x0008) { DefWndProc(ref m); return; }
+            base.WndProc(ref m);
+        }
     }
 }
