@@ -609,7 +609,7 @@ namespace DevExpress.XtraLayout
 
         void ArrangeTabs(TabbedGroup t, Rectangle rect, Control host)
         {
-            t.Tabs ??= new TabControl();
+            t.Tabs ??= new DevExpress.XtraTab.EmptyTabs();
             if (t.Tabs.Parent != host) host.Controls.Add(t.Tabs);
             t.Tabs.Bounds = rect;
             var pages = t.TabPages.Where(p => p.Visible).ToList();

@@ -105,11 +105,18 @@ namespace DevExpress.XtraTab
         public void BeginInit() => init++;
         public void EndInit() { if (--init <= 0) { init = 0; SyncPages(); } }
 
-        /// <summary>Mono's tab control repaints its selected tab on focus changes and throws when no page is shown.</summary>
-        protected override void WndProc(ref Message m)
-        {
-            if (TabCount == 0 && m.Msg is 0x0007 or 0x0008) { DefWndProc(ref m); return; }
-            base.WndProc(ref m);
-        }
+        protected override void WndProc(ref Message m) { if (EmptyTabs.FocusWithoutTabs(this, m)) DefWndProc(ref m); else base.WndProc(ref m); }
+        protected override void OnEnter(EventArgs e) { if (TabCount > 0) base.OnEnter(e); }
+        protected override void OnLeave(EventArgs e) { if (TabCount > 0) base.OnLeave(e); }
+    }
+
+    /// <summary>Mono's tab control keeps its selected index when its pages go, then throws on focus messages and
+    /// Enter/Leave; a tab control without pages lets these pass.</summary>
+    internal sealed class EmptyTabs : TabControl
+    {
+        internal static bool FocusWithoutTabs(TabControl c, Message m) => c.TabCount == 0 && m.Msg is 0x0007 or 0x0008;
+        protected override void WndProc(ref Message m) { if (FocusWithoutTabs(this, m)) DefWndProc(ref m); else base.WndProc(ref m); }
+        protected override void OnEnter(EventArgs e) { if (TabCount > 0) base.OnEnter(e); }
+        protected override void OnLeave(EventArgs e) { if (TabCount > 0) base.OnLeave(e); }
     }
 }
