@@ -457,6 +457,13 @@ namespace DevExpress.XtraLayout
             return w;
         }
 
+        /// <summary>The caption mode a group passes to its items: its own, else its nearest parent's that sets one.</summary>
+        static TextAlignModeGroup GroupTextMode(LayoutGroup? g)
+        {
+            for (; g != null; g = g.Parent) if (g.OptionsItemText.TextAlignMode != TextAlignModeGroup.UseParentOptions) return g.OptionsItemText.TextAlignMode;
+            return TextAlignModeGroup.UseParentOptions;
+        }
+
         static Rectangle Inner(Rectangle r, Utils.Padding p) => new(r.X + p.Left, r.Y + p.Top, Math.Max(r.Width - p.Width, 0), Math.Max(r.Height - p.Height, 0));
 
         /// <summary>The group's chrome: a caption and frame when it has borders.</summary>
@@ -643,7 +650,9 @@ namespace DevExpress.XtraLayout
                     ci.Label.Tag = ci.OptionsToolTip.ToolTip;
                     new ToolTip().SetToolTip(ci.Label, ci.OptionsToolTip.ToolTip);
                 }
-                var textW = ci.TextAlignMode == TextAlignModeItem.CustomSize ? ci.TextSize.Width : ci.Parent != null ? TextWidth(ci.Parent) : TextRenderer.MeasureText(ci.Text, Font).Width;
+                var textW = ci.TextAlignMode == TextAlignModeItem.CustomSize ? ci.TextSize.Width
+                    : ci.Parent != null && ci.TextAlignMode != TextAlignModeItem.AutoSize && GroupTextMode(ci.Parent) != TextAlignModeGroup.AutoSize ? TextWidth(ci.Parent)
+                    : TextRenderer.MeasureText(ci.Text, Font).Width;
                 var lineH = Math.Min(r.Height, 22);
                 switch (ci.TextLocation)
                 {
