@@ -495,7 +495,7 @@ namespace DevExpress.XtraLayout
         }
 
         /// <summary>Widths of a row's items: fixed where MaxSize says so, the rest in proportion to the requested widths.</summary>
-        static List<int> RowWidths(List<BaseLayoutItem> row, int width)
+        List<int> RowWidths(List<BaseLayoutItem> row, int width)
         {
             var result = new int[row.Count];
             var free = width;
@@ -517,6 +517,14 @@ namespace DevExpress.XtraLayout
                 result[k] = Math.Max(w, 0);
                 used += result[k];
             }
+            // A flexible item keeps room for its left caption and some editor, taken from the others' spare width.
+            int Min(int k) => row[k] is LayoutControlItem { TextVisible: true, TextLocation: Locations.Default or Locations.Left } ci ? TextRenderer.MeasureText(ci.Text, Font).Width + 90 : 0;
+            foreach (var k in flex)
+                foreach (var o in flex.Where(o => o != k))
+                {
+                    var take = Math.Min(Min(k) - result[k], result[o] - Min(o));
+                    if (take > 0) { result[k] += take; result[o] -= take; }
+                }
             return result.ToList();
         }
 
