@@ -52,7 +52,21 @@ namespace DevExpress.XtraEditors
 
         /// <summary>.NET's bindings to a plain object follow its INotifyPropertyChanged; Mono's don't, so a
         /// control bound to one reads the value again when the object reports the property changed.</summary>
-        public BaseControl() => DataBindings.CollectionChanged += (_, _) => FollowSources();
+        public BaseControl() => DataBindings.CollectionChanged += (_, e) =>
+        {
+            if (e.Action == CollectionChangeAction.Add && e.Element is Binding b) b.Parse += ParseToNullable;
+            FollowSources();
+        };
+
+        /// <summary>.NET's bindings convert a value to a nullable property's underlying type (a spin editor's
+        /// decimal to int?) and write an empty value as null there; Mono's cast fails and drops the value.</summary>
+        static void ParseToNullable(object? sender, ConvertEventArgs e)
+        {
+            if (e.DesiredType == null) return;
+            var t = Nullable.GetUnderlyingType(e.DesiredType);
+            if (e.Value is DBNull && (t != null || !e.DesiredType.IsValueType)) e.Value = null;
+            else if (t is { IsEnum: false } && e.Value is IConvertible and not string && !t.IsInstanceOfType(e.Value)) e.Value = Convert.ChangeType(e.Value, t);
+        }
 
         /// <summary>Mono skips the docking of a hidden control's children (an editor on a tab page not shown
         /// when it was sized), so it is done when the control is shown.</summary>
