@@ -345,7 +345,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         static object? ConvertTo(object? value, Type type)
         {
             var t = Nullable.GetUnderlyingType(type) ?? type;
-            if (value is string s && t != typeof(string)) value = s.Trim() == "" ? null : TypeDescriptor.GetConverter(t).ConvertFromString(null, System.Globalization.CultureInfo.CurrentCulture, s);
+            if (t.IsInstanceOfType(value)) return value;
+            if (value is string s) value = s.Trim() == "" ? null : TypeDescriptor.GetConverter(t).ConvertFromString(null, System.Globalization.CultureInfo.CurrentCulture, s);
             if (value == null || value is DBNull) return type.IsValueType && Nullable.GetUnderlyingType(type) == null ? Activator.CreateInstance(type) : null;
             return t.IsInstanceOfType(value) ? value : t.IsEnum ? Enum.ToObject(t, value) : Convert.ChangeType(value, t);
         }

@@ -457,6 +457,11 @@ namespace DevExpress.XtraLayout
             return w;
         }
 
+        /// <summary>A table group aligns the captions of each column on their own, as of items one under another.</summary>
+        int ColumnTextWidth(LayoutControlItem ci) => ci.Parent!.Items.OfType<LayoutControlItem>()
+            .Where(i => i.Visible && i.TextVisible && i.TextLocation is Locations.Default or Locations.Left && i.OptionsTableLayoutItem.ColumnIndex == ci.OptionsTableLayoutItem.ColumnIndex)
+            .Select(i => TextRenderer.MeasureText(i.Text, Font).Width).DefaultIfEmpty(0).Max();
+
         /// <summary>The caption mode a group passes to its items: its own, else its nearest parent's that sets one.</summary>
         static TextAlignModeGroup GroupTextMode(LayoutGroup? g)
         {
@@ -659,7 +664,7 @@ namespace DevExpress.XtraLayout
                     new ToolTip().SetToolTip(ci.Label, ci.OptionsToolTip.ToolTip);
                 }
                 var textW = ci.TextAlignMode == TextAlignModeItem.CustomSize ? ci.TextSize.Width
-                    : ci.Parent != null && ci.TextAlignMode != TextAlignModeItem.AutoSize && GroupTextMode(ci.Parent) != TextAlignModeGroup.AutoSize ? TextWidth(ci.Parent)
+                    : ci.Parent != null && ci.TextAlignMode != TextAlignModeItem.AutoSize && GroupTextMode(ci.Parent) != TextAlignModeGroup.AutoSize ? ci.Parent.LayoutMode == LayoutMode.Table ? ColumnTextWidth(ci) : TextWidth(ci.Parent)
                     : TextRenderer.MeasureText(ci.Text, Font).Width;
                 var lineH = Math.Min(r.Height, 22);
                 switch (ci.TextLocation)
