@@ -316,6 +316,7 @@ namespace DevExpress.XtraBars
         protected override ToolStripItem CreateViewCore(BarItemLink link, bool inMenu, bool statusBar)
         {
             ToolStripDropDownItem v = inMenu ? new ToolStripMenuItem() : new ToolStripDropDownButton();
+            BarManager.KeepOnScreen(v.DropDown);
             FillDropDown(v);
             return v;
         }
@@ -491,6 +492,13 @@ namespace DevExpress.XtraBars
         }
 
         /// <summary>Adds the views of links to a strip's or drop-down's items; a link that begins a group gets a separator.</summary>
+        /// <summary>Mono opens a drop-down at its button even where it runs off the screen; .NET moves it back on.</summary>
+        internal static void KeepOnScreen(ToolStripDropDown dropDown) => dropDown.Opened += (_, _) =>
+        {
+            var area = Screen.FromControl(dropDown).WorkingArea;
+            if (dropDown.Right > area.Right) dropDown.Left = Math.Max(area.Left, area.Right - dropDown.Width);
+        };
+
         internal static void AddLinks(ToolStripItemCollection target, IEnumerable<BarItemLink> links, bool inMenu, bool statusBar)
         {
             foreach (var link in links)
@@ -523,6 +531,7 @@ namespace DevExpress.XtraBars
         internal void AttachTo(ToolStripDropDown dropDown)
         {
             attached.Add(dropDown);
+            BarManager.KeepOnScreen(dropDown);
             dropDown.Disposed += (_, _) => attached.Remove(dropDown);
             Fill(dropDown);
         }
