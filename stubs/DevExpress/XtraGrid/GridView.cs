@@ -307,7 +307,10 @@ namespace DevExpress.XtraGrid.Views.Grid
                 if (unbound.TryGetValue((li, c), out var v)) return v;
                 var e = new CustomColumnDataEventArgs(c, li, row, null, true);
                 CustomUnboundColumnData?.Invoke(this, e);
-                return unbound[(li, c)] = e.Value;
+                // DevExpress asks again each time it shows a cell; a value is kept here once given, an empty one
+                // is asked for again (handlers that fetch asynchronously give it later).
+                if (e.Value != null) unbound[(li, c)] = e.Value;
+                return e.Value;
             }
             try { return Prop(c.FieldName)?.GetValue(row); } catch (Exception) { return null; }
         }
