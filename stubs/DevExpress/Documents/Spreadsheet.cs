@@ -146,7 +146,12 @@ namespace DevExpress.Spreadsheet
         public int ColumnIndex => LeftColumnIndex;
         public bool HasData => !XCell.Value.IsBlank;
         public bool IsMerged => XCell.IsMerged();
-        public string DisplayText => XCell.GetFormattedString();
+        public string DisplayText => Shown(XCell);
+
+        /// <summary>A cell's text as shown: Excel's built-in date format 14 follows the user's short date, as in Excel and
+        /// DevExpress (ClosedXML writes it month first).</summary>
+        internal static string Shown(IXLCell c) =>
+            c.Style.NumberFormat.NumberFormatId == 14 && c.Value.IsDateTime ? c.Value.GetDateTime().ToShortDateString() : c.GetFormattedString();
 
         public new CellValue Value
         {

@@ -35,7 +35,7 @@ namespace DevExpress.XtraSpreadsheet
             SelectionMode = DataGridViewSelectionMode.CellSelect;
             DefaultCellStyle.WrapMode = DataGridViewTriState.False;
             book.Changed += Repaint;
-            CellValueNeeded += (_, e) => e.Value = Sheet.Sheet.Cell(e.RowIndex + 1, e.ColumnIndex + 1).GetFormattedString();
+            CellValueNeeded += (_, e) => e.Value = Spreadsheet.Cell.Shown(Sheet.Sheet.Cell(e.RowIndex + 1, e.ColumnIndex + 1));
             CellFormatting += OnCellFormatting;
             RowPostPaint += (_, e) => TextRenderer.DrawText(e.Graphics, (e.RowIndex + 1).ToString(), Font,
                 new Rectangle(e.RowBounds.X, e.RowBounds.Y, RowHeadersWidth, e.RowBounds.Height), Color.Black, TextFormatFlags.VerticalCenter | TextFormatFlags.HorizontalCenter);
