@@ -522,15 +522,23 @@ namespace DevExpress.XtraLayout
                 result[k] = Math.Max(w, 0);
                 used += result[k];
             }
-            // A flexible item keeps room for its left caption and some editor, taken from the others' spare width.
-            int Min(int k) => row[k] is LayoutControlItem { TextVisible: true, TextLocation: Locations.Default or Locations.Left } ci ? TextRenderer.MeasureText(ci.Text, Font).Width + 90 : 0;
-            foreach (var k in flex)
-                foreach (var o in flex.Where(o => o != k))
-                {
-                    var take = Math.Min(Min(k) - result[k], result[o] - Min(o));
-                    if (take > 0) { result[k] += take; result[o] -= take; }
-                }
+            KeepMinimums(result, flex, k => MinWidth(row[k]));
             return result.ToList();
+        }
+
+        /// <summary>The width an item keeps for its left caption and some editor.</summary>
+        int MinWidth(BaseLayoutItem i) =>
+            i is LayoutControlItem { TextVisible: true, TextLocation: Locations.Default or Locations.Left } ci ? TextRenderer.MeasureText(ci.Text, Font).Width + 90 : 0;
+
+        /// <summary>Flexible parts below their minimum width take it from the others' spare width.</summary>
+        static void KeepMinimums(int[] widths, List<int> parts, Func<int, int> min)
+        {
+            foreach (var k in parts)
+                foreach (var o in parts.Where(o => o != k))
+                {
+                    var take = Math.Min(min(k) - widths[k], widths[o] - min(o));
+                    if (take > 0) { widths[k] += take; widths[o] -= take; }
+                }
         }
 
         List<int> TableRows(LayoutGroup g, int width)
@@ -556,14 +564,18 @@ namespace DevExpress.XtraLayout
             return cols.Skip(o.ColumnIndex).Take(Math.Max(o.ColumnSpan, 1)).Sum();
         }
 
-        static List<int> TableColumns(LayoutGroup g, int width)
+        List<int> TableColumns(LayoutGroup g, int width)
         {
             var defs = g.OptionsTableLayoutGroup.ColumnDefinitions.ToList();
             var need = g.Items.Where(i => i.Visible).Select(i => i.OptionsTableLayoutItem.ColumnIndex + Math.Max(i.OptionsTableLayoutItem.ColumnSpan, 1)).DefaultIfEmpty(0).Max();
             while (defs.Count < need) defs.Add(new ColumnDefinition());
             var fixedW = defs.Where(d => d.SizeType == SizeType.Absolute).Sum(d => (int)d.Width);
             var pct = defs.Where(d => d.SizeType != SizeType.Absolute).Sum(d => d.Width);
-            return defs.Select(d => d.SizeType == SizeType.Absolute ? (int)d.Width : (int)((width - fixedW) * (pct > 0 ? d.Width / pct : 0))).ToList();
+            var cols = defs.Select(d => d.SizeType == SizeType.Absolute ? (int)d.Width : (int)((width - fixedW) * (pct > 0 ? d.Width / pct : 0))).ToArray();
+            var items = g.Items.Where(i => i.Visible && i.OptionsTableLayoutItem.ColumnSpan <= 1).ToList();
+            KeepMinimums(cols, Enumerable.Range(0, defs.Count).Where(c => defs[c].SizeType != SizeType.Absolute).ToList(),
+                c => items.Where(i => i.OptionsTableLayoutItem.ColumnIndex == c).Select(MinWidth).DefaultIfEmpty(0).Max());
+            return cols.ToList();
         }
 
         void Arrange(BaseLayoutItem item, Rectangle rect, Control host)
