@@ -16,6 +16,8 @@ mkdir -p "$folder/files"
 }
 JSON
 export MONO_IOMAP=all
+# The users' culture: dd.MM.yyyy dates, Russian number format, Cyrillic keyboard input.
+export LANG=ru_RU.UTF-8 LC_ALL=ru_RU.UTF-8
 if [ -n "${DISPLAY:-}" ]; then
   exec mono "$exe"
 else

@@ -4,6 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
+# The users' culture: dd.MM.yyyy dates, Russian number format, Cyrillic keyboard input.
+export LANG=ru_RU.UTF-8 LC_ALL=ru_RU.UTF-8
 dotnet build Velsabex.sln -nologo -v q -clp:ErrorsOnly
 # The tests run the program's start on a fresh database of their own, named in a settings file of
 # their own (LocalSettings reads it from the user's data folder).

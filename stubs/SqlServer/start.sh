@@ -2,12 +2,12 @@
 # Starts the SQL Server stand-in for development and CI: Debian's PostgreSQL 15, the database
 # (VELSABEX_DB, default velsabex) owned by the role admin/admin, then the stand-in on
 # 127.0.0.1:${SQLSERVER_PORT:-1433} in the background. Installs nothing; safe to run twice.
-# VELSABEX_FRESH=1 drops and recreates the database first. Log: /tmp/sqlserver-stub.log
+# VELSABEX_FRESH=1 drops and recreates the database first. Log: /tmp/sqlserver-stub-<port>.log
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
 db="${VELSABEX_DB:-velsabex}"
 port="${SQLSERVER_PORT:-1433}"
-log=/tmp/sqlserver-stub.log
+log=/tmp/sqlserver-stub-$port.log
 psql_pg() { runuser -u postgres -- psql -X -q -v ON_ERROR_STOP=1 "$@"; }
 
 pg_ctlcluster 15 main start >/dev/null 2>&1 || pg_ctlcluster 15 main status >/dev/null
