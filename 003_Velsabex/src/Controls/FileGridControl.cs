@@ -1025,7 +1025,7 @@ public class FileGridControl : XtraUserControl
 
             File.Copy(srcFilename, destFilename, true);
 
-            Process.Start(new ProcessStartInfo(destFilename) { UseShellExecute = true });
+            Process.Start(ShellStart.Of(destFilename));
         }
     }
 

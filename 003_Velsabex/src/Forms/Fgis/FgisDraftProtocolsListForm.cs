@@ -146,7 +146,7 @@ public partial class FgisDraftProtocolsListForm : BaseListForm<FgisDraftProtocol
             var urls = protocols.Select(s => $"https://fgis.fsa.gov.ru/rpi/view/{s.FgisId}/requisites");
             foreach (var url in urls)
             {
-                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+                Process.Start(ShellStart.Of(url));
             }
         }
         catch (Exception exception)
