@@ -53,6 +53,32 @@ public class UserJobsTests
     }
 
     [Fact]
+    public void I13_AUserOtherThanAdmin_GetsTheIdsOfWhatItSaves_AndNoSignersReadNoFgisRoles()
+    {
+        var lab = Seed.NewLaboratory();
+        var parameter = Seed.Parameter(JalriTo.Parameters.ParameterType.Строка);
+        var login = "expert" + Seed.Next();
+        new UsersCrudService().InsertAsync(new UserModel { Login = login, Name = "Эксперт", Type = UserType.Эксперт, Password = "Exp-3rt" }).GetAwaiter().GetResult();
+        var (settings, admin) = (Program.LocalSettings!, Program.CurrentUser);
+        Program.CurrentUser = SignIn(login, "Exp-3rt");
+        Program.LocalSettings = new LocalSettings { ConnectionString = new SqlConnectionStringBuilder(settings.ConnectionString) { UserID = login, Password = "Exp-3rt" }.ConnectionString, PathToFiles = settings.PathToFiles };
+        try
+        {
+            var doc = Seed.Id(new JalriTo.Documents.DocConditionModel { LaboratoryAddressId = lab.AddressId, Dated = DateTime.Today });
+            var rows = new[] { "20", "45" }.Select(v => Seed.Id(new JalriTo.Parameters.DocConditionParameterModel { MasterId = doc, ParameterId = parameter.Id, Value = v })).ToList();
+            Assert.True(doc > 0 && rows[0] > 0 && rows[1] > rows[0]);
+            Assert.Equal([doc, doc], rows.Select(r => Seed.Get<JalriTo.Parameters.DocConditionParameterModel>(r).MasterId));
+
+            var approved = typeof(Velsabex.Forms.Fgis.FgisDraftProtocolsListForm).GetMethod("GetApprovedUsersAsync", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!;
+            Assert.StartsWith("В чек-листе нет подписантов", Assert.ThrowsAny<Exception>(() => ((Task)approved.Invoke(null, [new FgisDocClaimModel { LaboratoryId = lab.Id }, null])!).GetAwaiter().GetResult()).Message);
+        }
+        finally
+        {
+            (Program.LocalSettings, Program.CurrentUser) = (settings, admin);
+        }
+    }
+
+    [Fact]
     public void J57_J58_RoleRightsAndMenus_AreFilledForEveryRole_AndLimitTheSignedInUser()
     {
         new UserRoleRightsService().PreFillAsync().GetAwaiter().GetResult();

@@ -395,6 +395,14 @@ sealed class Rewriter
                 n.Insert(s + 1, W(bin ? "::text COLLATE \"C\"" : "::citext"));
                 i = s + 1;
             }
+            else if (x.Is("IN") && i + 1 < n.Count && System.Text.RegularExpressions.Regex.IsMatch(n[i + 1].ToString(), @"^\(SELECT @\w+ WHERE 1 = 0\)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+            {
+                // Dapper's empty list: an empty set whatever the operand's type (PostgreSQL would type its NULL as text).
+                n[i + 1] = W("('{}')");
+                bool not = i > 0 && n[i - 1].Is("NOT");
+                if (not) n.RemoveAt(--i);
+                n[i] = W(not ? "<> ALL" : "= ANY");
+            }
             else if (x.Is("OUTPUT") && i + 1 < n.Count)
             {
                 int j = i + 1;

@@ -19,7 +19,8 @@ CREATE FUNCTION tsql.getdate() RETURNS timestamp LANGUAGE sql STABLE AS $$ SELEC
 CREATE FUNCTION tsql.getutcdate() RETURNS timestamp LANGUAGE sql STABLE AS $$ SELECT (statement_timestamp() AT TIME ZONE 'utc')::timestamp(3) $$;
 CREATE FUNCTION tsql.suser_sname() RETURNS citext LANGUAGE sql STABLE AS $$ SELECT session_user::text::citext $$;
 CREATE FUNCTION tsql.user_name() RETURNS citext LANGUAGE sql STABLE AS $$ SELECT 'dbo'::citext $$;
-CREATE FUNCTION tsql.scope_identity() RETURNS numeric LANGUAGE plpgsql AS $$ BEGIN RETURN lastval(); EXCEPTION WHEN others THEN RETURN NULL; END $$;
+-- As its owner, so that any login gets the identity it inserted (SQL Server asks no right for it).
+CREATE FUNCTION tsql.scope_identity() RETURNS numeric LANGUAGE plpgsql SECURITY DEFINER AS $$ BEGIN RETURN lastval(); EXCEPTION WHEN others THEN RETURN NULL; END $$;
 CREATE FUNCTION tsql.len(text) RETURNS int LANGUAGE sql IMMUTABLE AS $$ SELECT length(rtrim($1)) $$;
 CREATE FUNCTION tsql.datalength(text) RETURNS int LANGUAGE sql IMMUTABLE AS $$ SELECT octet_length(convert_to($1, 'UTF8')) $$;
 CREATE FUNCTION tsql.charindex(text, text, int DEFAULT 1) RETURNS int LANGUAGE sql IMMUTABLE AS $$
