@@ -96,6 +96,19 @@ public class StartTests(StartFixture start)
     }
 
     [Fact]
+    public void Delete_OfARecordOthersReferTo_IsRefusedWith547AndItsLinksAreListed()
+    {
+        var lab = Seed.NewLaboratory();
+        var refused = Assert.Throws<SqlException>(() => UiExts.GetCrudService<JalriTo.Laboratory.LaboratoryModel>().DeleteAsync(lab.Id).GetAwaiter().GetResult());
+        Assert.Equal(547, refused.Number);
+
+        using var links = new Velsabex.Forms.Utils.RecordsLinksListForm(typeof(JalriTo.Laboratory.LaboratoryModel), lab.Id);
+        List<RecordLinkModel> Rows() => ((System.ComponentModel.BindingList<RecordLinkModel>)((DevExpress.XtraGrid.GridControl)Ui.Member(links, "_grid")!).DataSource).ToList();
+        Assert.Empty(Ui.Run(() => { links.Show(); return Task.CompletedTask; }, () => Rows().Count > 0));
+        Assert.Contains(Rows(), r => r.TableName == "laboratories_address" && r.Id == lab.AddressId);
+    }
+
+    [Fact]
     public void AlertsJob_ShowsAnUnreadAlertUntilItIsRead()
     {
         Program.CurrentUser!.ShowAlerts = true;

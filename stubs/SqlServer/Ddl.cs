@@ -267,7 +267,9 @@ sealed partial class Session
     {
         var table = TSql.ObjName(TSql.Name(n, ref i));
         if (n[i].Is("WITH")) i++;
-        if (n[i].Is("CHECK") || n[i].Is("NOCHECK"))
+        // WITH NOCHECK leaves the rows already there unchecked: PostgreSQL's NOT VALID.
+        bool noCheck = n[i].Is("NOCHECK");
+        if (n[i].Is("CHECK") || noCheck)
         {
             if (n[i + 1].Is("CONSTRAINT")) return;
             i++;
@@ -283,7 +285,7 @@ sealed partial class Session
                 int forAt = def.FindIndex(x => x.Is("FOR"));
                 if (dflt >= 0 && forAt > dflt)
                     parts.Add($"ALTER COLUMN {TSql.Q(def[forAt + 1].Text)} SET DEFAULT {new Rewriter().Emit(def.GetRange(dflt + 1, forAt - dflt - 1))}");
-                else if (def[0].Kind == K.Word && TSql.Keywords.Contains(def[0].Text)) parts.Add("ADD " + Constraint(def));
+                else if (def[0].Kind == K.Word && TSql.Keywords.Contains(def[0].Text)) parts.Add("ADD " + Constraint(def) + (noCheck ? " NOT VALID" : ""));
                 else if (def.Count > 1 && def[1].Is("AS"))
                 {
                     var expr = new Rewriter().Emit(def.Skip(2).TakeWhile(x => !x.Is("PERSISTED")).ToList());

@@ -259,7 +259,7 @@ static class TSql
             return !(i + 2 < n.Count && n[i + 1].IsName && (n[i + 2].Is("AS") || (n[i + 2].Kind == K.Group && i + 3 < n.Count && n[i + 3].Is("AS"))));
         if (verb is "GRANT" or "DENY" or "REVOKE") return !sawTo;
         if (verb is "CREATE" or "ALTER" or "DROP")
-            return u is "SET" or "UPDATE" or "DELETE" or "INSERT" or "SELECT" or "EXEC" or "EXECUTE" && prev != null && (prev.Is("ON") || prev.Kind == K.Op || prev.Is("CASCADE") || prev.Is("NULL") || prev.Is("DEFAULT"));
+            return u is "SET" or "UPDATE" or "DELETE" or "INSERT" or "SELECT" or "EXEC" or "EXECUTE" && prev != null && (prev.Is("ON") || prev.Kind == K.Op || prev.Is("CASCADE") || prev.Is("NULL") || prev.Is("DEFAULT") || prev.Is("DELETE"));
         if (main == "WITH" && u is "SELECT" or "INSERT" or "UPDATE" or "DELETE" or "MERGE") { main = u; return true; }
         if (u == "SELECT")
         {

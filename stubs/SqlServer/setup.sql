@@ -143,6 +143,12 @@ CREATE VIEW tsql_is.schemata AS SELECT current_database()::citext AS catalog_nam
 CREATE VIEW tsql_is.routines AS
   SELECT current_database()::citext AS routine_catalog, 'dbo'::citext AS routine_schema, tsql.spell(name) AS routine_name,
          'PROCEDURE'::citext AS routine_type FROM tsql.procedures;
+CREATE VIEW tsql_is.referential_constraints AS
+  SELECT tsql.spell(constraint_name) AS constraint_name, tsql.spell(unique_constraint_name) AS unique_constraint_name,
+         delete_rule::citext AS delete_rule FROM information_schema.referential_constraints WHERE constraint_schema = 'dbo';
+CREATE VIEW tsql_is.key_column_usage AS
+  SELECT tsql.spell(constraint_name) AS constraint_name, tsql.spell(table_name) AS table_name, tsql.spell(column_name) AS column_name,
+         ordinal_position::int AS ordinal_position FROM information_schema.key_column_usage WHERE table_schema = 'dbo';
 
 -- Fixed database roles, and what every login may use.
 DO $$BEGIN
