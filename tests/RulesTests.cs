@@ -335,4 +335,13 @@ public class RulesTests
         Assert.Equal("Жук", " Жук ".Transliterate(throwException: false));
         Assert.Equal("В строке 'Жyk' есть русские символы", Assert.Throws<Exception>(() => "Жук".Transliterate()).Message);
     }
+
+    [Fact]
+    public void EnumValues_ShowTheirRussianNamesUnderMono()
+    {
+        Enum[] values = [UserType.Менеджер, UserType.Station, UserType.HR, ClaimExcelMappingType.Таблица, JalriTo.Fgis.Mapping.MeasureProtocolType.Все,
+            ProcessItemResult.Skip, ProcessItemResult.Успешно, SourceType.Константа, ParameterType.Строка, LogOperationType.Проведение];
+        Assert.Equal(["Менеджер", "Станция подписи", "Кадры", "Таблица", "Все", "Пропущено", "Успешно", "Константа", "Строка", "Проведение"],
+            values.Select(v => v.GetDisplayName()));
+    }
 }

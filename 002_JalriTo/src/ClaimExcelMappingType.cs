@@ -18,6 +18,7 @@ public enum ClaimExcelMappingType
     /// <summary>
     /// Таблица: заголовки в первой строке.
     /// </summary>
+    [Display(Name = "Таблица")]
     Horizontal = Таблица,
 
     /// <summary>

@@ -24,6 +24,7 @@ public enum LogOperationType
     Update = Изменение,
     Write = Изменение,
     Delete = Удаление,
+    [Display(Name = "Проведение")]
     Commit = Проведение,
     Rollback = Откат
 }

@@ -23,6 +23,7 @@ public enum ProcessItemResult
 
     // Order chosen so that Mono's ToString gives the Russian name where it can
     Отменен = Отмена,
+    [Display(Name = "Пропущено")]
     Skip = 10,
     Ok = Успешно,
     Success = Успешно,
@@ -38,6 +39,7 @@ public enum ProcessItemResult
     Processing = Обработка,
     Process = Обработка,
     СоздатьФайл = Подписание,
+    [Display(Name = "Успешно")]
     Успех = Успешно,
     Interruption = Отмена
 }

@@ -22,10 +22,13 @@ public enum UserType
     Chief = Руководитель,
     LaboratoryHead = Руководитель,
     Gis = ФГИС,
+    [Display(Name = "Менеджер")]
     CaptureHeaders = Менеджер,
     CkechListsHeaders = Эксперт,
     ConditionsHeaders = Метролог,
+    [Display(Name = "Станция подписи")]
     Station = 5,
     SignStationHeaders = Station,
+    [Display(Name = "Кадры")]
     HR = 6
 }

@@ -9,6 +9,7 @@ public enum ParameterResultMessageType
     Предупреждение,
     Ошибка,
 
+    [Display(Name = "Сообщение")]
     Information = Сообщение,
     Notice = Сообщение,
     Warning = Предупреждение,

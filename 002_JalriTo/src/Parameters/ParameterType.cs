@@ -26,6 +26,7 @@ public enum ParameterType
     Number = Число,
     [Display(Name = "4 числа")]
     MultilineText = Число4,
+    [Display(Name = "Строка")]
     Varchar = Строка,
     Sql = 8,
     Combobox = Выбор,

@@ -78,6 +78,7 @@ namespace JalriTo.Parameters
         [Display(Name = "Справочник Кузова")]
         Frame = СправочникКузова,
         Children = Предопределенный,
+        [Display(Name = "Константа")]
         InnerParameter = Константа,
         [Display(Name = "Справочник Категории ТС")]
         Category = СправочникКатегорииТС,

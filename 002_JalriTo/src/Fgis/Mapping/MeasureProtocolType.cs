@@ -10,6 +10,7 @@ public enum MeasureProtocolType
     ПТЭ,
 
     // Order chosen so that Mono's ToString gives the Russian name where it can
+    [Display(Name = "Все")]
     УниверсальИндикатор = Все,
     Both = Все,
     TestProtocol = ПТЭ,
