@@ -863,11 +863,7 @@ namespace Velsabex.Controls;
             }
         }
         
-        /// <summary>
-        /// This is async void and not awaited by FormOnLoad, so option defaults may be applied
-        /// before it finishes.
-        /// </summary>
-        protected virtual async void SetDefaultRecordValues()
+        protected virtual async Task SetDefaultRecordValues()
         {
             if (Record is not { Id: <= 0 })
                 return;
@@ -990,7 +986,7 @@ namespace Velsabex.Controls;
             }
             else
             {
-                SetDefaultRecordValues();
+                await SetDefaultRecordValues();
                 SetDefaultRecordValuesFromOptions();
                 if (Record is { Id: > 0 })
                 {
