@@ -32,7 +32,7 @@ public class FileGridControl : XtraUserControl
     /// Raised once for each file before its row is deleted, inside the same transaction, so a
     /// handler can remove dependent rows first and roll back together with the delete.
     /// </summary>
-    public delegate void BeforeFileDelete(int fileId, IDbTransaction transaction);
+    public delegate Task BeforeFileDelete(int fileId, IDbTransaction transaction);
 
     /// <summary>
     /// Raised once per add batch with every inserted file and the open transaction; handlers run
@@ -522,7 +522,9 @@ public class FileGridControl : XtraUserControl
         {
             foreach (var row in selectedRowsData)
             {
-                OnBeforeFileDelete?.Invoke(row.Id, trn);
+                // Handlers run one after another: they share the transaction's one connection.
+                foreach (var handler in OnBeforeFileDelete?.GetInvocationList().Cast<BeforeFileDelete>() ?? [])
+                    await handler(row.Id, trn);
                 await _crud.DeleteAsync(row.Id, trn);
                 // Rows leave the grid as each delete runs, before the commit.
                 BindingSource.Remove(row);
