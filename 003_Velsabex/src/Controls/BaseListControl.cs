@@ -346,6 +346,9 @@ namespace Velsabex.Controls
     {
       SetColumns();
       ConfigureOptionalUi();
+      // On a card shown as a dialog a tab would open behind it, out of reach, so records open as
+      // dialogs over it.
+      if (FindForm() is { Modal: true }) Options.ShowRecordFormAsDialog = true;
     }
 
     /// <summary>
