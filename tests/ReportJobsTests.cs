@@ -18,10 +18,10 @@ public static class Ui
 {
     /// <summary>
     /// Runs the work with a WinForms message loop on this thread until it ends and done() holds;
-    /// message boxes shown meanwhile are closed, and their texts are returned; other dialogs are
-    /// handed to dialog() once.
+    /// message boxes shown meanwhile are closed with the answer, and their texts are returned;
+    /// other dialogs are handed to dialog() once.
     /// </summary>
-    public static List<string> Run(Func<Task> work, Func<bool>? done = null, Action<Form>? dialog = null)
+    public static List<string> Run(Func<Task> work, Func<bool>? done = null, Action<Form>? dialog = null, DialogResult answer = DialogResult.None)
     {
         var context = SynchronizationContext.Current;
         var loop = new Loop();
@@ -34,6 +34,7 @@ public static class Ui
             foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
             {
                 boxes.Add(box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(box));
+                box.DialogResult = answer;
                 box.Close();
             }
             foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.GetType().Name != "MessageBoxForm" && answered.Add(f)).ToList())

@@ -1,0 +1,79 @@
+using System.Data.SqlClient;
+using System.Windows.Forms;
+using Dapper;
+using DevExpress.XtraBars;
+using DevExpress.XtraGrid.Views.Grid;
+using DevExpress.XtraTab;
+using JalriTo;
+using JalriTo.Laboratory;
+using Velsabex.Controls;
+using Velsabex.Forms;
+using Velsabex.Forms.Refs;
+using Velsabex.Services;
+using Velsabex.Utils;
+using Xunit;
+
+namespace Velsabex.Tests;
+
+/// <summary>Record cards as the user opens them: defaults, attached files, single-row settings.</summary>
+[Collection("Program")]
+public class RecordFormTests
+{
+    [Fact]
+    public void NewDetailRecord_KeepsItsMasterOverTheUsersDefaults()
+    {
+        var lab = Seed.NewLaboratory();
+        // As the laboratory's «Адреса» list opens «Создать»: the master id comes in the card's defaults.
+        using var form = UiExts.GetRecordForm<LaboratoryAddressModel>(null, UiExts.GetCrudService<LaboratoryAddressModel>(),
+            new BaseRecordFormOptions { DefaultValues = { [nameof(LaboratoryAddressModel.LaboratoryId)] = lab.Id } })!;
+        // A second more lets any late read of the user's defaults come back.
+        Assert.Empty(Ui.Run(() => { form.Show(); return Task.Delay(1000); }, () => form.Text.EndsWith("новая запись")));
+        Assert.Equal(lab.Id, form.Record!.LaboratoryId);
+    }
+
+    [Fact]
+    public void AttachedFile_IsDeletedWithItsLink()
+    {
+        var inspection = Seed.Id(new InspectionModel { LaboratoryId = Seed.Laboratory().Id, Vin = "XTA210990Y2765433" });
+        var file = Seed.Id(new FileModel { Type = FileType.Прочее, Filename = "акт.txt", MimeType = "text/plain", Data = [1] });
+        Seed.Id(new FileSourceModel { Source = "inspections", SourceId = inspection, FileId = file });
+        using var form = new InspectionRecordForm(inspection);
+        object Files() => Ui.Member(form, "FilesCtrl")!;
+        // The user opens the «Присоединенные файлы» tab, and its grid lists the file.
+        Assert.Empty(Ui.Run(() =>
+        {
+            form.Show();
+            ((XtraTabControl)Ui.Member(form, "TabCtrl")!).SelectedTabPage = (XtraTabPage)Ui.Member(form, "TabFilesPage")!;
+            return Task.CompletedTask;
+        }, () => ((GridView)Ui.Member(Files(), "GridVw")!).RowCount == 1));
+        int Left()
+        {
+            using var db = new SqlConnection(Program.LocalSettings!.ConnectionString);
+            return db.ExecuteScalar<int>("SELECT (SELECT count(*) FROM files WHERE Id = @file) + (SELECT count(*) FROM files_sources WHERE FileId = @file)", new { file });
+        }
+        Assert.Equal(["Удаление: Удалить запись?"], Ui.Run(() => { Ui.Member(Files(), "DeleteBtn_ItemClick", null!, null!); return Task.CompletedTask; },
+            () => Left() == 0, answer: DialogResult.Yes));
+    }
+
+    [Fact]
+    public void SystemSettings_FromTheMainMenu_EditTheSettingsRow()
+    {
+        var current = new SysOptionsCrudService().GetCurrentAsync().GetAwaiter().GetResult()!;
+        using var main = new MainForm();
+        Program.MainForm = main;
+        try
+        {
+            Assert.Empty(Ui.Run(() => { main.Show(); return Task.CompletedTask; }));
+            ((BarManager)Ui.Member(main, "BarMng")!).Items.Cast<BarItem>().Single(i => i.Caption == "Системные настройки").PerformClick();
+            var form = main.MdiChildren.OfType<ABaseRecordForm<SysOptionModel>>().Single();
+            Assert.Empty(Ui.Run(() => Task.CompletedTask, () => form.Text.StartsWith("Системные настройки")));
+            Assert.Equal((1, current.GaugeChecksDays), (form.Record!.Id, form.Record.GaugeChecksDays));
+            Assert.Equal(BarItemVisibility.Never, ((BarItem)Ui.Member(form, "DeleteBtn")!).Visibility);
+        }
+        finally
+        {
+            Program.MainForm = null;
+            main.Scheduler?.Shutdown().GetAwaiter().GetResult();
+        }
+    }
+}
