@@ -20,7 +20,7 @@ namespace Velsabex.Tests;
 public class RecordFormTests
 {
     [Fact]
-    public void NewDetailRecord_KeepsItsMasterOverTheUsersDefaults()
+    public void NewDetailRecordAndCopy_KeepTheirLaboratoryOverTheUsersDefaults()
     {
         var lab = Seed.NewLaboratory();
         // As the laboratory's «Адреса» list opens «Создать»: the master id comes in the card's defaults.
@@ -29,6 +29,13 @@ public class RecordFormTests
         // A second more lets any late read of the user's defaults come back.
         Assert.Empty(Ui.Run(() => { form.Show(); return Task.Delay(1000); }, () => form.Text.EndsWith("новая запись")));
         Assert.Equal(lab.Id, form.Record!.LaboratoryId);
+
+        // «Скопировать» opens the server-made copy with the source's id as InitialRecord.
+        var crud = UiExts.GetCrudService<LaboratoryAddressModel>();
+        using var copy = UiExts.GetRecordForm<LaboratoryAddressModel>(null, crud, crud.GetCopyAsync(lab.AddressId).GetAwaiter().GetResult(),
+            new BaseRecordFormOptions { InitialRecord = lab.AddressId })!;
+        Assert.Empty(Ui.Run(() => { copy.Show(); return Task.Delay(1000); }, () => copy.Text.EndsWith("новая запись")));
+        Assert.Equal(lab.Id, copy.Record!.LaboratoryId);
     }
 
     [Fact]

@@ -865,7 +865,8 @@ namespace Velsabex.Controls;
         
         protected virtual async Task SetDefaultRecordValues()
         {
-            if (Record is not { Id: <= 0 })
+            // A copy (InitialRecord is its source) holds its source's values: defaults are for a blank record.
+            if (Record is not { Id: <= 0 } || Options.InitialRecord is not null)
                 return;
             // Names a property can request through DefaultValueName. These take priority over
             // same-named columns of the user's defaults row.
