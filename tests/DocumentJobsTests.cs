@@ -300,4 +300,61 @@ public class DocumentJobsTests
         Assert.Empty(Ui.Run(() => { viewer.Show(); return Task.CompletedTask; }, () => editor.Text.Contains("Протокол испытаний")));
         Assert.Equal("Протокол", viewer.Text);
     }
+
+    [Fact]
+    public void J50_ClaimsImport_CreatesTheMarkedRowsAsClaims_AndKeepsTheFileAndItsMarkup()
+    {
+        var lab = Seed.NewLaboratory();
+        var n = Seed.Next();
+        var brand = Seed.Id(new VehicleBrandModel { Name = "LADA " + n });
+        var model = Seed.Id(new VehicleModelModel { BrandId = brand, Name = "VESTA " + n });
+        var broker = Seed.Id(new BrokerModel { Name = "Брокер " + n, Start = DateTime.Today });
+        Seed.Id(new LaboratoryBrokerModel { LaboratoryId = lab.Id, BrokerId = broker });
+        var checklist = Docs.Checklist(lab, DateTime.Today);
+        var xlsx = Path.Combine(Path.GetTempPath(), $"заявки {n}.xlsx");
+        using (var book = new DevExpress.Spreadsheet.Workbook())
+        {
+            string[][] rows = [["№ п/п", "Заявитель " + n, "Марка", "Модель", "VIN"], ["1", "петров пётр петрович", "LADA " + n, "VESTA " + n, "XTA21000000000001"], ["2", "сидоров сидор сидорович", "LADA " + n, "VESTA " + n, checklist.Vin!.Trim()]];
+            for (var r = 0; r < rows.Length; r++)
+                for (var c = 0; c < 5; c++)
+                    book.Worksheets[0].Cells[r, c].SetValue(rows[r][c]);
+            book.SaveDocument(xlsx, DevExpress.Spreadsheet.DocumentFormat.OpenXml);
+        }
+
+        using var form = new Velsabex.Forms.Utils.ClaimsImportForm(xlsx);
+        var sheet = (DevExpress.XtraSpreadsheet.SpreadsheetControl)Ui.Member(form, "SpreadsheetCtrl")!;
+        var lookup = (Velsabex.LookUps.ClaimExcelMappingsLookupEdit)Ui.Member(form, "_claimExcelMappingsLookupEdit")!;
+        List<DevExpress.Utils.Menu.DXMenuItem> menu = [];
+        sheet.PopupMenuShowing += (_, e) => { menu = e.Menu.Items.ToList(); e.Menu.Items.Clear(); };
+        void Answer(System.Windows.Forms.Form box)
+        {
+            box.Controls.OfType<DevExpress.XtraEditors.BaseEdit>().Single().EditValue = box.Text == "Выбор лаборатории" ? lab.Id : "Разметка " + n;
+            box.Controls.OfType<System.Windows.Forms.Button>().First().PerformClick();
+        }
+        var tabs = (DevExpress.XtraTab.XtraTabControl)Ui.Member(form, "TabsCtrl")!;
+        // Loaded: the sheet's header and data rows are found and the markups of its type are listed.
+        Assert.Empty(Ui.Run(() => { form.Show(); return Task.CompletedTask; }, () => (int)Ui.Member(form, "_dataEndsRowIndex")! == 2 && lookup.IsDataLoaded, Answer));
+        tabs.SelectedTabPage = (DevExpress.XtraTab.XtraTabPage)Ui.Member(form, "ExcelTab")!;
+        string[] fields = ["№ п/п", "Заявитель, паспорт, кем выдан", "Марка", "Модель", "Кузов, VIN"];
+        for (var c = 0; c < fields.Length; c++)
+        {
+            Ui.Member(sheet, "OnCellMouseDown", sheet, new System.Windows.Forms.DataGridViewCellMouseEventArgs(c, 1, 5, 5, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Right, 1, 5, 5, 0)));
+            ((DevExpress.Utils.Menu.DXSubMenuItem)menu.Last()).Items.Single(i => i.Caption == fields[c]).OnClick();
+        }
+        var data = (System.ComponentModel.BindingList<ClaimExcelModel>)Ui.Member(form, "_data")!;
+        Assert.Empty(Ui.Run(() => { tabs.SelectedTabPage = (DevExpress.XtraTab.XtraTabPage)Ui.Member(form, "DataTab")!; return Task.CompletedTask; }, () => data.Count == 2 && data[1].DocChecklistId != null));
+        ((DevExpress.XtraEditors.SimpleButton)Ui.Member(form, "SetAllBtn")!).PerformClick();
+        ((DevExpress.XtraEditors.BaseEdit)Ui.Member(form, "_brokersLookupEdit")!).EditValue = broker;
+        Assert.Empty(Ui.Run(() => { ((DevExpress.XtraBars.BarItem)Ui.Member(form, "ImportToolbarBtn")!).PerformClick(); return Task.CompletedTask; }, () => form.DialogResult == System.Windows.Forms.DialogResult.OK, Answer));
+
+        var claims = new DocClaimsService().GetListAsync("x.LaboratoryId = @Id", new { lab.Id }).GetAwaiter().GetResult().OrderBy(c => c.No).ToList();
+        Assert.Equal([(1, "Петров Пётр Петрович", "XTA21000000000001", (int?)null), (2, "Сидоров Сидор Сидорович", checklist.Vin!.Trim(), (int?)checklist.Id)], claims.Select(c => (c.No, c.Client, c.Vin, c.CheckListId)));
+        Assert.All(claims, c => Assert.Equal(((int?)brand, (int?)model, (int?)broker), (c.BrandId, c.ModelId, c.BrokerId)));
+        var file = new FilesCrudService().GetWithBodyAsync(form.FileId).GetAwaiter().GetResult();
+        Assert.Equal(FileType.ExcelFormat, file.Type);
+        Assert.Equal(File.ReadAllBytes(xlsx), file.Data);
+        var mapping = new BaseCrudService<ClaimExcelMappingModel>().GetListAsync("x.Name = @name", new { name = "Разметка " + n }).GetAwaiter().GetResult().Single();
+        var items = new BaseCrudService<ClaimExcelMappingItemModel>().GetListAsync("x.ClaimExcelMappingId = @Id", mapping).GetAwaiter().GetResult();
+        Assert.Equal(["0|Npp", "1|Client", "2|Brand", "3|Model", "4|Vin"], items.Select(i => $"{i.ColumnIndex}|{i.PropertyName}").OrderBy(i => i));
+    }
 }
