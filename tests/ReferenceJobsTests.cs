@@ -439,4 +439,30 @@ public class ReferenceJobsTests
         Assert.Equal((frame.ModelId, TransmissionType.Автомат), (variant.ModelId, variant.TransmissionType));
         Assert.Equal("7", new VehicleTestHistoryService().GetValuesForVehicleAsync(variant.Id, null, null!).GetAwaiter().GetResult().Values.Single().Value);
     }
+
+    [Fact]
+    public void J13_GaugeApplicability_StartDateOfTheRowsTickedOneByOne()
+    {
+        var gauge = Seed.Id(new GaugeModel { Tag = "g_" + Seed.Next(), GaugeName = "Рулетка", GaugeCategory = GaugeCategory.СредствоИзмерения, IsActive = true, Sort = 1 });
+        var ids = new[] { 1, 2, 3 }.Select(_ => Seed.Id(new GaugeApplicableModel { GaugeId = gauge, EngineTypes = "0", DateBegin = DateTime.Today })).ToArray();
+        using var list = (Velsabex.Forms.Refs.GaugeApplicableListForm)typeof(GaugeApplicableModel).GetListForm();
+        var view = (DevExpress.XtraGrid.Views.Grid.GridView)Ui.Member(list, "GridVw")!;
+        Assert.Empty(Ui.Run(() => { list.Show(); return Task.CompletedTask; }, () => view.LocateByValue("Id", ids[2]) >= 0));
+        // A click on the tick of the row, as the mouse gives it to the grid.
+        var grid = view.GridControl!.Controls.OfType<System.Windows.Forms.DataGridView>().Single();
+        foreach (var id in new[] { ids[0], ids[2] })
+        {
+            var cell = grid.GetCellDisplayRectangle(0, view.LocateByValue("Id", id), false);
+            var click = new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
+            foreach (var step in new[] { "OnMouseDown", "OnMouseUp", "OnMouseClick" })
+                Ui.Member(grid, step, click);
+        }
+        var date = new DateTime(2024, 3, 1);
+        Assert.Empty(Ui.Run(() => { Ui.Member(list, "SetStartDatesBtnOnItemClick", null!, null!); return Task.CompletedTask; }, () => view.GridControl.Controls["loadingPanel"]?.Visible == false, box =>
+        {
+            box.Controls.OfType<DevExpress.XtraEditors.DateEdit>().Single().EditValue = date;
+            ((System.Windows.Forms.Button)box.AcceptButton).PerformClick();
+        }));
+        Assert.Equal([date, DateTime.Today, date], ids.Select(id => Seed.Get<GaugeApplicableModel>(id).DateBegin));
+    }
 }

@@ -569,6 +569,9 @@ namespace DevExpress.XtraGrid.Views.Grid
                 RowClick?.Invoke(this, e.RowIndex);
                 if (g.Columns[e.ColumnIndex] is not DataGridViewCheckBoxColumn && !g.Columns[e.ColumnIndex].ReadOnly) g.BeginEdit(true);
             };
+            // The tick column is read-only to the DataGridView (Mono keeps a ticked cell's value in its edit state
+            // until the cell is left): a click on a tick selects or unselects the row.
+            g.CellContentClick += (_, e) => { if (g.Columns[e.ColumnIndex] == selectColumn) { if (IsRowSelected(e.RowIndex)) UnselectRow(e.RowIndex); else SelectRow(e.RowIndex); } };
             g.CurrentCellDirtyStateChanged += (_, _) => { if (g.IsCurrentCellDirty && g.CurrentCell is DataGridViewCheckBoxCell) g.CommitEdit(DataGridViewDataErrorContexts.Commit); };
             g.CurrentCellChanged += (_, _) =>
             {
@@ -705,7 +708,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 var check = OptionsSelection.MultiSelect && OptionsSelection.MultiSelectMode == GridMultiSelectMode.CheckBoxRowSelect;
                 if (check && selectColumn == null)
                 {
-                    selectColumn = new DataGridViewCheckBoxColumn { Width = 28, AutoSizeMode = DataGridViewAutoSizeColumnMode.None, Resizable = DataGridViewTriState.False, SortMode = DataGridViewColumnSortMode.NotSortable, HeaderText = "✓" };
+                    selectColumn = new DataGridViewCheckBoxColumn { Width = 28, AutoSizeMode = DataGridViewAutoSizeColumnMode.None, Resizable = DataGridViewTriState.False, SortMode = DataGridViewColumnSortMode.NotSortable, HeaderText = "✓", ReadOnly = true };
                     grid.Columns.Insert(0, selectColumn);
                 }
                 else if (!check && selectColumn != null) { grid.Columns.Remove(selectColumn); selectColumn = null; }
@@ -779,13 +782,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             if (e.RowIndex >= Rows.Count || list == null) return;
             var dc = grid!.Columns[e.ColumnIndex];
-            if (dc == selectColumn)
-            {
-                var o = list[rows[e.RowIndex]];
-                if (IsTrue(e.Value)) selected.Add(o); else selected.Remove(o);
-                SelectionUpdated(false);
-                return;
-            }
             if (dc.Tag is GridColumn c)
                 try
                 {
