@@ -11,17 +11,34 @@ namespace JalriTo.Fgis.Mapping;
 [Display(Name = "Выгружаемые показатели испытаний")]
 [Table("map_measures")]
 [MenuPath("RefMenu|ФГИС")]
+[UseView]
 public class MappingMeasureModel : BaseModel
 {
     [Display(Name = "Показатель протокола")]
     [Source(typeof(TestIndicatorModel), nameof(TestIndicatorModel.Id), nameof(TestIndicatorModel.DisplayName))]
+    [ColumnInvisible(true)]
     public int? IndicatorId { get; set; }
+
+    [Display(Name = "Показатель протокола")]
+    [ReadOnly(true)]
+    [PropertyInvisible(true)]
+    [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
+    [RefSource(nameof(IndicatorId), "DisplayName")]
+    public string? IndicatorName { get; set; }
 
     [Display(Name = "Адрес лаборатории")]
     [Required]
     [Source(typeof(LaboratoryAddressModel), nameof(LaboratoryAddressModel.Id), nameof(LaboratoryAddressModel.Name))]
+    [ColumnInvisible(true)]
     [DefaultValueName("LaboratoryAddressId")]
     public int LaboratoryAddressId { get; set; }
+
+    [Display(Name = "Адрес лаборатории")]
+    [ReadOnly(true)]
+    [PropertyInvisible(true)]
+    [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
+    [RefSource(nameof(LaboratoryAddressId), "Name")]
+    public string? LaboratoryAddressName { get; set; }
 
     [Display(Name = "Вид протокола")]
     [EnumDataType(typeof(MeasureProtocolType))]
