@@ -1,12 +1,13 @@
-using System.Data.SqlClient;
+using System.Reflection;
 using System.Windows.Forms;
-using Dapper;
 using DevExpress.XtraEditors;
 using JalriTo;
+using JalriTo.Attributes;
 using JalriTo.Fgis;
 using JalriTo.Fgis.Mapping;
 using JalriTo.Gosts;
 using JalriTo.Laboratory;
+using Velsabex.Controls;
 using Velsabex.Forms;
 using Velsabex.Forms.Fgis;
 using Velsabex.Services;
@@ -24,8 +25,7 @@ public class FgisJobsTests
     {
         var lab = Seed.NewLaboratory();
         var claim = Docs.CommittedClaim(lab);
-        using (var db = new SqlConnection(Program.LocalSettings!.ConnectionString))
-            db.Execute("INSERT INTO fgis_laboratory_settings (LaboratoryId, UsePi, UsePte, FgisPhone) VALUES (@Id, 1, 1, '+74950000000')", new { lab.Id });
+        Seed.Id(new FgisLaboratorySettingModel { LaboratoryId = lab.Id, UsePi = true, UsePte = true, FgisPhone = "+74950000000" });
         var claims = new DocClaimsService();
         var rows = claims.GetFgisDocClaimsAsync([claim.Id]).GetAwaiter().GetResult();
         Assert.Equal([FgisProtocolType.ПИ, FgisProtocolType.ПротоколТехническойЭкспертизы], rows.Select(r => r.ProtocolType).OrderBy(t => t));
@@ -65,6 +65,22 @@ public class FgisJobsTests
         Assert.Equal(["Ошибка получения токена: Не найдена лаборатория 'RA.RU.нет' в справочнике лабораторий"],
             Ui.Run(() => (Task)Ui.Member(main, "GetFgisTokenFunc", unknown)!));
         Assert.True(unknown.Skip);
+    }
+
+    [Fact]
+    public void J51_FgisEmployeeRoles_FromTheMenu_RefuseAStaffMemberOfAnotherLaboratory()
+    {
+        var lab = Seed.NewLaboratory();
+        var staff = Docs.Staff(lab, StaffPlanType.Эксперт, DateTime.Today);
+        var other = Docs.Staff(Seed.NewLaboratory(), StaffPlanType.Эксперт, DateTime.Today);
+        var employee = Seed.Id(new FgisEmployeeModel { LaboratoryId = lab.Id, FgisId = 5, Name = "Петров П.П." });
+        var menu = typeof(FgisEmployeeRoleModel).Assembly.GetTypes().Single(t => t.GetCustomAttribute<MenuPathAttribute>() is { Path: "RefMenu|ФГИС", Caption: "Роли сотрудников" });
+        using var form = menu.GetListForm();
+        var roles = ((BaseListFormOptions<FgisEmployeeRoleModel>)Ui.Member(form, "Options")!).CrudService;
+        FgisEmployeeRoleModel Role(int staffId) => new() { FgisEmployeeId = employee, StaffId = staffId, StaffType = StaffPlanType.Эксперт, FgisId = 7, Name = "Инженер" };
+        Assert.Equal("Сотрудники из разных лабораторий", Assert.ThrowsAny<Exception>(() => roles.InsertAsync(Role(other)).GetAwaiter().GetResult()).Message);
+        var role = roles.GetAsync(roles.InsertAsync(Role(staff)).GetAwaiter().GetResult()).GetAwaiter().GetResult()!;
+        Assert.Equal(("Петров П.П.", Seed.Get<StaffModel>(staff).NameShort), (role.FgisEmployeeName, role.StaffName));
     }
 
     [Fact]

@@ -72,7 +72,16 @@ public class MappingMeasureModel : BaseModel
     public string? Value { get; set; }
 
     [Display(Name = "ФГИС Показатель")]
+    [Source(typeof(FgisMeasureModel))]
+    [ColumnInvisible(true)]
     public int? FgisMeasureId { get; set; }
+
+    [Display(Name = "ФГИС Показатель")]
+    [ReadOnly(true)]
+    [PropertyInvisible(true)]
+    [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
+    [RefSource(nameof(FgisMeasureId), "Name")]
+    public string? FgisMeasureName { get; set; }
 
     [Display(Name = "Отсутствует показатель")]
     public bool HasCustomMeasure { get; set; }
@@ -81,7 +90,16 @@ public class MappingMeasureModel : BaseModel
     public string? CustomMeasure { get; set; }
 
     [Display(Name = "ФГИС Единица измерения")]
+    [Source(typeof(FgisUnitModel))]
+    [ColumnInvisible(true)]
     public int? FgisUnitId { get; set; }
+
+    [Display(Name = "ФГИС Единица измерения")]
+    [ReadOnly(true)]
+    [PropertyInvisible(true)]
+    [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
+    [RefSource(nameof(FgisUnitId), "Name")]
+    public string? FgisUnitName { get; set; }
 
     [Display(Name = "Отсутствует единица измерения")]
     public bool HasCustomMark { get; set; }
@@ -90,7 +108,16 @@ public class MappingMeasureModel : BaseModel
     public string? CustomMark { get; set; }
 
     [Display(Name = "ФГИС Методика")]
+    [Source(typeof(FgisNormDocModel))]
+    [ColumnInvisible(true)]
     public int? FgisNormDocId { get; set; }
+
+    [Display(Name = "ФГИС Методика")]
+    [ReadOnly(true)]
+    [PropertyInvisible(true)]
+    [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
+    [RefSource(nameof(FgisNormDocId), "Name")]
+    public string? FgisNormDocName { get; set; }
 
     [Display(Name = "Отсутствует методика")]
     public bool HasCustomNormDoc { get; set; }
@@ -99,7 +126,16 @@ public class MappingMeasureModel : BaseModel
     public string? CustomNormDoc { get; set; }
 
     [Display(Name = "ФГИС Метод")]
+    [Source(typeof(FgisTestingMethodModel))]
+    [ColumnInvisible(true)]
     public int? FgisMethodikId { get; set; }
+
+    [Display(Name = "ФГИС Метод")]
+    [ReadOnly(true)]
+    [PropertyInvisible(true)]
+    [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
+    [RefSource(nameof(FgisMethodikId), "Name")]
+    public string? FgisMethodikName { get; set; }
 
     [Display(Name = "Отсутствует метод")]
     public bool HasCustomMethodik { get; set; }
