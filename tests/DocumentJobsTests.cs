@@ -334,7 +334,10 @@ public class DocumentJobsTests
         var tabs = (DevExpress.XtraTab.XtraTabControl)Ui.Member(form, "TabsCtrl")!;
         // Loaded: the sheet's header and data rows are found and the markups of its type are listed.
         Assert.Empty(Ui.Run(() => { form.Show(); return Task.CompletedTask; }, () => (int)Ui.Member(form, "_dataEndsRowIndex")! == 2 && lookup.IsDataLoaded, Answer));
-        tabs.SelectedTabPage = (DevExpress.XtraTab.XtraTabPage)Ui.Member(form, "ExcelTab")!;
+        // Shown for the first time, the Excel tab creates the markup lookup, which loads its list again: in the form's loop, as on a click.
+        var reloaded = false;
+        lookup.DataLoaded += (_, _) => reloaded = true;
+        Assert.Empty(Ui.Run(() => { tabs.SelectedTabPage = (DevExpress.XtraTab.XtraTabPage)Ui.Member(form, "ExcelTab")!; return Task.CompletedTask; }, () => reloaded));
         string[] fields = ["№ п/п", "Заявитель, паспорт, кем выдан", "Марка", "Модель", "Кузов, VIN"];
         for (var c = 0; c < fields.Length; c++)
         {
