@@ -112,7 +112,8 @@ namespace DevExpress.XtraBars
             view.Image = image;
             if (inMenu) return;
             view.ImageScaling = ToolStripItemImageScaling.None;
-            view.DisplayStyle = image == null ? ToolStripItemDisplayStyle.Text
+            // An image with nothing drawn on it (the program's own icons are blank placeholders here) shows the caption.
+            view.DisplayStyle = image == null || IsBlank(image) ? ToolStripItemDisplayStyle.Text
                 : PaintStyle == BarItemPaintStyle.CaptionGlyph || large && PaintStyle == BarItemPaintStyle.Standard || PaintStyle == BarItemPaintStyle.Caption ? ToolStripItemDisplayStyle.ImageAndText
                 : ToolStripItemDisplayStyle.Image;
             view.TextImageRelation = CaptionAlignment switch
@@ -125,6 +126,9 @@ namespace DevExpress.XtraBars
             };
             if (view.Owner is { } strip and not (MenuStrip or StatusStrip or ToolStripDropDown)) FitHeight(strip);
         }
+
+        static bool IsBlank(Image image) =>
+            image is Bitmap b && Enumerable.Range(0, b.Width * b.Height).All(p => b.GetPixel(p % b.Width, p / b.Width).A == 0);
 
         /// <summary>A tool bar with captions of several lines is as high as its highest item (Mono's tool strips keep
         /// one text line's height; a strip made higher draws its overflowing items, so only such bars grow).</summary>
