@@ -465,4 +465,27 @@ public class ReferenceJobsTests
         }));
         Assert.Equal([date, DateTime.Today, date], ids.Select(id => Seed.Get<GaugeApplicableModel>(id).DateBegin));
     }
+
+    [Fact]
+    public void J58_AChiefWithTheMenusFilled_KeepsTheMenuItemsGivenToItsRole()
+    {
+        new UsersMenuVisibleService().PreFillAsync().GetAwaiter().GetResult();
+        var login = "chief" + Seed.Next();
+        new UsersCrudService().InsertAsync(new UserModel { Login = login, Name = "Руководитель", Type = UserType.Руководитель, Password = "Ch1ef-pass" }).GetAwaiter().GetResult();
+        var admin = Program.CurrentUser;
+        Program.CurrentUser = UserJobsTests.SignIn(login, "Ch1ef-pass");
+        using var main = new Velsabex.Forms.MainForm();
+        try
+        {
+            Assert.Empty(Ui.Run(() => { main.Show(); return Task.CompletedTask; }));
+            var captions = ((DevExpress.XtraBars.BarManager)Ui.Member(main, "BarMng")!).Items.Cast<DevExpress.XtraBars.BarItem>().Select(i => i.Caption).ToList();
+            Assert.Contains("Статусы", captions);
+            Assert.DoesNotContain("Системные настройки", captions);
+        }
+        finally
+        {
+            Program.CurrentUser = admin;
+            main.Scheduler?.Shutdown().GetAwaiter().GetResult();
+        }
+    }
 }

@@ -14,7 +14,7 @@ namespace Velsabex.Tests;
 public class UserJobsTests
 {
     /// <summary>Signs in as the login with the password, as the program starts.</summary>
-    private static UserModel SignIn(string login, string password)
+    internal static UserModel SignIn(string login, string password)
     {
         var settings = Program.LocalSettings!;
         try

@@ -498,9 +498,10 @@ public partial class MainForm : XtraForm
         var modelTypes = onLoadModelTypes;
         // An empty menu list for the user means no restriction: every type carrying
         // MenuPathAttribute becomes a menu item. Otherwise only types whose FullName exactly
-        // matches a granted MenuType are kept.
+        // matches a granted MenuType are kept, and the types given to roles (never in the menu
+        // list) are left to their roles below.
         if (Program.CurrentUser.Menus.Count > 0)
-            modelTypes = onLoadModelTypes.Where(w => Program.CurrentUser.Menus.Any(a => a.MenuType == w.FullName)).ToList();
+            modelTypes = onLoadModelTypes.Where(w => w.GetCustomAttribute<MenuPathAttribute>()!.UserTypes != null || Program.CurrentUser.Menus.Any(a => a.MenuType == w.FullName)).ToList();
         foreach (var menuPathType in modelTypes)
         {
             var menuPathAttr = menuPathType.GetCustomAttribute<MenuPathAttribute>();
