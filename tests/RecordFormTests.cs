@@ -83,4 +83,28 @@ public class RecordFormTests
             main.Scheduler?.Shutdown().GetAwaiter().GetResult();
         }
     }
+
+    [Fact]
+    public void ChangedCard_ClosedWithYes_SavesAndThenCloses()
+    {
+        var customer = Seed.Get<CustomerModel>(Seed.NewLaboratory().CustomerId);
+        using var main = new MainForm();
+        Program.MainForm = main;
+        try
+        {
+            // As the contractors' list opens «Редактировать»: the card is a tab of the main window.
+            var form = UiExts.GetRecordForm<CustomerModel>(null, UiExts.GetCrudService<CustomerModel>(), customer, new BaseRecordFormOptions())!;
+            Assert.Empty(Ui.Run(() => { main.Show(); Ui.Member(main, "OpenForm", form, "card", false, null!); return Task.CompletedTask; },
+                () => form.Text.Contains(customer.Name!)));
+            form.Record!.Phone = "+7 495 000-00-01";
+            Assert.Equal(["Запись изменена: Сохранить запись?"], Ui.Run(() => { form.Close(); return Task.CompletedTask; },
+                () => form.IsDisposed, answer: DialogResult.Yes));
+            Assert.Equal("+7 495 000-00-01", Seed.Get<CustomerModel>(customer.Id).Phone);
+        }
+        finally
+        {
+            Program.MainForm = null;
+            main.Scheduler?.Shutdown().GetAwaiter().GetResult();
+        }
+    }
 }

@@ -345,11 +345,13 @@ namespace Velsabex.Controls;
             RollbackBtn.Visibility = typeof(T).IsSubclassOf(typeof(BaseDocModel)) ? BarItemVisibility.Always : BarItemVisibility.Never;
         }
         
+        protected virtual async void SaveBtnOnItemClick(object? sender, ItemClickEventArgs e) => await SaveAsync();
+
         /// <summary>
         /// Saves the record and all added editors in one transaction, then rereads them inside it,
         /// so the versions and ids shown match the committed rows.
         /// </summary>
-        protected virtual async void SaveBtnOnItemClick(object? sender, ItemClickEventArgs e)
+        protected async Task SaveAsync()
         {
             // The ids and versions are captured first. A failed save may already have assigned new
             // ones that the rollback discards.
@@ -452,9 +454,7 @@ namespace Velsabex.Controls;
                     case DialogResult.Cancel:
                         return true;
                     case DialogResult.Yes:
-                        // This is an async void call, so the flag below is read before the save
-                        // has finished.
-                        SaveBtnOnItemClick(this, null);
+                        await SaveAsync();
                         if (_isErrorOccured)
                             return true;
                         break;
@@ -469,11 +469,19 @@ namespace Velsabex.Controls;
         }
 
         /// <summary>
-        /// e.Cancel is set after an await, when the close decision may already have been made.
+        /// An answer that needs an await (a save or a reread) cancels this close; once it is known
+        /// the card is closed again, and that second close asks nothing.
         /// </summary>
         private async void OnFormClosing(object? sender, FormClosingEventArgs e)
         {
-            e.Cancel = await OnFormClosingAsync();
+            if (_closeAnswered)
+                return;
+            var closing = OnFormClosingAsync();
+            e.Cancel = !closing.IsCompleted || closing.Result;
+            if (closing.IsCompleted || await closing)
+                return;
+            _closeAnswered = true;
+            Close();
         }
 
         protected virtual void CloseBtnOnItemClick(object? sender, ItemClickEventArgs e)

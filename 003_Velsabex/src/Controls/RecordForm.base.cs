@@ -15,6 +15,7 @@ public partial class BaseRecordForm<T>:ABaseRecordForm<T> where T: BaseModel
     protected bool HasRecordChanged;
     protected bool ShallLoadRecord;
     private bool _isErrorOccured;
+    private bool _closeAnswered;
 
     /// <summary>
     /// Overlay handle and its timeout, set while async editors are still loading. Both are cleared
