@@ -495,7 +495,6 @@ namespace DevExpress.XtraBars
             return control;
         }
 
-        /// <summary>Adds the views of links to a strip's or drop-down's items; a link that begins a group gets a separator.</summary>
         /// <summary>Mono opens a drop-down at its button even where it runs off the screen; .NET moves it back on.</summary>
         internal static void KeepOnScreen(ToolStripDropDown dropDown) => dropDown.Opened += (_, _) =>
         {
@@ -503,6 +502,7 @@ namespace DevExpress.XtraBars
             if (dropDown.Right > area.Right) dropDown.Left = Math.Max(area.Left, area.Right - dropDown.Width);
         };
 
+        /// <summary>Adds the views of links to a strip's or drop-down's items; a link that begins a group gets a separator.</summary>
         internal static void AddLinks(ToolStripItemCollection target, IEnumerable<BarItemLink> links, bool inMenu, bool statusBar)
         {
             foreach (var link in links)
