@@ -2,10 +2,13 @@ using System.Data.SqlClient;
 using System.Windows.Forms;
 using Dapper;
 using DevExpress.XtraBars;
+using DevExpress.XtraDataLayout;
+using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraTab;
 using JalriTo;
 using JalriTo.Laboratory;
+using JalriTo.Parameters;
 using Velsabex.Controls;
 using Velsabex.Forms;
 using Velsabex.Forms.Refs;
@@ -82,6 +85,18 @@ public class RecordFormTests
             Program.MainForm = null;
             main.Scheduler?.Shutdown().GetAwaiter().GetResult();
         }
+    }
+
+    [Fact]
+    public void ParameterCard_EveryOfferedTypeReadsInRussianAndCanBeChosen()
+    {
+        // As the parameters' list opens «Добавить».
+        using var form = UiExts.GetRecordForm<ParameterModel>(null, UiExts.GetCrudService<ParameterModel>(), new BaseRecordFormOptions())!;
+        Assert.Empty(Ui.Run(() => { form.Show(); return Task.CompletedTask; }, () => form.Text.EndsWith("новая запись")));
+        var type = (ImageComboBoxEdit)((DataLayoutControl)Ui.Member(form, "DataLayout")!).GetControlByFieldName(nameof(ParameterModel.Type))!;
+        Assert.All(type.Properties.Items, i => Assert.Matches("^[А-Яа-яЁё0-9 ]+$", i.Description));
+        foreach (var item in type.Properties.Items)
+            type.EditValue = item.Value;
     }
 
     [Fact]

@@ -20,6 +20,7 @@ public enum ParameterType
     // Order chosen so that Mono's ToString gives the Russian name where it can
     Money = Выбор,
     Decimal = Число,
+    [Display(Name = "Булево")]
     Bool = Булево,
     [Display(Name = "4 числа")]
     Digital = Число4,
@@ -28,7 +29,8 @@ public enum ParameterType
     MultilineText = Число4,
     [Display(Name = "Строка")]
     Varchar = Строка,
-    Sql = 8,
+    [Display(Name = "2 числа")]
+    Sql = Число2,
     Combobox = Выбор,
     [Display(Name = "2 числа")]
     Digits2 = Число2,
@@ -37,8 +39,10 @@ public enum ParameterType
     String = Строка,
     [Display(Name = "2 числа")]
     Integer = Число2,
-    ScriptCsharp = 9,
+    [Display(Name = "4 числа")]
+    ScriptCsharp = Число4,
     Boolean = Булево,
+    [Display(Name = "Выбор")]
     Unchnaged = Выбор,
     [Display(Name = "4 числа")]
     Digits4 = Число4,
@@ -46,7 +50,7 @@ public enum ParameterType
     Table = Число4,
     DateTime = Дата,
     Combo = Выбор,
-    Map = 7,
+    Map = Выбор,
     Date = Дата,
     Text = Строка
 }
