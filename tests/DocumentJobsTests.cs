@@ -289,6 +289,27 @@ public class DocumentJobsTests
     }
 
     [Fact]
+    public void ProcessWindow_ShowsEveryLineOfARowsMessage()
+    {
+        using var form = new Velsabex.Forms.Utils.ProcessForm<string>(new() { ["Заявка 1"] = ToDoActionEnum.ВыгрузитьВоФгис, ["Заявка 2"] = ToDoActionEnum.ВыгрузитьВоФгис },
+            typeof(ParametersValuesService), readOnly: false);
+        form.ToDoAction += (item, _, _, row) =>
+        {
+            row.ErrorMessage = item.Key == "Заявка 1" ? "Не хватает:\nсотрудника\nоборудования" : "Готово";
+            return Task.CompletedTask;
+        };
+        var view = (DevExpress.XtraGrid.Views.Grid.GridView)Ui.Member(form, "_view")!;
+        Assert.Empty(Ui.Run(() => { form.Show(); return Task.CompletedTask; }, () => !(bool)Ui.Member(form, "_running")! && view.GetRowCellValue(1, "ErrorMessage") is "Готово"));
+        var grid = view.GridControl!.Controls.OfType<System.Windows.Forms.DataGridView>().Single();
+        Assert.True(grid.Rows[0].Height >= 2 * grid.Rows[1].Height, $"{grid.Rows[0].Height} / {grid.Rows[1].Height}");
+        // The user opens the cell to select and copy the message: its editor keeps the lines.
+        grid.CurrentCell = grid.Rows[0].Cells.Cast<System.Windows.Forms.DataGridViewCell>().Single(c => c.OwningColumn.HeaderText == "Сообщение");
+        grid.BeginEdit(false);
+        Assert.Empty(Ui.Run(() => Task.CompletedTask, () => grid.Controls.OfType<DevExpress.XtraEditors.MemoEdit>().Any()));
+        Assert.Equal("Не хватает:\nсотрудника\nоборудования", grid.Controls.OfType<DevExpress.XtraEditors.MemoEdit>().Single().Text);
+    }
+
+    [Fact]
     public void J54_WordViewer_ShowsADocument()
     {
         using var server = new DevExpress.XtraRichEdit.RichEditDocumentServer();

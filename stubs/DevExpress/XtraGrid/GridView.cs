@@ -644,6 +644,9 @@ namespace DevExpress.XtraGrid.Views.Grid
                 PushFocus();
                 if (grid.MultiSelect) { grid.ClearSelection(); foreach (var h in GetSelectedRows()) grid.Rows[h].Selected = true; }
                 grid.Invalidate();
+                // A grown or shrunk text keeps its row fitted: Mono's DataGridView fits a row only when it is added,
+                // and its «displayed rows» modes fit none.
+                if (OptionsView.RowAutoHeight) grid.AutoResizeRows(DataGridViewAutoSizeRowsMode.AllCellsExceptHeaders);
             }
             finally { inner--; }
             UpdateFooter();

@@ -56,6 +56,7 @@ public class ProcessForm<T> : XtraForm
         _view.OptionsView.ShowGroupPanel = false;
         _view.OptionsView.RowAutoHeight = true;
         grid.DataSource = _rows;
+        _view.Columns[nameof(ProcessItemModel.ErrorMessage)].ToMemoEdit();
         foreach (var row in _rows)
             row.PropertyChanged += (_, _) => this.SafeAction(() => _view.RefreshData());
 
