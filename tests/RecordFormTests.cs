@@ -4,13 +4,16 @@ using Dapper;
 using DevExpress.XtraBars;
 using DevExpress.XtraDataLayout;
 using DevExpress.XtraEditors;
+using DevExpress.XtraGrid.Editors;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraTab;
 using JalriTo;
+using JalriTo.Fgis;
 using JalriTo.Laboratory;
 using JalriTo.Parameters;
 using Velsabex.Controls;
 using Velsabex.Forms;
+using Velsabex.Forms.Fgis;
 using Velsabex.Forms.Refs;
 using Velsabex.Services;
 using Velsabex.Utils;
@@ -63,6 +66,28 @@ public class RecordFormTests
         }
         Assert.Equal(["Удаление: Удалить запись?"], Ui.Run(() => { Ui.Member(Files(), "DeleteBtn_ItemClick", null!, null!); return Task.CompletedTask; },
             () => Left() == 0, answer: DialogResult.Yes));
+    }
+
+    [Fact]
+    public void OptionalLookup_EmptiedFromItsDropDown_IsSavedNull()
+    {
+        var lab = Seed.NewLaboratory();
+        var id = Seed.Id(new FgisAddressModel { LaboratoryId = lab.Id, LaboratoryAddressId = lab.AddressId, Name = "Адрес ФГИС " + Seed.Next() });
+        using var form = new FgisAddressRecordForm(id);
+        var layout = (DataLayoutControl)Ui.Member(form, "DataLayout")!;
+        var address = layout.GetLookup<LaboratoryAddressModel>(nameof(FgisAddressModel.LaboratoryAddressId))!;
+        // The user opens the lookup, presses the drop-down's button that empties it, then «Сохранить».
+        List<string> EmptyAndSave(GridLookUpEditBase lookup) => Ui.Run(() =>
+        {
+            lookup.ShowPopup();
+            var popup = lookup.PopupForm!.Controls.OfType<SearchEditLookUpPopup>().Single();
+            popup.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Button>()).Single(b => b.Text == "Очистить значение").PerformClick();
+            return (Task)Ui.Member(form, "SaveAsync")!;
+        }, answer: DialogResult.OK);
+        Assert.Empty(Ui.Run(() => { form.Show(); return Task.CompletedTask; }, () => address.IsDataLoaded));
+        Assert.Empty(EmptyAndSave(address));
+        using var db = new SqlConnection(Program.LocalSettings!.ConnectionString);
+        Assert.Null(db.QuerySingle<int?>("SELECT LaboratoryAddressId FROM fgis_address WHERE Id = @id", new { id }));
     }
 
     [Fact]

@@ -105,6 +105,8 @@ namespace DevExpress.XtraEditors.Repository
 
     public class RepositoryItemSearchLookUpEdit : RepositoryItemGridLookUpEditBase
     {
+        /// <summary>Whether the drop-down shows the button that empties the value.</summary>
+        public bool ShowClearButton { get; set; } = true;
         protected override BaseEdit CreateEditorCore() => new SearchLookUpEdit();
     }
 }
@@ -202,13 +204,15 @@ namespace DevExpress.XtraEditors
 
 namespace DevExpress.XtraGrid.Editors
 {
-    /// <summary>The content of a grid lookup's drop-down: a search row (a layout with the item "lciButtonFind"), the grid of rows, an add button.</summary>
+    /// <summary>The content of a grid lookup's drop-down: a search row (a layout with the item "lciButtonFind"), the grid of rows, an add button and one that empties the value.</summary>
     public class SearchEditLookUpPopup : UserControl
     {
         readonly GridLookUpEditBase edit;
         readonly TextBox find = new() { Dock = DockStyle.Fill };
         readonly GridControl grid = new() { Dock = DockStyle.Fill };
         readonly Panel bottom = new() { Dock = DockStyle.Bottom, Height = 32, Padding = new System.Windows.Forms.Padding(4) };
+        readonly Button add = new() { Text = "Добавить", Dock = DockStyle.Left, Width = 100 };
+        readonly Button clearValue = new() { Text = "Очистить значение", Dock = DockStyle.Right, Width = 140 };
         readonly System.Windows.Forms.Timer timer = new() { Interval = 300 };
         GridView? view;
 
@@ -217,7 +221,6 @@ namespace DevExpress.XtraGrid.Editors
             this.edit = edit;
             var findBtn = new Button { Text = "Найти" };
             var clearBtn = new Button { Text = "Очистить" };
-            var add = new Button { Text = "Добавить", Dock = DockStyle.Left, Width = 100 };
             var top = new LayoutControl { Dock = DockStyle.Top, Height = 34 };
             top.BeginUpdate();
             top.Root.DefaultLayoutType = LayoutType.Horizontal;
@@ -231,6 +234,7 @@ namespace DevExpress.XtraGrid.Editors
             }
             top.EndUpdate();
             bottom.Controls.Add(add);
+            bottom.Controls.Add(clearValue);
             Controls.Add(grid);
             Controls.Add(top);
             Controls.Add(bottom);
@@ -240,6 +244,7 @@ namespace DevExpress.XtraGrid.Editors
             findBtn.Click += (_, _) => FlushFind();
             clearBtn.Click += (_, _) => { find.Text = ""; FlushFind(); };
             add.Click += (_, _) => edit.AddNew();
+            clearValue.Click += (_, _) => { edit.CancelPopup(); edit.EditValue = null; };
         }
 
         void FlushFind()
@@ -260,7 +265,10 @@ namespace DevExpress.XtraGrid.Editors
             view.RowClick += OnRowClick;
             view.KeyDown += OnKeyDown;
             view.Grid.KeyPress += OnChar;
-            bottom.Visible = edit.Properties.ShowAddNewButton;
+            var clear = edit.Properties is RepositoryItemSearchLookUpEdit { ShowClearButton: true };
+            add.Visible = edit.Properties.ShowAddNewButton;
+            clearValue.Visible = clear;
+            bottom.Visible = edit.Properties.ShowAddNewButton || clear;
             find.Text = text ?? "";
             view.ApplyFindFilter(find.Text);
             var h = edit.EditValue == null ? GridControl.InvalidRowHandle : view.LocateByValue(edit.Properties.ValueMember ?? "", edit.EditValue);
