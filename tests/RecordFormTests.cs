@@ -69,7 +69,7 @@ public class RecordFormTests
     }
 
     [Fact]
-    public void OptionalLookup_EmptiedFromItsDropDown_IsSavedNull()
+    public void Lookups_EmptiedFromTheirDropDown_SaveNullOrAreRefusedWhenRequired()
     {
         var lab = Seed.NewLaboratory();
         var id = Seed.Id(new FgisAddressModel { LaboratoryId = lab.Id, LaboratoryAddressId = lab.AddressId, Name = "Адрес ФГИС " + Seed.Next() });
@@ -88,6 +88,8 @@ public class RecordFormTests
         Assert.Empty(EmptyAndSave(address));
         using var db = new SqlConnection(Program.LocalSettings!.ConnectionString);
         Assert.Null(db.QuerySingle<int?>("SELECT LaboratoryAddressId FROM fgis_address WHERE Id = @id", new { id }));
+        // «Лаборатория» is required: emptied the same way, the save is refused with the program's own message.
+        Assert.Equal(["Ошибки ввода: Поле Лаборатория # является обязательным"], EmptyAndSave(layout.GetLookup<LaboratoryModel>(nameof(FgisAddressModel.LaboratoryId))!));
     }
 
     [Fact]

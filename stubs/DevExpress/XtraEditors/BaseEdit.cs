@@ -59,12 +59,15 @@ namespace DevExpress.XtraEditors
         };
 
         /// <summary>.NET's bindings convert a value to a nullable property's underlying type (a spin editor's
-        /// decimal to int?) and write an empty value as null there; Mono's cast fails and drops the value.</summary>
+        /// decimal to int?) and write an empty value as null there; Mono's cast fails and drops the value.
+        /// An emptied lookup gives a key that can't be null its default (0, no row), which the program's
+        /// required-field check refuses; the failed write would keep the old key behind the empty editor.</summary>
         static void ParseToNullable(object? sender, ConvertEventArgs e)
         {
             if (e.DesiredType == null) return;
             var t = Nullable.GetUnderlyingType(e.DesiredType);
             if (e.Value is DBNull && (t != null || !e.DesiredType.IsValueType)) e.Value = null;
+            else if (e.Value is DBNull && sender is Binding { Control: LookUpEditBase }) e.Value = Activator.CreateInstance(e.DesiredType);
             else if (t is { IsEnum: false } && e.Value is IConvertible and not string && !t.IsInstanceOfType(e.Value)) e.Value = Convert.ChangeType(e.Value, t);
         }
 
