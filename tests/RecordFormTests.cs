@@ -8,6 +8,7 @@ using DevExpress.XtraGrid.Editors;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraTab;
 using JalriTo;
+using JalriTo.Documents;
 using JalriTo.Fgis;
 using JalriTo.Laboratory;
 using JalriTo.Parameters;
@@ -42,6 +43,38 @@ public class RecordFormTests
             new BaseRecordFormOptions { InitialRecord = lab.AddressId })!;
         Assert.Empty(Ui.Run(() => { copy.Show(); return Task.Delay(1000); }, () => copy.Text.EndsWith("новая запись")));
         Assert.Equal(lab.Id, copy.Record!.LaboratoryId);
+    }
+
+    [Fact]
+    public void NewChecklist_OnTheUsersDefaultLane_TakesItsSignersFromTheStaffPlan()
+    {
+        var lab = Seed.NewLaboratory();
+        var signers = ((int?)Docs.Staff(lab, StaffPlanType.Руководитель, DateTime.Today), (int?)Docs.Staff(lab, StaffPlanType.Эксперт, DateTime.Today));
+        // The lane set in «Настройки → Значения по умолчанию» (the user's one row, put back after).
+        var defaults = UiExts.GetCrudService<UsersDefaultValueModel>();
+        var mine = defaults.GetListAsync("x.UserId = @Id", new { Program.CurrentUser!.Id }).GetAwaiter().GetResult().FirstOrDefault() ?? new UsersDefaultValueModel();
+        var before = mine.Id > 0 ? mine.LaboratoryLaneId : -1;
+        mine.LaboratoryLaneId = lab.LaneId;
+        if (mine.Id > 0) defaults.UpdateAsync(mine).GetAwaiter().GetResult(); else Seed.Id(mine);
+        try
+        {
+            // As the checklists' list opens «Добавить».
+            using var form = UiExts.GetRecordForm<DocChecklistModel>(null, UiExts.GetCrudService<DocChecklistModel>(), new BaseRecordFormOptions())!;
+            Assert.Empty(Ui.Run(() => { form.Show(); return Task.CompletedTask; }, () => form.Record!.ExpertId != null));
+            Assert.Equal((lab.LaneId, signers), (form.Record!.LaboratoryLaneId, (form.Record.BossId, form.Record.ExpertId)));
+            // Filled with the defaults, the untouched card closes without asking to save.
+            Assert.Empty(Ui.Run(() => { form.Close(); return Task.CompletedTask; }, () => form.IsDisposed));
+        }
+        finally
+        {
+            if (before == -1) defaults.DeleteAsync(mine.Id).GetAwaiter().GetResult();
+            else
+            {
+                mine = Seed.Get<UsersDefaultValueModel>(mine.Id);
+                mine.LaboratoryLaneId = before;
+                defaults.UpdateAsync(mine).GetAwaiter().GetResult();
+            }
+        }
     }
 
     [Fact]

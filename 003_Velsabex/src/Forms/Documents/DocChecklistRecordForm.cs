@@ -273,6 +273,13 @@ public class DocChecklistRecordForm : BaseRecordForm<DocChecklistModel>
         DataLayout.GetLookup<LaboratoryLaneModel>("LaboratoryLaneId").EditValueChanged += async (_, _) => await FillStaffFromPlanAsync();
         if (DataLayout.GetControlByFieldName("Dated") is BaseEdit datedEdit)
             datedEdit.EditValueChanged += async (_, _) => await FillStaffFromPlanAsync();
+        // A new record's defaulted lane and date are set before these handlers, so its staff is
+        // filled here, as part of loading that leaves the card unchanged; a copy keeps its source's.
+        if (Record is { Id: <= 0 } && Options.InitialRecord is null)
+        {
+            await FillStaffFromPlanAsync();
+            HasRecordChanged = false;
+        }
 
         // Vin: запрет вставки из буфера обмена, если она не разрешена в настройках.
         if (!(await new SysOptionsCrudService().GetCurrentAsync()).VinClipboard && DataLayout.GetControlByFieldName("Vin") is TextEdit vinEdit)

@@ -32,8 +32,8 @@ public class FgisAddressRecordForm : BaseRecordForm<FgisAddressModel>
 
         // With no laboratory known, a condition that is always false keeps the address list empty.
         addressCtrl.Options.QueryConditions = " 1=0 ";
-        // Existing records start with addresses limited to their saved laboratory.
-        if (Record is { Id: > 0 })
+        // A record that holds a laboratory, saved or defaulted, starts with addresses limited to it.
+        if (Record is { LaboratoryId: > 0 })
         {
             addressCtrl.Options.QueryConditions = " LaboratoryId = @LaboratoryId ";
             addressCtrl.Options.QueryParameters.AddOrUpdate(nameof(FgisAddressModel.LaboratoryId),

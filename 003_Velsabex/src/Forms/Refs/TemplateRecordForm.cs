@@ -66,10 +66,10 @@ namespace Velsabex.Forms.Refs
             ctrl.Options.LoadDataOnPopup = true;
             addressCtrl.Options.LoadDataOnPopup = true;
 
-            // Until a saved record supplies a laboratory, the address lookup gets a condition that
-            // is always false, so no addresses are offered before a laboratory is chosen.
+            // Until the record holds a laboratory (saved or defaulted), the address lookup gets a
+            // condition that is always false, so no addresses are offered before one is chosen.
             addressCtrl.Options.QueryConditions = " 1=0 ";
-            if (Record is { Id: > 0 })
+            if (Record is { LaboratoryId: > 0 })
             {
                 addressCtrl.Options.QueryConditions = " LaboratoryId = @LaboratoryId ";
                 addressCtrl.Options.QueryParameters.AddOrUpdate("LaboratoryId", Record.LaboratoryId);
