@@ -291,22 +291,24 @@ public class DocumentJobsTests
     [Fact]
     public void ProcessWindow_ShowsEveryLineOfARowsMessage()
     {
+        // A line longer than the column wraps, and the row grows to all its lines.
+        var message = string.Concat(Enumerable.Repeat("Оборудование протокола и «ФГИС Оборудование» — не один к одному ", 4)) + "\nнет записи ФГИС — «Шумомер»";
         using var form = new Velsabex.Forms.Utils.ProcessForm<string>(new() { ["Заявка 1"] = ToDoActionEnum.ВыгрузитьВоФгис, ["Заявка 2"] = ToDoActionEnum.ВыгрузитьВоФгис },
             typeof(ParametersValuesService), readOnly: false);
         form.ToDoAction += (item, _, _, row) =>
         {
-            row.ErrorMessage = item.Key == "Заявка 1" ? "Не хватает:\nсотрудника\nоборудования" : "Готово";
+            row.ErrorMessage = item.Key == "Заявка 1" ? message : "Готово";
             return Task.CompletedTask;
         };
         var view = (DevExpress.XtraGrid.Views.Grid.GridView)Ui.Member(form, "_view")!;
         Assert.Empty(Ui.Run(() => { form.Show(); return Task.CompletedTask; }, () => !(bool)Ui.Member(form, "_running")! && view.GetRowCellValue(1, "ErrorMessage") is "Готово"));
         var grid = view.GridControl!.Controls.OfType<System.Windows.Forms.DataGridView>().Single();
-        Assert.True(grid.Rows[0].Height >= 2 * grid.Rows[1].Height, $"{grid.Rows[0].Height} / {grid.Rows[1].Height}");
+        Assert.True(grid.Rows[0].Height >= 4 * grid.Rows[1].Height, $"{grid.Rows[0].Height} / {grid.Rows[1].Height}");
         // The user opens the cell to select and copy the message: its editor keeps the lines.
         grid.CurrentCell = grid.Rows[0].Cells.Cast<System.Windows.Forms.DataGridViewCell>().Single(c => c.OwningColumn.HeaderText == "Сообщение");
         grid.BeginEdit(false);
         Assert.Empty(Ui.Run(() => Task.CompletedTask, () => grid.Controls.OfType<DevExpress.XtraEditors.MemoEdit>().Any()));
-        Assert.Equal("Не хватает:\nсотрудника\nоборудования", grid.Controls.OfType<DevExpress.XtraEditors.MemoEdit>().Single().Text);
+        Assert.Equal(message, grid.Controls.OfType<DevExpress.XtraEditors.MemoEdit>().Single().Text);
     }
 
     [Fact]

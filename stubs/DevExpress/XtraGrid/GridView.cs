@@ -111,6 +111,40 @@ namespace DevExpress.XtraGrid.Views.Grid
             EditMode = DataGridViewEditMode.EditOnKeystrokeOrF2;
         }
 
+        /// <summary>Rows as tall as their wrapped texts (RowAutoHeight): Mono's DataGridView neither wraps a text
+        /// cell's words nor sizes a row to them, so both are done here.</summary>
+        internal bool FitRowHeights;
+
+        const TextFormatFlags Wrapped = TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl;
+
+        internal void FitRows()
+        {
+            foreach (DataGridViewRow row in Rows)
+            {
+                var height = RowTemplate.Height;
+                foreach (DataGridViewCell c in row.Cells)
+                    if (c.Visible && c.InheritedStyle.WrapMode == DataGridViewTriState.True && c.FormattedValue is string { Length: > 0 } s)
+                        height = Math.Max(height, TextRenderer.MeasureText(s, c.InheritedStyle.Font, new Size(c.OwningColumn.Width - 6, 0), Wrapped).Height + 6);
+                row.Height = height;
+            }
+        }
+
+        protected override void OnColumnWidthChanged(DataGridViewColumnEventArgs e)
+        {
+            base.OnColumnWidthChanged(e);
+            if (FitRowHeights) FitRows();
+        }
+
+        protected override void OnCellPainting(DataGridViewCellPaintingEventArgs e)
+        {
+            base.OnCellPainting(e);
+            if (e.Handled || e.RowIndex < 0 || e.ColumnIndex < 0 || e.CellStyle.WrapMode != DataGridViewTriState.True || e.FormattedValue is not string s || Columns[e.ColumnIndex] is not DataGridViewTextBoxColumn) return;
+            var selected = (e.State & DataGridViewElementStates.Selected) != 0;
+            e.Paint(e.ClipBounds, DataGridViewPaintParts.All & ~DataGridViewPaintParts.ContentForeground);
+            TextRenderer.DrawText(e.Graphics, s, e.CellStyle.Font, Rectangle.Inflate(e.CellBounds, -3, -3), selected ? e.CellStyle.SelectionForeColor : e.CellStyle.ForeColor, Wrapped);
+            e.Handled = true;
+        }
+
         protected override bool ProcessDialogKey(Keys keyData)
         {
             if (EditorKey?.Invoke(keyData) == true) return true;
@@ -644,9 +678,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 PushFocus();
                 if (grid.MultiSelect) { grid.ClearSelection(); foreach (var h in GetSelectedRows()) grid.Rows[h].Selected = true; }
                 grid.Invalidate();
-                // A grown or shrunk text keeps its row fitted: Mono's DataGridView fits a row only when it is added,
-                // and its «displayed rows» modes fit none.
-                if (OptionsView.RowAutoHeight) grid.AutoResizeRows(DataGridViewAutoSizeRowsMode.AllCellsExceptHeaders);
+                if (grid.FitRowHeights) grid.FitRows();
             }
             finally { inner--; }
             UpdateFooter();
@@ -749,7 +781,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 grid.SetColumnOrder(order);
                 grid.AutoSizeColumnsMode = auto ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None;
                 grid.ScrollBars = auto ? ScrollBars.Vertical : ScrollBars.Both;
-                grid.AutoSizeRowsMode = OptionsView.RowAutoHeight ? DataGridViewAutoSizeRowsMode.DisplayedCellsExceptHeaders : DataGridViewAutoSizeRowsMode.None;
+                grid.FitRowHeights = OptionsView.RowAutoHeight;
                 grid.RowHeadersVisible = OptionsView.ShowIndicator;
                 var multi = OptionsSelection.MultiSelect && OptionsSelection.MultiSelectMode != GridMultiSelectMode.CheckBoxRowSelect;
                 var editable = OptionsBehavior.Editable && !OptionsBehavior.ReadOnly;
