@@ -12,6 +12,7 @@ using JalriTo.Documents;
 using JalriTo.Fgis;
 using JalriTo.Laboratory;
 using JalriTo.Parameters;
+using JalriTo.Vehicle;
 using Velsabex.Controls;
 using Velsabex.Forms;
 using Velsabex.Forms.Fgis;
@@ -75,6 +76,20 @@ public class RecordFormTests
                 defaults.UpdateAsync(mine).GetAwaiter().GetResult();
             }
         }
+    }
+
+    [Fact]
+    public void NewChecklist_FramePickedFirst_FillsBrandModelAndEngineAndKeepsTheFrame()
+    {
+        var frame = Seed.Frame();
+        // As the checklists' list opens «Добавить»; the user picks «Кузов» from the full list first.
+        using var form = UiExts.GetRecordForm<DocChecklistModel>(null, UiExts.GetCrudService<DocChecklistModel>(), new BaseRecordFormOptions())!;
+        var frames = ((DataLayoutControl)Ui.Member(form, "DataLayout")!).GetLookup<VehicleFrameModel>(nameof(DocChecklistModel.FrameId))!;
+        Assert.Empty(Ui.Run(() => { form.Show(); return Task.Delay(1000); }, () => form.Text.EndsWith("новая запись") && frames.IsDataLoaded));
+        Assert.Empty(Ui.Run(() => { frames.EditValue = frame.Id; return Task.Delay(1000); }));
+        var record = form.Record!;
+        Assert.Equal((Seed.Get<VehicleModelModel>(frame.ModelId).BrandId, frame.ModelId, (int?)frame.Id, (int?)frame.EngineId),
+            (record.BrandId, record.ModelId, record.FrameId, record.EngineId));
     }
 
     [Fact]

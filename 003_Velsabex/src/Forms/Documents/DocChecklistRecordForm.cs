@@ -311,9 +311,13 @@ public class DocChecklistRecordForm : BaseRecordForm<DocChecklistModel>
             modelCtrl.Options.QueryConditions = " BrandId = @BrandId ";
             modelCtrl.Options.QueryParameters.AddOrUpdate("BrandId", brand.EditValue);
             await modelCtrl.LoadDataAsync();
-            frameCtrl.ClearData(true);
+            // A model of this brand (as the one a frame picked first fills in) keeps its frame and engine.
+            var keepFrame = modelCtrl.GetSelectedDataRow() != null;
+            if (!keepFrame)
+                frameCtrl.ClearData(true);
             SetFrameFilter(frameCtrl, brand.EditValue as int?, null);
-            engineCtrl.ClearData(true);
+            if (!keepFrame)
+                engineCtrl.ClearData(true);
             SetEngineFilter(engineCtrl, brand.EditValue as int?);
             await engineCtrl.LoadDataAsync();
         }
