@@ -132,7 +132,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         protected override void OnColumnWidthChanged(DataGridViewColumnEventArgs e)
         {
             base.OnColumnWidthChanged(e);
-            if (FitRowHeights) FitRows();
+            if (FitRowHeights && e.Column.DefaultCellStyle.WrapMode == DataGridViewTriState.True) FitRows();
         }
 
         protected override void OnCellPainting(DataGridViewCellPaintingEventArgs e)
