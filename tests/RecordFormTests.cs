@@ -197,4 +197,57 @@ public class RecordFormTests
             main.Scheduler?.Shutdown().GetAwaiter().GetResult();
         }
     }
+
+    [Fact]
+    public void AddedCard_SavedTwice_LeavesItsListRowCurrentForTheNextEdit()
+    {
+        using var main = new MainForm();
+        Program.MainForm = main;
+        // «Добавить» (a detail list's «Создать»), «Сохранить» twice, «Закрыть»; then «Изменить» on the
+        // row, a field changed, «Сохранить»: saved, not refused as changed by someone else.
+        void SaveTwiceThenEdit<T>(GridView grid, Action add, Action edit, Action<T> fill, string field) where T : BaseModel
+        {
+            ABaseRecordForm<T>? Card() => main.MdiChildren.OfType<ABaseRecordForm<T>>().SingleOrDefault();
+            Task Save() => (Task)Ui.Member(Card()!, "SaveAsync")!;
+            Assert.Empty(Ui.Run(() => { add(); return Task.CompletedTask; }, () => Card()?.Text.EndsWith("новая запись") == true));
+            fill(Card()!.Record!);
+            // The list shows the new row once it is saved.
+            Assert.Empty(Ui.Run(Save, () => grid.LocateByValue("Id", Card()!.Record!.Id) >= 0));
+            var id = Card()!.Record!.Id;
+            // Saved again, its row takes the saved values and version.
+            Card()!.Record!.SetValue(field, "второе сохранение");
+            Assert.Empty(Ui.Run(Save, () => (grid.GetRow(grid.LocateByValue("Id", id)) as T)?.GetValue(field) is "второе сохранение"));
+            Assert.Empty(Ui.Run(() => { Card()!.Close(); return Task.CompletedTask; }, () => Card() == null));
+            grid.FocusedRowHandle = grid.LocateByValue("Id", id);
+            Assert.Empty(Ui.Run(() => { edit(); return Task.CompletedTask; }, () => Card()?.Record?.Id == id));
+            Card()!.Record!.SetValue(field, "после «Изменить»");
+            Assert.Empty(Ui.Run(Save, answer: DialogResult.OK));
+            Assert.Equal("после «Изменить»", Seed.Get<T>(id).GetValue(field));
+        }
+        try
+        {
+            // Справочники → Контрагенты: the list and its cards are tabs of the main window.
+            Assert.Empty(Ui.Run(() => { main.Show(); return Task.CompletedTask; }));
+            ((BarManager)Ui.Member(main, "BarMng")!).Items.Cast<BarItem>().Single(i => i.Caption == "Контрагенты").PerformClick();
+            var list = main.MdiChildren.OfType<BaseListForm<CustomerModel>>().Single();
+            SaveTwiceThenEdit<CustomerModel>((GridView)Ui.Member(list, "GridVw")!, () => Ui.Member(list, "AddBtnOnItemClick", null!, null!),
+                () => Ui.Member(list, "EditBtnOnItemClick", null!, null!), c => (c.Name, c.BossBasis) = ("ООО Повтор " + Seed.Next(), "Устава"), nameof(CustomerModel.Phone));
+
+            // A laboratory's card, its «Адреса» list.
+            var lab = Seed.NewLaboratory();
+            var card = UiExts.GetRecordForm<LaboratoryModel>(null, UiExts.GetCrudService<LaboratoryModel>(), Seed.Get<LaboratoryModel>(lab.Id), new BaseRecordFormOptions())!;
+            DetailListControl<LaboratoryAddressModel>? Addresses() => ((IEnumerable<object>)Ui.Member(card, "RecordAdds")!).OfType<DetailListControl<LaboratoryAddressModel>>().SingleOrDefault();
+            Assert.Empty(Ui.Run(() => { Ui.Member(main, "OpenForm", card, "card", false, null!); return Task.CompletedTask; },
+                () => Addresses() is { } detail && ((GridView)Ui.Member(detail, "GridVw")!).RowCount == 1));
+            var addresses = Addresses()!;
+            var grid = (GridView)Ui.Member(addresses, "GridVw")!;
+            SaveTwiceThenEdit<LaboratoryAddressModel>(grid, () => Ui.Member(addresses, "CreateBtn_Click", null!, null!),
+                () => Ui.Member(addresses, "KeyEnterAction"), a => (a.Name, a.Address1) = ("Адрес " + Seed.Next(), "Тула"), nameof(LaboratoryAddressModel.Address1));
+        }
+        finally
+        {
+            Program.MainForm = null;
+            main.Scheduler?.Shutdown().GetAwaiter().GetResult();
+        }
+    }
 }

@@ -180,20 +180,20 @@ namespace Velsabex.Controls
 
     protected virtual async Task ItemAddedAsync(int recordId)
     {
-      var handle = GridVw.LocateByValue("Id", recordId);
-      // If the record is already in the list, it is neither fetched again nor focused.
-      if (handle != int.MinValue)
-        return;
-
       var newRecord = await Options.CrudService.GetAsync(recordId);
       if (newRecord == null)
         return;
 
       // The new row is added through the BindingSource, so the grid sees it at once; the grid's
-      // sort decides where it shows, and it is looked up again to focus it.
-      BindingSource.Add(newRecord);
+      // sort decides where it shows, and it is looked up again to focus it. A record already in
+      // the list (its card saved again) takes the place of its row, with its new version.
+      var record = GetRecordById(recordId);
+      if (record != null)
+        BindingSource[BindingSource.IndexOf(record)] = newRecord;
+      else
+        BindingSource.Add(newRecord);
 
-      handle = GridVw.LocateByValue("Id", recordId);
+      var handle = GridVw.LocateByValue("Id", recordId);
       if (handle != int.MinValue)
         GridVw.FocusedRowHandle = handle;
     }

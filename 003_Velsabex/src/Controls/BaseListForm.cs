@@ -683,21 +683,22 @@ public class BaseListForm<T> : XtraForm where T : BaseModel
 
     protected virtual async Task ItemAddedAsync(int recordId)
     {
-        // int.MinValue is what LocateByValue gives when no row matches; an Id already in the grid
-        // is left as it is, so a repeated save event adds no duplicate.
-        var locatedRowHandle = GridVw.LocateByValue("Id", recordId);
-        if (locatedRowHandle != int.MinValue)
-            return;
-
         var data = await Options.CrudService.GetAsync(recordId);
 
         if (data == null)
             return;
 
-        BindingSource.Add(data);
+        // An Id already in the grid (the card saved again) has its row take the record read
+        // again, with its new version, so a repeated save event adds no duplicate.
+        var row = GetRecordById(recordId);
+        if (row != null)
+            BindingSource[BindingSource.IndexOf(row)] = data;
+        else
+            BindingSource.Add(data);
 
         // можно перейти на новую запись, но без перезагрузки данных
-        locatedRowHandle = GridVw.LocateByValue("Id", recordId);
+        // int.MinValue is what LocateByValue gives when no row matches.
+        var locatedRowHandle = GridVw.LocateByValue("Id", recordId);
         if (locatedRowHandle != int.MinValue)
             GridVw.FocusedRowHandle = locatedRowHandle;
     }
