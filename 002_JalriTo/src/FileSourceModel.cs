@@ -55,7 +55,7 @@ namespace JalriTo
 		/// Идентификатор файла
 		/// </summary>
 		[Display(Name = "Файл #")]
-		[Source(typeof(FileModel), nameof(FileModel.Id), "Name")]
+		[Source(typeof(FileModel), nameof(FileModel.Id), nameof(FileModel.Filename))]
 		[Required]
 		public int FileId
 		{
