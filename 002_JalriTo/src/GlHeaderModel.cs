@@ -26,7 +26,7 @@ namespace JalriTo
 			{
 				if (string.Equals(_sourceName, value)) return;
 				_sourceName = value;
-				OnPropertyChanged(x => x.SourceName);
+				OnPropertyChanged(nameof(SourceName));
 			}
 		}
 
@@ -42,7 +42,7 @@ namespace JalriTo
 			{
 				if (_sourceId == value) return;
 				_sourceId = value;
-				OnPropertyChanged(x => x.SourceId);
+				OnPropertyChanged(nameof(SourceId));
 			}
 		}
 	}
