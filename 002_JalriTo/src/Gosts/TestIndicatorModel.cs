@@ -85,7 +85,7 @@ namespace JalriTo.Gosts
         [ReadOnly(true)]
         [PropertyInvisible(true)]
         [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
-        [RefSource("ConclusionId", "Name")]
+        [RefSource("ConclusionId", "Text")]
         public string ConclusionName
         {
             get => _conclusionName;
