@@ -740,6 +740,9 @@ public class BaseListForm<T> : XtraForm where T : BaseModel
         }
         else
         {
+            if (recordForm == null)
+                return;
+
             // A fresh Guid in the key lets several add forms be open at once, while edit, copy and
             // view keys use the record Id.
             Program.MainForm.OpenForm(recordForm, $"{recordForm.GetType().Name}_{typeof(T).Name}_{Guid.NewGuid()}");
@@ -916,8 +919,10 @@ public class BaseListForm<T> : XtraForm where T : BaseModel
             recordForm.DocumentRollbacked += FormOnDocumentCommitedRollbacked;
         }
         
-        // recordForm is dereferenced here even though the lines around it test it for null, so a
-        // null form fails at this point.
+        // Without a resolved record form there is nothing to show.
+        if (recordForm == null)
+            return;
+
         recordForm.Options.Editable = false;
 
         if (Options.ShowRecordFormAsDialog)
