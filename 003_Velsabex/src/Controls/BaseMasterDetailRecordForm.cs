@@ -146,7 +146,7 @@ namespace Velsabex.Controls
             // rest of the height; for example, a last item at Y 200 with height 24 gives 244.
             var lastField = DataLayout.Items.LastOrDefault();
             if (lastField != null)
-                DataLayout.Height = lastField.Y + lastField.MaxSize.Height + 20;
+                DataLayout.Height = lastField.Y + lastField.Height + 20;
 
             // Docking the fields to the top and the tabs to fill, then bringing the tabs to the
             // front, makes the fields keep their height and the tabs take what is left.
