@@ -206,7 +206,7 @@ public class BaseSearchLookUpEdit<T> : SearchLookUpEdit, IAsyncLoadControl where
     {
         try
         {
-            int itemIndex = BindingSource.Find(nameof(BaseModel.Id), id);
+            int itemIndex = BindingSource.List.Cast<T>().ToList().FindIndex(x => x.Id == id);
             if (itemIndex < 0) return;
 
             BeginUpdate();
@@ -340,7 +340,8 @@ public class BaseSearchLookUpEdit<T> : SearchLookUpEdit, IAsyncLoadControl where
         var form = Options.ViewForm != null
             ? UiExts.GetRecordForm<T>(Options.ViewForm, Options.CrudService, id, formOptions)
             : UiExts.GetRecordForm<T>(Options.EditForm, Options.CrudService, id, formOptions);
-        // GetRecordForm can return null when no form type fits; this line then throws.
+        // GetRecordForm can return null when no form type fits; nothing is opened then.
+        if (form == null) return;
         form.Options.Editable = Options.Editable;
 
         if (Options.ShowRecordFormAsDialog)
