@@ -582,9 +582,21 @@ public class FileGridControl : XtraUserControl
         GridVw.ShowLoadingPanel();
 
         await using var connection = new SqlConnection(Program.LocalSettings.ConnectionString);
-        await connection.OpenAsync();
+        DbTransaction trn;
+        try
+        {
+            await connection.OpenAsync();
+            trn = await connection.BeginTransactionAsync();
+        }
+        catch (Exception ex)
+        {
+            GridVw.HideLoadingPanel();
+            Program.Log.Error(ex);
+            XtraMessageBox.Show(ex.Message, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return;
+        }
 
-        await using var trn = await connection.BeginTransactionAsync();
+        await using var trnScope = trn;
 
         try
         {
@@ -603,6 +615,9 @@ public class FileGridControl : XtraUserControl
                     Type = _defaultFileType
                 };
 
+                if (newFile.MimeType == "application/x-director")
+                    newFile.Type = FileType.Decibelmeter;
+
                 // Insert comes first because the storage path is derived from the new id, read
                 // inside the same transaction.
                 newFile.Id = await _crud.InsertAsync(newFile, trn);
@@ -610,9 +625,6 @@ public class FileGridControl : XtraUserControl
                 var storageFilename = await _crud.GetStorageFilePathAsync(newFile.Id, trn);
                 // Previews are built from the source file on disk, not from the stored copy.
                 await CreatePreviewsAsync(filename, newFile.MimeType, storageFilename);
-
-                if (newFile.MimeType == "application/x-director")
-                    newFile.Type = FileType.Decibelmeter;
 
                 newFiles.Add(newFile);
 
@@ -997,8 +1009,16 @@ public class FileGridControl : XtraUserControl
             // leaves the stored thumbnail free, so rotation and replacement can overwrite or
             // delete it.
             var tF = Path.GetTempFileName();
-            File.Copy(filename, tF, true);
-            e.Value = Image.FromFile(tF);
+            try
+            {
+                File.Copy(filename, tF, true);
+                using var img = Image.FromFile(tF);
+                e.Value = new Bitmap(img);
+            }
+            finally
+            {
+                File.Delete(tF);
+            }
         }
         catch (Exception exc)
         {
