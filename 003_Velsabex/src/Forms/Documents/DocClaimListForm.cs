@@ -749,9 +749,8 @@ public class DocClaimListForm : BaseListForm<DocClaimModel>
 
                 var parametersCrud = UiExts.GetEntityService<DocClaimParameterModel>();
                 var existsParameters = await parametersCrud.GetListAsync(" MasterId=@Id ", payload.Key, trn);
-                // Stored rows of deterministically calculated parameters are deleted first. A
-                // frozen row whose parameter matches one of them may still be matched below by
-                // ParameterId against this already-loaded list, with an Id that was just deleted.
+                // Stored rows of deterministically calculated parameters are deleted first. Those
+                // deleted rows are not matched below, so such parameters are inserted anew.
                 foreach (var ro in existsParameters
                              .Where(w => parametersValuesService.IsDeterministicCalc(w.ParameterId)))
                 {
@@ -762,7 +761,7 @@ public class DocClaimListForm : BaseListForm<DocClaimModel>
                     // An existing row with the same ParameterId is reused, which keeps its Id and
                     // makes this an update. Otherwise a new model with Id <= 0 is inserted.
                     var parameter = existsParameters
-                                        .FirstOrDefault(f => f.ParameterId == row.ParameterId) ?? new();
+                                        .FirstOrDefault(f => f.ParameterId == row.ParameterId && !parametersValuesService.IsDeterministicCalc(f.ParameterId)) ?? new();
                     parameter.ParameterId = row.ParameterId;
                     parameter.ParameterName = row.ParameterName;
                     parameter.ParameterType = row.ParameterType;
