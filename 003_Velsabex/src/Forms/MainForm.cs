@@ -540,7 +540,7 @@ public partial class MainForm : XtraForm
                 var hashIndex = pathParts[i].IndexOf('#');
                 if (hashIndex >= 0)
                 {
-                    menuName = pathParts[i].Substring(0, hashIndex);
+                    menuName = pathParts[i].Substring(0, hashIndex).TrimEnd();
                 }
                 
                 BarSubItem existSubMenu = null;
