@@ -168,10 +168,17 @@ public class RecordFormTests
         // As the parameters' list opens «Добавить».
         using var form = UiExts.GetRecordForm<ParameterModel>(null, UiExts.GetCrudService<ParameterModel>(), new BaseRecordFormOptions())!;
         Assert.Empty(Ui.Run(() => { form.Show(); return Task.CompletedTask; }, () => form.Text.EndsWith("новая запись")));
-        var type = (ImageComboBoxEdit)((DataLayoutControl)Ui.Member(form, "DataLayout")!).GetControlByFieldName(nameof(ParameterModel.Type))!;
+        var layout = (DataLayoutControl)Ui.Member(form, "DataLayout")!;
+        var type = (ImageComboBoxEdit)layout.GetControlByFieldName(nameof(ParameterModel.Type))!;
         Assert.All(type.Properties.Items, i => Assert.Matches("^[А-Яа-яЁё0-9 ]+$", i.Description));
         foreach (var item in type.Properties.Items)
             type.EditValue = item.Value;
+        // The card follows the chosen type: a number has a range, a text has none.
+        var rangeFrom = layout.GetControlByFieldName(nameof(ParameterModel.RangeFrom))!;
+        type.EditValue = ParameterType.Text;
+        Assert.False(rangeFrom.Enabled);
+        type.EditValue = ParameterType.Decimal;
+        Assert.True(rangeFrom.Enabled);
     }
 
     [Fact]

@@ -95,7 +95,7 @@ public class ParameterRecordForm : BaseMasterDetailRecordForm<ParameterModel>
                 EnableControls(source, null);
             }
 
-            sourceCmbBx.EditValueChanged += (sender, args) =>
+            sourceCmbBx.EditValueChanging += (sender, args) =>
             {
                 // Only ChangingEventArgs carry NewValue; other argument types are ignored.
                 if (args is not ChangingEventArgs newArgs)
@@ -120,7 +120,7 @@ public class ParameterRecordForm : BaseMasterDetailRecordForm<ParameterModel>
                 EnableControls(null, type);
             }
 
-            typeCmbBx.EditValueChanged += (sender, args) =>
+            typeCmbBx.EditValueChanging += (sender, args) =>
             {
                 if (args is not ChangingEventArgs newArgs)
                     return;
