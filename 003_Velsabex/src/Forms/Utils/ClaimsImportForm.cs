@@ -1616,7 +1616,7 @@ public class ClaimsImportForm : XtraForm
                     // the name still looks compound: it contains a comma or a line break, or it
                     // has more than three spaces. "Иванов Иван Иванович" has two spaces and is
                     // kept; "Иванов Иван Иванович паспорт 4510" has four and is re-parsed.
-                    if (clientInfo.Name.Contains(",") || clientInfo.Name.Contains("\n") ||
+                    if (clientInfo.Name?.Contains(",") == true || clientInfo.Name?.Contains("\n") == true ||
                         CountChar(clientInfo.Name, " ") > 3)
                     {
                         clientInfo = GetClientInfo(payload);
