@@ -146,8 +146,14 @@ namespace Velsabex.Forms
 
     private async void FramesListOnOnFocusedRecordChanged(VehicleFrameModel newrecord)
     {
-      // On a null focus the dependent list keeps its previous filter and defaults.
-      if (newrecord == null) return;
+      // On a null focus the dependent list is emptied and its default is removed.
+      if (newrecord == null)
+      {
+        _testHistoryList.Options.RecordDefaultValues.Remove("FrameId");
+        _testHistoryList.SetConditions(" 1 = 0", newrecord);
+        await _testHistoryList.LoadDataAsync();
+        return;
+      }
       _testHistoryList.SetConditions(" FrameId = @Id", newrecord);
       await _testHistoryList.LoadDataAsync();
       // New history rows get the FrameId of the focused frame. The value is set only once the load
@@ -157,7 +163,13 @@ namespace Velsabex.Forms
 
     private async void ModelsListOnOnFocusedRecordChanged(VehicleModelModel newrecord)
     {
-      if (newrecord == null) return;
+      if (newrecord == null)
+      {
+        _framesList.Options.RecordDefaultValues.Remove("ModelId");
+        _framesList.SetConditions(" 1 = 0", newrecord);
+        await _framesList.LoadDataAsync();
+        return;
+      }
       _framesList.SetConditions(" ModelId = @Id", newrecord);
       await _framesList.LoadDataAsync();
       _framesList.Options.RecordDefaultValues["ModelId"] = newrecord.Id;
