@@ -13,6 +13,5 @@ public enum ParameterResultMessageType
     Information = Сообщение,
     Notice = Сообщение,
     Warning = Предупреждение,
-    Error = Ошибка,
-    E = Ошибка
+    Error = Ошибка
 }

@@ -94,7 +94,7 @@ public class DocClaimReport : IDocClaimReport
 
         // Any error-level message aborts the report, and all such messages are joined into one
         // exception text.
-        var errors = parameters.Messages.Where(w => w.MessageType == ParameterResultMessageType.E)
+        var errors = parameters.Messages.Where(w => w.MessageType == ParameterResultMessageType.Error)
                                .Select(s => s.Message).ToList();
 
         if (errors.Any())
