@@ -94,7 +94,7 @@ public class DocBlanksDisposeService : BaseDocCrudService<DocBlankDisposeModel>
         }
 
         // One disposed row per matching blank, linked by blank Id; a number listed twice in the
-        // document yields two rows here because this select has no distinct.
+        // document still yields one row here because this select is distinct.
         await transaction.Connection.ExecuteAsync($@"INSERT INTO {blanksDisposedTable} (Created,
                                                     CreatedBy,
                                                     OptimisticLockField,
@@ -103,7 +103,7 @@ public class DocBlanksDisposeService : BaseDocCrudService<DocBlankDisposeModel>
                                                     Reason,
                                                     ReasonText,
                                                     GlHeaderId)
-                       SELECT getdate (),
+                       SELECT DISTINCT getdate (),
                               suser_sname (),
                               NULL,
                               a.Dated,
