@@ -33,11 +33,14 @@ public class UsersCrudService : BaseCrudService<UserModel>
         }
         try
         {
-            // The procedure's return value is ignored on insert, unlike the check on password
-            // change.
-            await db.ExecuteProcedureWithRetValAsync<int>("dbo.user_add",
+            // The procedure's return value is checked on insert, as on password change.
+            var ret = await db.ExecuteProcedureWithRetValAsync<int>("dbo.user_add",
                 new { login = payload.Login!, password = payload.Password! },
                 transaction);
+            if (ret != 1)
+            {
+                throw new Exception("Не удалось создать пользователя - обратитесь к администратору");
+            }
 
             return await base.InsertAsync(payload, transaction);
         }
