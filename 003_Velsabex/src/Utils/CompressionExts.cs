@@ -44,6 +44,8 @@ public static class CompressionExts
                 if (!IsInsideFolder(extractPath, filePath))
                     throw new IOException($"Элемент архива '{entry.FullName}' указывает за пределы папки распаковки");
                 Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                if (string.IsNullOrEmpty(entry.Name))
+                    continue;
                 // Existing files are overwritten. If a later entry fails, the files already
                 // extracted remain on disk.
                 entry.ExtractToFile(filePath, true);
