@@ -102,13 +102,13 @@ public static class DbExts
     }
 
     /// <summary>
-    /// Opens its own connection, so a transaction passed in must belong to a connection with the
-    /// same connection string.
+    /// Runs on the connection of a transaction passed in, else opens its own connection.
     /// </summary>
     public static async Task<UserModel> GetUserByLogin(string login, IDbTransaction? transaction = null)
     {
         await using var db = new SqlConnection(Program.LocalSettings.ConnectionString);
-        return await db.QueryFirstOrDefaultAsync<UserModel>("select * from users where Login = @login", new
+        IDbConnection conn = transaction?.Connection ?? db;
+        return await conn.QueryFirstOrDefaultAsync<UserModel>("select * from users where Login = @login", new
         {
             login,
         }, transaction);
