@@ -14,14 +14,17 @@ public static class ExcelExts
         var res = new List<string>();
         var name = Path.GetFileNameWithoutExtension(excelFilename);
 
+        Microsoft.Office.Interop.Excel.ApplicationClass? excelApp = null;
+        Microsoft.Office.Interop.Excel.Workbook? workbook = null;
+
         try
         {
-            var excelApp = new Microsoft.Office.Interop.Excel.ApplicationClass
+            excelApp = new Microsoft.Office.Interop.Excel.ApplicationClass
             {
                 Visible = false,
                 DisplayAlerts = false
             };
-            var workbook = excelApp.Workbooks.Open(excelFilename, ReadOnly: true);
+            workbook = excelApp.Workbooks.Open(excelFilename, ReadOnly: true);
 
             // Full recalculation before export so the PDFs show current formula values rather than
             // cached ones.
@@ -70,6 +73,19 @@ public static class ExcelExts
         {
             Program.Log.Error(ex);
             throw;
+        }
+        finally
+        {
+            if (workbook != null)
+            {
+                workbook.Close();
+                Marshal.FinalReleaseComObject(workbook);
+            }
+            if (excelApp != null)
+            {
+                excelApp.Quit();
+                Marshal.FinalReleaseComObject(excelApp);
+            }
         }
     }
 
