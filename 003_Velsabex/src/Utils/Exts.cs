@@ -95,11 +95,12 @@ public static class Exts
     {
         if (list is null || data is null) return;
 
-        // BindingList is not thread-safe, so parallel Add calls can interleave; the final item
+        // BindingList is not thread-safe, so parallel Add calls are serialised by a lock; the final item
         // order also does not follow the source order.
         Parallel.ForEach(data, (t, _) =>
         {
-            list.Add(t);
+            lock (list)
+                list.Add(t);
         });
     }
 
@@ -457,8 +458,7 @@ public static class Exts
     public static int RandomDelta(int delta, int step)
     {
         // Builds the list of allowed values by stepping up from -delta. For delta 4 and step 2 it
-        // yields -2, 0, 2, 4, 6: the last value passes top by one step because the add follows the
-        // check.
+        // yields -4, -2, 0, 2, 4.
         if (delta == 0) return 0;
 
         // A step of zero would loop forever, so it falls back to the plain random range.
@@ -469,8 +469,8 @@ public static class Exts
         var bottom = -delta;
         while (top >= bottom)
         {
-            bottom += step;
             items.Add(bottom);
+            bottom += step;
         }
 
         var rnd = new Random();
