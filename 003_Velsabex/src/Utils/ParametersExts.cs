@@ -1204,6 +1204,7 @@ public static class ParametersExts
                         ParameterFraction = par.ParameterFraction,
                         ParameterComboValues = par.ParameterComboValues,
                         Value = par.Value,
+                        NotApplicable = par.NotApplicable,
                         Sort = par.Sort,
                         SourceType = par.SourceType,
                         OutputFormat = par.OutputFormat,
