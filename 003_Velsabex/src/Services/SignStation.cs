@@ -34,7 +34,7 @@ public static class SignStation
     /// <summary>Предупреждения об истекающих сертификатах и закрытых ключах, по которым подпись не закончена.</summary>
     /// <param name="now">Момент, от которого считается срок.</param>
     /// <param name="warnDays">Сколько дней до конца срока считается «скоро».</param>
-    public static List<(int JobId, string Text)> ExpiryWarnings(IEnumerable<PendingCertificate> rows, DateTime now, int warnDays)
+    public static List<(int DocClaimId, string Text)> ExpiryWarnings(IEnumerable<PendingCertificate> rows, DateTime now, int warnDays)
     {
         // Only rows whose certificate or key is about to run out are kept, and one warning is made
         // per job and serial number, so several steps signed with one certificate give one
@@ -56,8 +56,6 @@ public static class SignStation
                 var subject = a.DocumentType is { } dt
                     ? $"Документ «{dt.GetDisplayName()}» заявки «{a.DocClaimName}»"
                     : $"Дело «{a.DocClaimName}»";
-                // The tuple's first field is DocClaimId, not JobId, though the declared return
-                // name is JobId; callers get the claim id.
                 return (a.DocClaimId, Text: $"{subject} (задание #{a.JobId}): {(key ? "закрытый ключ" : "сертификат")} " +
                     $"{a.OwnerName} ({a.SerialNumber}) действует по {until:dd.MM.yyyy}, а подпись по нему не закончена — " +
                     $"шаг {steps}");
