@@ -53,7 +53,7 @@ public class UserJobsTests
     }
 
     [Fact]
-    public void I13_AUserOtherThanAdmin_GetsTheIdsOfWhatItSaves_AndNoSignersReadNoFgisRoles()
+    public void AUserOtherThanAdmin_GetsTheIdsOfWhatItSaves_AndNoSignersReadNoFgisRoles()
     {
         var lab = Seed.NewLaboratory();
         var parameter = Seed.Parameter(JalriTo.Parameters.ParameterType.Строка);
