@@ -140,7 +140,6 @@ namespace DevExpress.XtraEditors
                 Properties.RaiseEditValueChanging(this, args);
                 if (args.Cancel) { UpdateDisplay(); return; }
                 editValue = args.NewValue;
-                lastChange = args;
                 OnEditValueChanged();
             }
         }
@@ -152,13 +151,10 @@ namespace DevExpress.XtraEditors
             try { EditValue = value; } finally { inUpdate = false; }
         }
 
-        ChangingEventArgs? lastChange;
-
-        /// <summary>Raises EditValueChanged; its argument is a ChangingEventArgs with the old and new values.</summary>
         protected virtual void OnEditValueChanged()
         {
             if (!inUpdate) UpdateDisplay();
-            EditValueChanged?.Invoke(this, lastChange ?? new ChangingEventArgs(null, editValue));
+            EditValueChanged?.Invoke(this, EventArgs.Empty);
             Properties.RaiseEditValueChanged(this);
         }
 
