@@ -225,6 +225,12 @@ public class DocumentJobsTests
         disposals.CommitAsync(disposal).GetAwaiter().GetResult();
         var disposed = UiExts.GetCrudService<GlBlankDisposedModel>().GetListAsync("x.LaboratoryId = @Id", new { lab.Id }).GetAwaiter().GetResult().Single();
         Assert.Equal((1001L, BlankDisposedReason.Испорчен, "Порван"), (disposed.No, disposed.Reason, disposed.ReasonText));
+        // A number listed twice in a write-off is written off once.
+        var twice = Seed.Id(new DocBlankDisposeModel { LaboratoryId = lab.Id, BlankType = BlankType.Основные, Dated = DateTime.Today, Reason = BlankDisposedReason.Аннулирован });
+        Seed.Id(new DocBlankDisposeItemModel { MasterId = twice, Value = 1002 });
+        Seed.Id(new DocBlankDisposeItemModel { MasterId = twice, Value = 1002 });
+        disposals.CommitAsync(twice).GetAwaiter().GetResult();
+        Assert.Single(UiExts.GetCrudService<GlBlankDisposedModel>().GetListAsync("x.LaboratoryId = @Id AND x.[No] = 1002", new { lab.Id }).GetAwaiter().GetResult());
         Assert.Equal("Нельзя откатить документ. Существуют списанные бланки.", Assert.ThrowsAny<Exception>(() => incomes.RollbackAsync(income).GetAwaiter().GetResult()).Message);
     }
 
