@@ -1,6 +1,7 @@
 using JalriTo;
 using JalriTo.Blanks;
 using JalriTo.Documents;
+using JalriTo.Gosts;
 using JalriTo.Laboratory;
 using JalriTo.Mobile;
 using JalriTo.Parameters;
@@ -182,6 +183,22 @@ public class DocumentJobsTests
         Assert.Contains(result.Messages, m => m.Message.StartsWith("Нет проведённого документа изменения данных окружения"));
         Assert.Contains(result.Messages, m => m.Message == $"У оборудования «Весы» нет действующей поверки на {DateTime.Today:dd.MM.yyyy}");
         Assert.Equal("Весы", result.GaugesTable.Groups.Single().Rows.Single().Name);
+
+        // «Перезаполнить» twice: a test result of a formula without jitter is stored anew each time.
+        var since = DateTime.Today.AddDays(-1);
+        var formula = Seed.Id(new ParameterModel { Name = "Формула", Tag = "f_" + Seed.Next(), Start = since, IsActive = true, Source = SourceType.RoslynCode, Type = ParameterType.Varchar, Expression = "return \"42\";" });
+        var gost = Seed.Id(new GostModel { Code = "ГОСТ " + Seed.Next(), Sort = 1, Start = since, IsActive = true });
+        var indicator = Seed.Id(new TestIndicatorModel { GostClauseId = Seed.Id(new GostClauseModel { GostId = gost, Code = "1", Sort = 1 }), Characteristic = "Масса", Sort = 1, Start = since, IsActive = true });
+        Seed.Id(new TestIndicatorValueModel { TestIndicatorId = indicator, ParameterId = formula, Sort = 1 });
+        Seed.Id(new LaboratoryScopeModel { LaboratoryId = lab.Id, IndicatorId = indicator, DateBegin = since });
+        using var list = new Velsabex.Forms.Documents.DocClaimListForm();
+        for (var i = 0; i < 2; i++)
+        {
+            var refill = new ProcessItemModel();
+            ((Task)Ui.Member(list, "FillResultsToDoAction", new KeyValuePair<DocClaimModel, ToDoActionEnum>(claim, ToDoActionEnum.Перезаполнить), typeof(ParametersValuesService), new ProcessFormParametersModel<DocClaimModel>(), refill)!).GetAwaiter().GetResult();
+            Assert.True(refill.Result != ProcessItemResult.Ошибка, refill.ErrorMessage);
+        }
+        Assert.Equal("42", UiExts.GetEntityService<DocClaimParameterModel>().GetListAsync(" MasterId=@Id ", claim).GetAwaiter().GetResult().Single(p => p.ParameterId == formula).Value?.ToString());
     }
 
     [Fact]
