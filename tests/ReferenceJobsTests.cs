@@ -438,6 +438,16 @@ public class ReferenceJobsTests
         var variant = Seed.Get<VehicleFrameModel>(created!.Result!.Value);
         Assert.Equal((frame.ModelId, TransmissionType.Автомат), (variant.ModelId, variant.TransmissionType));
         Assert.Equal("7", new VehicleTestHistoryService().GetValuesForVehicleAsync(variant.Id, null, null!).GetAwaiter().GetResult().Values.Single().Value);
+
+        // In «Каталог ТС» a brand with no models empties the frames of the model focused before, and new frames lose its ModelId.
+        var bare = Seed.Id(new VehicleBrandModel { Name = "Марка " + Seed.Next() });
+        using var catalog = new Velsabex.Forms.VehicleCatalogForm();
+        DevExpress.XtraGrid.Views.Grid.GridView View(string list) => (DevExpress.XtraGrid.Views.Grid.GridView)Ui.Member(Ui.Member(catalog, list)!, "GridVw")!;
+        void FocusBrand(string field, object value, Func<bool> done) => Assert.Empty(Ui.Run(() => { View("_brandsList").FocusedRowHandle = View("_brandsList").LocateByValue(field, value); return Task.CompletedTask; }, done));
+        Assert.Empty(Ui.Run(() => { catalog.Show(); return Task.CompletedTask; }, () => View("_brandsList").LocateByValue("Id", bare) >= 0));
+        FocusBrand("Name", frame.BrandName, () => View("_framesList").RowCount == 2);
+        FocusBrand("Id", bare, () => View("_modelsList").RowCount == 0 && View("_framesList").GridControl!.Controls["loadingPanel"]?.Visible != true);
+        Assert.Equal((0, false), (View("_framesList").RowCount, ((Velsabex.Controls.BaseListControl<VehicleFrameModel>)Ui.Member(catalog, "_framesList")!).Options.RecordDefaultValues.ContainsKey("ModelId")));
     }
 
     [Fact]
