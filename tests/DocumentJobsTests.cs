@@ -357,15 +357,18 @@ public class DocumentJobsTests
         var broker = Seed.Id(new BrokerModel { Name = "Брокер " + n, Start = DateTime.Today });
         Seed.Id(new LaboratoryBrokerModel { LaboratoryId = lab.Id, BrokerId = broker });
         var checklist = Docs.Checklist(lab, DateTime.Today);
-        var xlsx = Path.Combine(Path.GetTempPath(), $"заявки {n}.xlsx");
-        using (var book = new DevExpress.Spreadsheet.Workbook())
+        string Book(string name, params string[][] rows)
         {
-            string[][] rows = [["№ п/п", "Заявитель " + n, "Марка", "Модель", "VIN"], ["1", "петров пётр петрович", "LADA " + n, "VESTA " + n, "XTA21000000000001"], ["2", "сидоров сидор сидорович", "LADA " + n, "VESTA " + n, checklist.Vin!.Trim()]];
+            var path = Path.Combine(Path.GetTempPath(), name);
+            using var book = new DevExpress.Spreadsheet.Workbook();
+            rows = [["№ п/п", "Заявитель " + n, "Марка", "Модель", "VIN"], .. rows];
             for (var r = 0; r < rows.Length; r++)
                 for (var c = 0; c < 5; c++)
                     book.Worksheets[0].Cells[r, c].SetValue(rows[r][c]);
-            book.SaveDocument(xlsx, DevExpress.Spreadsheet.DocumentFormat.OpenXml);
+            book.SaveDocument(path, DevExpress.Spreadsheet.DocumentFormat.OpenXml);
+            return path;
         }
+        var xlsx = Book($"заявки {n}.xlsx", ["1", "петров пётр петрович", "LADA " + n, "VESTA " + n, "XTA21000000000001"], ["2", "сидоров сидор сидорович", "LADA " + n, "VESTA " + n, checklist.Vin!.Trim()]);
 
         using var form = new Velsabex.Forms.Utils.ClaimsImportForm(xlsx);
         var sheet = (DevExpress.XtraSpreadsheet.SpreadsheetControl)Ui.Member(form, "SpreadsheetCtrl")!;
@@ -405,5 +408,11 @@ public class DocumentJobsTests
         var mapping = new BaseCrudService<ClaimExcelMappingModel>().GetListAsync("x.Name = @name", new { name = "Разметка " + n }).GetAwaiter().GetResult().Single();
         var items = new BaseCrudService<ClaimExcelMappingItemModel>().GetListAsync("x.ClaimExcelMappingId = @Id", mapping).GetAwaiter().GetResult();
         Assert.Equal(["0|Npp", "1|Client", "2|Brand", "3|Model", "4|Vin"], items.Select(i => $"{i.ColumnIndex}|{i.PropertyName}").OrderBy(i => i));
+
+        // A file with the same header opens with this markup and is read at once: a row whose client cell is empty still gets its brand, model and VIN found.
+        using var again = new Velsabex.Forms.Utils.ClaimsImportForm(Book($"заявки {n} 2.xlsx", ["1", "", "LADA " + n, "VESTA " + n, "XTA21000000000002"]));
+        var read = (System.ComponentModel.BindingList<ClaimExcelModel>)Ui.Member(again, "_data")!;
+        Assert.Empty(Ui.Run(() => { again.Show(); return Task.CompletedTask; }, () => read.Count == 1 && read[0].ModelIdFound != null, Answer));
+        Assert.Equal(((int?)brand, (int?)model, "XTA21000000000002"), (read[0].BrandIdFound, read[0].ModelIdFound, read[0].VinFound));
     }
 }
