@@ -114,6 +114,14 @@ public class RecordFormTests
         }
         Assert.Equal(["Удаление: Удалить запись?"], Ui.Run(() => { Ui.Member(Files(), "DeleteBtn_ItemClick", null!, null!); return Task.CompletedTask; },
             () => Left() == 0, answer: DialogResult.Yes));
+
+        // A noise-meter file (.dcr) added to the grid («Добавить» or a drop hand it over) is stored as «Файл результат шумомера».
+        var dcr = Path.Combine(Path.GetTempPath(), "шум " + Seed.Next() + ".dcr");
+        File.WriteAllBytes(dcr, [1]);
+        Assert.Empty(Ui.Run(() => (Task)Ui.Member(Files(), "AddFilesAsync", new List<string> { dcr })!));
+        using var db = new SqlConnection(Program.LocalSettings!.ConnectionString);
+        Assert.Equal(FileType.Decibelmeter, (FileType?)db.QuerySingleOrDefault<int?>(
+            "SELECT f.Type FROM files f JOIN files_sources s ON s.FileId = f.Id WHERE s.Source = 'inspections' AND s.SourceId = @inspection", new { inspection }));
     }
 
     [Fact]
