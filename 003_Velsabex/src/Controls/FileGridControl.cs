@@ -1008,16 +1008,16 @@ public class FileGridControl : XtraUserControl
             // Image.FromFile keeps its file locked while the image lives; loading a temp copy
             // leaves the stored thumbnail free, so rotation and replacement can overwrite or
             // delete it.
-            var tF = Path.GetTempFileName();
+            var tempFilename = Path.GetTempFileName();
             try
             {
-                File.Copy(filename, tF, true);
-                using var img = Image.FromFile(tF);
+                File.Copy(filename, tempFilename, true);
+                using var img = Image.FromFile(tempFilename);
                 e.Value = new Bitmap(img);
             }
             finally
             {
-                File.Delete(tF);
+                File.Delete(tempFilename);
             }
         }
         catch (Exception exc)

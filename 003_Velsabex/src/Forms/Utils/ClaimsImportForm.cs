@@ -1586,17 +1586,17 @@ public class ClaimsImportForm : XtraForm
         GridVw.ShowLoadingPanel();
         try
         {
-            List<ClaimExcelModel> data1;
+            List<ClaimExcelModel> snapshot;
             // The rows are copied under the lock so that the loop iterates a snapshot. Clearing or
             // refilling _data during the awaits below does not change what is being walked.
             lock (LockObject)
             {
-                data1 = _data.ToList();
+                snapshot = _data.ToList();
             }
 
             var errors = new List<string>();
 
-            foreach (var payload in data1)
+            foreach (var payload in snapshot)
             {
                 try
                 {
