@@ -112,8 +112,10 @@ public class RecordFormTests
             using var db = new SqlConnection(Program.LocalSettings!.ConnectionString);
             return db.ExecuteScalar<int>("SELECT (SELECT count(*) FROM files WHERE Id = @file) + (SELECT count(*) FROM files_sources WHERE FileId = @file)", new { file });
         }
+        var stored = FilesCrudService.GetStorageFilePath(Seed.Get<FileModel>(file))!;
         Assert.Equal(["Удаление: Удалить запись?"], Ui.Run(() => { Ui.Member(Files(), "DeleteBtn_ItemClick", null!, null!); return Task.CompletedTask; },
             () => Left() == 0, answer: DialogResult.Yes));
+        Assert.False(File.Exists(stored));
 
         // A noise-meter file (.dcr) added to the grid («Добавить» or a drop hand it over) is stored as «Файл результат шумомера».
         var dcr = Path.Combine(Path.GetTempPath(), "шум " + Seed.Next() + ".dcr");
@@ -122,6 +124,26 @@ public class RecordFormTests
         using var db = new SqlConnection(Program.LocalSettings!.ConnectionString);
         Assert.Equal(FileType.Decibelmeter, (FileType?)db.QuerySingleOrDefault<int?>(
             "SELECT f.Type FROM files f JOIN files_sources s ON s.FileId = f.Id WHERE s.Source = 'inspections' AND s.SourceId = @inspection", new { inspection }));
+
+        // Two files deleted together, the second still held by a claims import: the delete is rolled back, and the first keeps its body.
+        int Attach(byte body)
+        {
+            var id = Seed.Id(new FileModel { Type = FileType.Прочее, Filename = "акт.txt", MimeType = "text/plain", Data = [body] });
+            Seed.Id(new FileSourceModel { Source = "inspections", SourceId = inspection, FileId = id });
+            return id;
+        }
+        var (kept, held) = (Attach(2), Attach(3));
+        using (var imports = new SqlConnection(Program.LocalSettings!.ConnectionString))
+            imports.Execute("INSERT INTO claims_excel (FileId, RowIndex) VALUES (@held, 1)", new { held });
+        var grid = (GridView)Ui.Member(Files(), "GridVw")!;
+        Ui.Run(() => ((FileGridControl)Files()).RefreshAsync(), () => grid.RowCount == 3);
+        grid.Columns[nameof(FileModel.Id)].SortOrder = DevExpress.Data.ColumnSortOrder.Ascending;
+        grid.SelectRow(grid.LocateByValue("Id", kept));
+        grid.SelectRow(grid.LocateByValue("Id", held));
+        bool Loading() => grid.GridControl!.Controls.OfType<Label>().Any(l => l.Name == "loadingPanel" && l.Visible);
+        Assert.Equal(2, Ui.Run(() => { Ui.Member(Files(), "DeleteBtn_ItemClick", null!, null!); return Task.CompletedTask; },
+            () => grid.RowCount == 2 && !Loading(), answer: DialogResult.Yes).Count);
+        Assert.Equal([2], new FilesCrudService().GetWithBodyAsync(kept).GetAwaiter().GetResult().Data);
     }
 
     [Fact]

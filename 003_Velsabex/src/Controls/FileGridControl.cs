@@ -531,6 +531,9 @@ public class FileGridControl : XtraUserControl
             }
 
             await trn.CommitAsync();
+            // The bodies go only once the rows are gone for good, so a rolled-back delete keeps them.
+            foreach (var storedFile in selectedRowsData.Select(FilesCrudService.GetStorageFilePath))
+                if (File.Exists(storedFile)) File.Delete(storedFile);
         }
         catch (SqlException se)
         {

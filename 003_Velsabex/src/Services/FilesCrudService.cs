@@ -35,7 +35,9 @@ namespace Velsabex.Services
 
 			// The disk file is removed only after the row delete succeeds, so a failed delete
 			// leaves the record and its body together. A missing file on disk is not an error.
-			if (result && file != null)
+			// Under a caller's transaction the row may still come back on rollback, so that caller
+			// removes the body after its commit.
+			if (result && file != null && transaction == null)
 			{
 				var storedFile = GetStorageFilePath(file);
 				if (System.IO.File.Exists(storedFile)) 
