@@ -1,3 +1,4 @@
+using System.Data.SqlClient;
 using System.Reflection;
 using System.Windows.Forms;
 using JalriTo.Blanks;
@@ -9,6 +10,7 @@ using Velsabex.Reports.QueryReports.DocClaimsAddQueryReport;
 using Velsabex.Reports.QueryReports.DocClaimsQueryReport;
 using Velsabex.Reports.QueryReports.GaugeChecksQueryReport;
 using Velsabex.Services.Blanks;
+using Velsabex.Utils;
 using Xunit;
 
 namespace Velsabex.Tests;
@@ -160,6 +162,14 @@ public class ReportJobsTests
         Seed.Id(new GaugeLaneModel { GaugeId = gauge, LaboratoryLaneId = lab.LaneId });
         Seed.Id(new GaugesCheckModel { GaugeId = gauge, Document = "С-1", Start = DateTime.Today.AddYears(-2), Expired = DateTime.Today.AddYears(-1) });
         Seed.Id(new GaugesCheckModel { GaugeId = gauge, Document = "С-2", Start = DateTime.Today.AddYears(-1), Expired = DateTime.Today.AddDays(10) });
+        // A gauge and its check recorded in one transaction.
+        using (var db = new SqlConnection(Program.LocalSettings!.ConnectionString))
+        {
+            db.Open();
+            using var trn = db.BeginTransaction();
+            var spare = UiExts.GetCrudService<GaugeModel>().InsertAsync(new GaugeModel { Tag = "g_" + Seed.Next(), GaugeName = "Весы", InvNo = "18", GaugeCategory = GaugeCategory.СредствоИзмерения, HasChecks = true, IsActive = true, Sort = 2 }, trn).GetAwaiter().GetResult();
+            Assert.True(UiExts.GetCrudService<GaugesCheckModel>().InsertAsync(new GaugesCheckModel { GaugeId = spare, Document = "С-3", Start = DateTime.Today, Expired = DateTime.Today.AddYears(1) }, trn).GetAwaiter().GetResult() > 0);
+        }
         using var report = new GaugeChecksQueryReportForm();
         var row = Ui.Report<GaugeChecksQueryReportModel>(report, new { LaboratoryId = lab.Id, OnDate = DateTime.Today }).Single();
         Assert.Equal(("С-2", 10, 1), (row.Document, row.DaysLeft, row.StateId));

@@ -15,9 +15,9 @@ public class GaugeChecksService : BaseCrudService<GaugesCheckModel>, IGaugeCheck
     {
         if (payload is not null)
         {
-            // Reads the gauge outside the given transaction, so a gauge inserted in the same
-            // uncommitted transaction may not be visible.
-            var gauge = await UiExts.GetCrudService<GaugeModel>().GetAsync(payload.GaugeId);
+            // Reads the gauge inside the given transaction, so a gauge inserted in the same
+            // uncommitted transaction is visible.
+            var gauge = await UiExts.GetCrudService<GaugeModel>().GetAsync(payload.GaugeId, transaction);
             if (!gauge.HasChecks)
             {
                 throw new Exception("Оборудование не требует поверки");
