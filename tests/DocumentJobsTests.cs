@@ -264,6 +264,21 @@ public class DocumentJobsTests
         var brand = Seed.Get<VehicleBrandModel>(Seed.Get<DocChecklistModel>(claim.CheckListId!.Value).BrandId).Name;
         Assert.Equal($"Заявка на {brand}, VIN {claim.Vin}", filled.Document.Text.Trim());
         Assert.Equal("Ни одного файла шаблона не найдено", Assert.ThrowsAny<Exception>(() => new Velsabex.Reports.DocClaimReport(FileType.ШаблонСБКТС).ExecuteAsync(claim, values).GetAwaiter().GetResult()).Message);
+
+        // Cells marked for deletion (photos left without a file) go, two side by side as well as one.
+        using var photos = new DevExpress.XtraRichEdit.RichEditDocumentServer();
+        var table = photos.Document.Tables.Create(photos.Document.Range.Start, 1, 4, DevExpress.XtraRichEdit.API.Native.AutoFitBehaviorType.FixedColumnWidth);
+        foreach (var (column, text) in new[] { (3, "подпись"), (2, "фото"), (1, "#DELETE#"), (0, "#DELETE#") })
+            photos.Document.InsertText(table[0, column].Range.Start, text);
+        ReportsExts.DeleteMarkedCells(photos.Document);
+        Assert.Equal(["фото", "подпись"], photos.Document.Tables[0].Rows[0].Cells.Select(c => photos.Document.GetText(c.Range).Trim()));
+
+        // A long indicators table (over 25 rows, laid out by markup) is put in as a table with every row.
+        using var protocol = new DevExpress.XtraRichEdit.RichEditDocumentServer();
+        protocol.Document.AppendText("##indicators_table##");
+        var rows = Enumerable.Range(1, 26).Select(i => new IndicatorsTableRow { ClauseId = i, NormDoc = "ГОСТ", Characteristic = "Показатель " + i, Conclusion = "соответствует", ConclusionId = 1, Slots = [new() { Value = i.ToString() }] }).ToList();
+        ReportsExts.InsertIndicatorsTable(protocol.Document, new IndicatorsTableModel { Rows = rows });
+        Assert.Contains("Показатель 26", protocol.Document.GetText(Assert.Single(protocol.Document.Tables).Range));
     }
 
     [Fact]

@@ -144,7 +144,7 @@ namespace Velsabex.Utils
                         }
                         foreach (var row in t.Rows)//помеченные ячейки удаляются, последняя ячейка строки должна остаться
                         {
-                            foreach (var cell in row.Cells)
+                            foreach (var cell in row.Cells.ToList())//ячейки удаляются по копии списка: живой список при удалении сдвигается
                                 if (document.GetText(cell.Range).Contains("#DELETE#") && cell != row.LastCell)
                                     cell.Delete();
                         }
@@ -1111,7 +1111,7 @@ namespace Velsabex.Utils
                 Program.Log.Warn("Таблица показателей разметкой не загрузилась — строит прежний построитель");
                 return false;
             }
-            var tableRange = document.InsertDocumentContent(pos, tempProcessor.Document.Tables[0].Range, InsertOptions.KeepTextOnly);
+            var tableRange = document.InsertDocumentContent(pos, tempProcessor.Document.Tables[0].Range, InsertOptions.KeepSourceFormatting);
             if (probe.StyleDerived != ParagraphPropertiesMask.None)
             {
                 var build = document.Tables.Get(tableRange).OrderByDescending(t => t.NestingLevel).FirstOrDefault();

@@ -53,6 +53,9 @@ namespace DevExpress.XtraRichEdit.API.Native
         public static DocumentRange Insert(SubDocument target, int pos, DocumentRange range, InsertOptions options)
         {
             var blocks = Fragment(range.Owner, range.Start.Pos, range.End.Pos).Select(Clone).ToList();
+            // Text only: each paragraph (tables' ones too) comes as a plain one; tables, pictures and formatting stay behind.
+            if (options == InsertOptions.KeepTextOnly)
+                blocks = blocks.SelectMany(b => b is W.Paragraph paragraph ? [paragraph] : b.Descendants<W.Paragraph>()).Select(p => (OpenXmlElement)new W.Paragraph(new W.Run(new W.Text(p.InnerText) { Space = SpaceProcessingModeValues.Preserve }))).ToList();
             Resources(blocks, range.Owner, target, options);
             if (blocks.LastOrDefault() is W.Paragraph last && !Ox.HasContent(last)) blocks.Remove(last);
             var host = target.Index.SegAt(pos).Para;

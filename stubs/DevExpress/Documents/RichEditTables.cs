@@ -422,7 +422,7 @@ namespace DevExpress.XtraRichEdit.API.Native
         W.TableRowProperties Props => El.TableRowProperties ??= new W.TableRowProperties();
         internal TableCell Cell(W.TableCell cell) => Table.Doc.Model.Wrap(cell, () => new TableCell(this, cell));
 
-        public TableCellCollection Cells => new(El.Elements<W.TableCell>().Select(Cell).ToList());
+        public TableCellCollection Cells => new(() => El.Elements<W.TableCell>().Select(Cell));
         public TableCell LastCell => Cell(El.Elements<W.TableCell>().Last());
         public int Index => Table.RowElements.IndexOf(El);
         public DocumentRange Range => Table.Doc.Span(El);
@@ -476,13 +476,14 @@ namespace DevExpress.XtraRichEdit.API.Native
         }
     }
 
+    /// <summary>The row's cells as they stand at each use, not a copy: deleting cells while enumerating it disturbs the enumeration.</summary>
     public class TableCellCollection : IEnumerable<TableCell>
     {
-        readonly List<TableCell> cells;
-        internal TableCellCollection(List<TableCell> cells) => this.cells = cells;
-        public int Count => cells.Count;
-        public TableCell this[int index] => cells[index];
-        public IEnumerator<TableCell> GetEnumerator() => cells.GetEnumerator();
+        readonly Func<IEnumerable<TableCell>> cells;
+        internal TableCellCollection(Func<IEnumerable<TableCell>> cells) => this.cells = cells;
+        public int Count => cells().Count();
+        public TableCell this[int index] => cells().ElementAt(index);
+        public IEnumerator<TableCell> GetEnumerator() => cells().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
