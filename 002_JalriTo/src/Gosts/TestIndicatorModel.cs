@@ -19,8 +19,8 @@ namespace JalriTo.Gosts
     public class TestIndicatorModel : BaseModel
     {
         /// <summary>
-        /// Points at a GostClauseModel row by Id; the picker lists clauses by Code, while
-        /// GostClauseName below shows the clause's Name.
+        /// Points at a GostClauseModel row by Id; the picker lists clauses by Code, and
+        /// GostClauseName below shows that Code.
         /// </summary>
         private int _gostClauseId;
         [Display(Name = "Подпункт #")]
@@ -49,7 +49,7 @@ namespace JalriTo.Gosts
         [ReadOnly(true)]
         [PropertyInvisible(true)]
         [DatabaseGenerated(DatabaseGeneratedOption.Computed)]
-        [RefSource("GostClauseId", "Name")]
+        [RefSource("GostClauseId", "Code")]
         public string GostClauseName
         {
             get => _gostClauseName;
